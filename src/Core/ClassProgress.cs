@@ -409,7 +409,7 @@ namespace RagnarokValheim.Core
 
         // ---- recommended level ----
 
-        public static int RecommendedLevel(DungeonDef d, int level)
+        public static int RecommendedLevel(DungeonDef d, int level = 0)
         {
             if (d == null) return 1;
             // Tier 1 starts at 10. Higher tiers start at 15 below that milestone's BaseCap, raids

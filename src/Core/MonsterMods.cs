@@ -110,8 +110,8 @@ public static class MonsterMods
     /// Title and kind change only when non-empty. Scale only grows, and a value of 0 or less leaves
     /// it alone.
     /// </summary>
-    public static void Tag(Character c, float hp, float dmg, float exp, string title, string kind,
-        float scale)
+    public static void Tag(Character c, float hp, float dmg, float exp, string title = null, string kind = null,
+        float scale = 0f)
     {
         var z = Zdo(c);
         if (z == null) return;

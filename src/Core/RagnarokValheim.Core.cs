@@ -39,7 +39,7 @@ namespace RagnarokValheim.Core
             return d != null && d.Counters.TryGetValue(key, out var v) ? v : 0;
         }
 
-        public static void Add(string key, long n)
+        public static void Add(string key, long n = 1)
         {
             var d = RoPlayer.Data;
             if (d == null) return;

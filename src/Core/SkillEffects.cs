@@ -824,7 +824,7 @@ namespace RagnarokValheim.Core
         }
 
         // ---- corpo a corpo (espada/machado) com dano extra ----
-        public static Func<int, bool> Strike(Func<int, float> mult, bool secondary, Elem addElem, Func<int, float> addAmount, string glow) => lvl =>
+        public static Func<int, bool> Strike(Func<int, float> mult, bool secondary, Elem addElem, Func<int, float> addAmount = null, string glow = null) => lvl =>
         {
             var me = P;
             if (me.InAttack() || me.IsBlocking()) return false;
@@ -872,7 +872,7 @@ namespace RagnarokValheim.Core
         };
 
         // ---- arma (corpo a corpo) em area ----
-        public static Func<int, bool> WeaponArea(Func<int, float> mult, AreaAt at, float radius, bool stagger, float push, Elem visual, bool swing) => lvl =>
+        public static Func<int, bool> WeaponArea(Func<int, float> mult, AreaAt at, float radius, bool knock, float perm, Elem visual = Elem.Earth, bool swing = true) => lvl =>
         {
             var me = P;
             if (me.InAttack()) return false;
@@ -902,7 +902,7 @@ namespace RagnarokValheim.Core
             }
             // Area damage runs even when no swing started; the emote only stands in for the
             // animation.
-            Run(WeaponAreaRoutine(center, radius, dmg, weapon.m_shared.m_skillType, stagger, push, visual));
+            Run(WeaponAreaRoutine(center, radius, dmg, weapon.m_shared.m_skillType, knock, perm, visual));
             return true;
         };
 
@@ -919,7 +919,7 @@ namespace RagnarokValheim.Core
         };
 
         // ---- flecha de arco, com possivel elemento extra ----
-        public static Func<int, bool> BowShot(Func<int, float> mult, Func<int, int> arrows, float push, Elem addElem, float addPct) => lvl =>
+        public static Func<int, bool> BowShot(Func<int, float> mult, Func<int, int> arrows, float push, Elem addElem, float addPct = 0f) => lvl =>
         {
             ItemDrop.ItemData bow, ammo;
             if (!GetBowAndAmmo(out bow, out ammo)) return false;

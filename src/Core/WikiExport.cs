@@ -1,6 +1,5 @@
 using System.IO;
 using System.Text;
-using RagnarokValheim.Combat;
 using RagnarokValheim.Data;
 using RagnarokValheim.UI;
 using UnityEngine;

@@ -43,7 +43,7 @@ namespace RagnarokValheim.Core
             return true;
         }
 
-        public static void Give(Player p, string prefab, int amount)
+        public static void Give(Player p, string prefab, int amount = 1)
         {
             if (p == null || ObjectDB.instance == null) return;
             var go = ObjectDB.instance.GetItemPrefab(prefab);

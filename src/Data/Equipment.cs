@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Character = global::Character;
-using Player = global::Player;
 
 namespace RagnarokValheim.Data
 {
@@ -60,7 +58,7 @@ namespace RagnarokValheim.Data
         /// </summary>
         static Equipment()
         {
-            var forest = Character.Faction.ForestMonsters, undead = Character.Faction.Undead, mistlands = Character.Faction.MistlandsMonsters,
+            Character.Faction forest = Character.Faction.ForestMonsters, undead = Character.Faction.Undead, mistlands = Character.Faction.MistlandsMonsters,
                 boss = Character.Faction.Boss, animals = Character.Faction.AnimalsVeg,
                 plains = Character.Faction.PlainsMonsters, mountain = Character.Faction.MountainMonsters;
             // ---------- Conjuntos (gerais + família) ----------

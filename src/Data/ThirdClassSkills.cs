@@ -47,7 +47,7 @@ namespace RagnarokValheim.Data
         /// </summary>
         private static void BuffDef(string id, string name, string job, int max, string icon,
             string summary, Func<int, string> perLevel, Func<int, int> sp, float cd,
-            Func<int, float> seconds, bool party, CardEffect[] perLevelFx, CardEffect[] flatFx,
+            Func<int, float> seconds, bool party, CardEffect[] perLevelFx, CardEffect[] flatFx = null,
             params string[] prereq)
         {
             SkillDefs.Add(new SkillDef
