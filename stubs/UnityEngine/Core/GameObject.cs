@@ -91,12 +91,13 @@ namespace UnityEngine
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var g = new GameObject(type.ToString());
-            g.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
             g.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
-            g.AddComponent(type == PrimitiveType.Cube ? typeof(BoxCollider) : type == PrimitiveType.Sphere ? typeof(SphereCollider)
-                : type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder ? typeof(CapsuleCollider) : typeof(MeshCollider));
+            g.AddComponent<Collider>();
             return g;
         }
+
+        // Every live component of type T on an active GameObject (Unity's Object.FindObjectsOfType).
+        public static T[] FindObjectsOfType<T>() { var r = new List<T>(); foreach (var g in Walk(false)) r.AddRange(g.GetComponents<T>()); return r.ToArray(); }
 
         // Every live GameObject, depth first in hierarchy order (only active ones unless includeInactive).
         internal static List<GameObject> Walk(bool includeInactive)

@@ -6,9 +6,7 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    [Serializable]
     public abstract class UnityEventBase
     {
         // Persistent (inspector-made) calls: target object, method name, and the call itself.
@@ -16,7 +14,6 @@ namespace UnityEngine.Events
 
         public int GetPersistentEventCount() => persistent.Count;
         public string GetPersistentMethodName(int index) => persistent[index].method;
-        public Object GetPersistentTarget(int index) => persistent[index].target;
         // Host API (for stand-ins that build UI as the game's scenes would): adds a persistent call.
         public void AddPersistentListener(Object target, string methodName, Action call) => persistent.Add((target, methodName, call));
         public abstract void RemoveAllListeners();
@@ -45,7 +42,6 @@ namespace UnityEngine.Events
         }
     }
 
-    [Serializable]
     public class UnityEvent : UnityEventBase
     {
         List<UnityAction> calls = new();
@@ -59,7 +55,6 @@ namespace UnityEngine.Events
         }
     }
 
-    [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
         List<UnityAction<T0>> calls = new();
@@ -72,20 +67,6 @@ namespace UnityEngine.Events
         {
             InvokePersistent(arg0);
             foreach (var c in calls.ToArray()) c(arg0);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        List<UnityAction<T0, T1>> calls = new();
-        public void AddListener(UnityAction<T0, T1> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => calls.Remove(call);
-        public override void RemoveAllListeners() => calls.Clear();
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            InvokePersistent(arg0);
-            foreach (var c in calls.ToArray()) c(arg0, arg1);
         }
     }
 }
