@@ -10,6 +10,15 @@ static class Play
 {
     public static Player Player => Boot.Start(typeof(RagnarokValheim.Plugin).Assembly, Path.Combine(Path.GetTempPath(), "ro-tests", "BepInEx"));
 
+    /// <summary>Leaves the world and enters it with a new character (a new Novice), for a test of its own.</summary>
+    public static Player NewCharacter()
+    {
+        _ = Player;
+        ZNetScene.instance.Destroy(Boot.Player.gameObject);
+        UnityEngine.Frame.Run();
+        return Boot.Player = GameWorld.SpawnPlayer();
+    }
+
     /// <summary>Runs each line as the example does and returns everything printed meanwhile.</summary>
     public static string Lines(params string[] lines)
     {
