@@ -5,7 +5,7 @@ public class BootTests
     [Fact]
     public void BootStartsANewNoviceAndTheConsoleRunsCommands()
     {
-        Assert.NotNull(Play.Player);
+        Assert.NotNull(Play.NewCharacter());
         string status = Play.Lines("ro_status");
         Assert.Contains("Classe Aprendiz | Base 1 (0/", status);
         Assert.Contains("Zeny 0", status);

@@ -115,6 +115,14 @@ public static class Boot
                 Player = GameWorld.SpawnPlayer(name);
                 foreach (var kv in saved) Player.m_customData[kv.Key] = kv.Value;
                 break;
+            case "clickby": // `/clickby LABEL > TEXT`: the button TEXT in the row whose label's first line is LABEL
+                var lt = arg.Split('>').Select(s => s.Trim()).ToArray();
+                var rowBtn = GameObject.FindObjectsOfType<Text>().Where(t => System.Text.RegularExpressions.Regex.Replace(t.text ?? "", "<[^<>]*>", "").Split('\n')[0].Trim() == lt[0] && t.transform.parent != null)
+                    .SelectMany(t => t.transform.parent.GetComponentsInChildren<Button>(false)).FirstOrDefault(b => b.GetComponentInChildren<Text>(false)?.text == lt[1]);
+                if (rowBtn == null) System.Console.WriteLine("Nada para clicar: " + arg);
+                else if (!rowBtn.interactable) System.Console.WriteLine("Botão desativado: " + arg);
+                else rowBtn.onClick.Invoke();
+                break;
             default: System.Console.WriteLine("Verbo desconhecido: /" + verb); break;
         }
     }

@@ -1,0 +1,243 @@
+// Character progression and stats (A), the ro_* console commands (K), and wiki export, backups,
+// measurement and persistence (L), played through the same boot as the example.
+using System;
+using System.IO;
+using System.Linq;
+using RagnarokValheim;
+using RagnarokValheim.Core;
+using RagnarokValheim.Data;
+using Xunit;
+
+public class ProgressTests
+{
+    /// <summary>Runs a, then puts the world's global keys (boss milestones) back as they were.</summary>
+    static void KeepKeys(Action a)
+    {
+        _ = Play.Player;
+        var keys = ZoneSystem.instance.GetGlobalKeys();
+        try { a(); }
+        finally
+        {
+            foreach (var k in ZoneSystem.instance.GetGlobalKeys()) ZoneSystem.instance.RemoveGlobalKey(k);
+            foreach (var k in keys) ZoneSystem.instance.SetGlobalKey(k);
+        }
+    }
+
+    static void NoKeys() { foreach (var k in ZoneSystem.instance.GetGlobalKeys()) ZoneSystem.instance.RemoveGlobalKey(k); }
+
+    /// <summary>Opens the inventory and its RO panel (the RO tab toggles the panel, which stays open across inventory closes).</summary>
+    static void Open()
+    {
+        if (!InventoryGui.IsVisible()) Play.Lines("/inventory");
+        if (!Play.Lines("/screen").Contains("Wiki e Guia")) Play.Lines("/click RO");
+    }
+
+    /// <summary>Opens the RO panel's Status page, plays the lines there, reads the screen and closes the inventory.</summary>
+    static string Panel(params string[] lines)
+    {
+        Open();
+        return Play.Lines(new[] { "/click Status" }.Concat(lines).Concat(new[] { "/screen", "/inventory" }).ToArray());
+    }
+
+    static string[] Times(int n, params string[] lines) => Enumerable.Repeat(lines, n).SelectMany(l => l).ToArray();
+
+    static Character Nearest() => UnityEngine.GameObject.FindObjectsOfType<Character>().Where(c => !c.IsPlayer() && !c.IsDead())
+        .OrderBy(c => UnityEngine.Vector3.Distance(c.transform.position, Player.m_localPlayer.transform.position)).First();
+
+    [Fact]
+    public void A1_KillGivesExpAndZenyOnlyWithinShareRange()
+    {
+        Play.NewCharacter();
+        string s = Play.Lines("/spawn Greydwarf", "/kill");
+        Assert.Matches(@"\+\d+ EXP</color>  <color=#a0d0ff>\+\d+ EXP de classe", s);
+        Assert.Contains("Nível de base ", s);
+        Assert.Matches(@"\+\d+ z</color>", s);
+        Assert.True(RoPlayer.Data.BaseLevel > 1 && RoPlayer.Data.Zeny > 0);
+        long exp = RoPlayer.Data.BaseExp, zeny = RoPlayer.Data.Zeny;
+        float range = RoConfig.ShareRange.Value;
+        try
+        {
+            RoConfig.ShareRange.Value = 5f;
+            s = Play.Lines("/spawn Greydwarf", "/goto 20 0", "/kill");
+            Assert.DoesNotContain("EXP", s);
+            Assert.Equal((exp, zeny), (RoPlayer.Data.BaseExp, RoPlayer.Data.Zeny));
+        }
+        finally { RoConfig.ShareRange.Value = range; Play.Lines("/goto 0 0"); }
+    }
+
+    [Fact]
+    public void A2_BaseLevelHeldAtTheCapUntilTheBossIsMarked() => KeepKeys(() =>
+    {
+        NoKeys();
+        Play.NewCharacter();
+        string s = Play.Lines("ro_addexp 100000");
+        Assert.Contains("Base 1 → 20", s);
+        Assert.Contains("Derrote Eikthyr (ou use ro_boss) para liberar mais.", s);
+        Assert.Equal(Progression.BaseExpToNext(20) - 1, RoPlayer.Data.BaseExp);
+        s = Play.Lines("ro_boss 1", "ro_addexp 100000");
+        Assert.Contains("Chefes marcados até Eikthyr. Teto de base: 35.", s);
+        Assert.Contains("Base 20 → 35", s);
+        Assert.Contains("Derrote O Ancião", s);
+    });
+
+    [Fact]
+    public void A2_ExpRateInTheConfigScalesWhatAddexpGives()
+    {
+        Play.NewCharacter();
+        float rate = RoConfig.ExpRate.Value;
+        try
+        {
+            Assert.Contains("+10 EXP", Play.Lines("ro_addexp 10"));
+            RoConfig.ExpRate.Value = 3f;
+            Assert.Contains("+30 EXP", Play.Lines("ro_addexp 10"));
+            Assert.Equal(40, RoPlayer.Data.BaseExp + Enumerable.Range(1, RoPlayer.Data.BaseLevel - 1).Sum(l => (long)Progression.BaseExpToNext(l)));
+        }
+        finally { RoConfig.ExpRate.Value = rate; }
+    }
+
+    [Fact]
+    public void A3_PlusSpendsPointsUntilItCanNoLongerBeClicked()
+    {
+        Play.NewCharacter();
+        Panel("/clickby STR > +", "/clickby STR > +");
+        Assert.Equal(3, RoPlayer.Data.Stats[0]);
+        Assert.Equal(48 - 2 * Progression.StatRaiseCost(1), RoPlayer.Data.StatPoints);
+        string s = Panel(Times(30, "/clickby STR > +"));
+        Assert.Contains("Botão desativado: STR > +", s);
+        var d = RoPlayer.Data;
+        Assert.True(d.StatPoints < Progression.StatRaiseCost(d.Stats[0]));
+        Assert.False(RoPlayer.RaiseStat(0));
+    }
+
+    [Fact]
+    public void A4_FreeResetGivesEveryPointBack()
+    {
+        Play.NewCharacter();
+        string s = Panel("/clickby VIT > +", "/clickby LUK > +", "/click Redefinir atributos (grátis)");
+        Assert.Contains("Atributos redefinidos.", s);
+        Assert.All(RoPlayer.Data.Stats, v => Assert.Equal(1, v));
+        Assert.Equal(48, RoPlayer.Data.StatPoints);
+    }
+
+    [Fact]
+    public void A5_RaisedStatsChangeWhatTheGameReads()
+    {
+        var p = Play.NewCharacter();
+        Play.Lines("ro_setlevel 60", "/tick 1.1");
+        float hp = p.GetMaxHealth(), sp = p.GetMaxEitr(), carry = p.GetMaxCarryWeight();
+        Panel(Times(10, "/clickby VIT > +", "/clickby INT > +", "/clickby STR > +"));
+        Play.Lines("/tick 1.1");
+        Assert.True(p.GetMaxHealth() > hp && p.GetMaxEitr() > sp, $"{hp}->{p.GetMaxHealth()} {sp}->{p.GetMaxEitr()}");
+        Assert.Equal(carry + 20f * RoConfig.CarryWeightMultiplier.Value, p.GetMaxCarryWeight(), 2);
+    }
+
+    [Fact]
+    public void A6_RegenWaitsForTheDelayAfterAHit()
+    {
+        var p = Play.NewCharacter();
+        float per = RoConfig.HpRegenPerSec.Value;
+        try
+        {
+            RoConfig.HpRegenPerSec.Value = 0.05f;
+            Play.Lines("/spawn Greydwarf", "/hurt 10");
+            float h0 = p.GetHealth();
+            Play.Lines("/tick 3");
+            float h1 = p.GetHealth();
+            Play.Lines("/tick 5");
+            Assert.True(h1 - h0 < 0.5f && p.GetHealth() - h1 > 2f, $"{h0} {h1} {p.GetHealth()}");
+        }
+        finally { RoConfig.HpRegenPerSec.Value = per; Play.Lines("/kill"); }
+    }
+
+    [Fact]
+    public void A7_HitsAreScaledByTheMeleeMultiplier()
+    {
+        Play.NewCharacter();
+        UnityEngine.Random.InitState(7);
+        Play.Lines("ro_setlevel 60");
+        Play.Lines("/spawn Greydwarf");
+        var g = Nearest();
+        float m1 = RoPlayer.Stats.MeleeMult, h = g.GetHealth();
+        Play.Lines("/hit", "/tick 1");
+        float d1 = h - g.GetHealth();
+        Panel(Times(20, "/clickby STR > +"));
+        float m2 = RoPlayer.Stats.MeleeMult;
+        h = g.GetHealth();
+        Play.Lines("/hit", "/tick 1");
+        float d2 = h - g.GetHealth();
+        Play.Lines("/kill");
+        Assert.True(m2 > m1 + 0.1f);
+        Assert.Equal(m2 / m1, d2 / d1, 2);
+    }
+
+    [Fact]
+    public void A8_VitReductionCutsTheHitsYouTake()
+    {
+        var p = Play.NewCharacter();
+        UnityEngine.Random.InitState(7);
+        Play.Lines("ro_setlevel 60", "/spawn Greydwarf");
+        float r1 = RoPlayer.Stats.DamageReduction, h = p.GetHealth();
+        Play.Lines("/hurt 10");
+        float d1 = h - p.GetHealth();
+        Panel(Times(30, "/clickby VIT > +"));
+        float r2 = RoPlayer.Stats.DamageReduction;
+        h = p.GetHealth();
+        Play.Lines("/hurt 10");
+        float d2 = h - p.GetHealth();
+        Play.Lines("/kill");
+        Assert.True(r2 > r1 + 0.05f, $"{r1} {r2}");
+        Assert.Equal((1 - r2) / (1 - r1), d2 / d1, 2);
+    }
+
+    [Fact]
+    public void A9_ClassButtonNeedsBasicSkill9ThenChangesClassWithAGift() => KeepKeys(() =>
+    {
+        Play.NewCharacter();
+        Play.Lines("ro_boss 1", "ro_setlevel 20 10");
+        string s = Panel("/clickby Espadachim > Espadachim");
+        Assert.Contains("Requer Habilidades Básicas nv. 9 (aba Habilidades).", s);
+        Assert.Contains("Botão desativado: Espadachim > Espadachim", s);
+        Open();
+        Play.Lines(new[] { "/click Habilidades" }.Concat(Times(9, "/clickby Habilidades Básicas > +")).ToArray());
+        s = Play.Lines(new[] { "/click Status", "/click Começar" }.Concat(Times(10, "/spawn Boar", "/kill"))
+            .Concat(new[] { "/click Status", "/click Concluir", "/clickby Espadachim > Espadachim", "/inventory" }).ToArray());
+        Assert.Contains("Você agora é Espadachim!", s);
+        Assert.Contains("Presente de Espadachim: ", s);
+        Assert.Equal("Swordman", RoPlayer.Data.JobId);
+    });
+
+    static readonly string[] AllCommands = { "ro_status", "ro_addexp", "ro_setlevel 5", "ro_boss 1", "ro_setjob Mage", "ro_addzeny", "ro_card Boar",
+        "ro_refine 3", "ro_wiki", "ro_dg", "ro_dgtp meadows", "ro_dgreset", "ro_elite", "ro_backup", "ro_restore", "ro_medir", "ro_ess",
+        "ro_variant", "ro_wmvp", "ro_invasion", "ro_equip", "ro_reset" };
+
+    [Fact]
+    public void K_EveryCommandNeedsAWorld()
+    {
+        var p = Play.Player;
+        Player.m_localPlayer = null;
+        try { foreach (var c in AllCommands) Assert.Equal("Entre em um mundo primeiro.", Play.Lines(c).Trim()); }
+        finally { Player.m_localPlayer = p; }
+    }
+
+    [Fact]
+    public void K_CommandsOnTheirBadInput() => KeepKeys(() =>
+    {
+        Play.NewCharacter();
+        Assert.Contains("+1000 EXP", Play.Lines("ro_addexp abc"));
+        Assert.Contains("Uso: ro_setlevel <base> [classe]", Play.Lines("ro_setlevel"));
+        Assert.Contains("Chefes marcados até Fader. Teto de base: 150.", Play.Lines("ro_boss 99"));
+        Assert.Contains("Classes: Novice, Swordman, Mage", Play.Lines("ro_setjob Foo"));
+        Assert.Equal("Novice", RoPlayer.Data.JobId);
+        Play.Lines("ro_addzeny -5");
+        Assert.Equal(0, RoPlayer.Data.Zeny);
+        Assert.Contains("Monstros com carta: Neck, Boar", Play.Lines("ro_card Foo"));
+        Assert.Equal("", Play.Lines("ro_refine 5"));
+        Assert.Contains("Masmorra desconhecida ou sem local.", Play.Lines("ro_dgtp foo"));
+        Play.Lines("ro_elite 9");
+        Assert.Equal(EliteAffix.Explosivo, MonsterMods.Affix(Nearest()));
+        Play.Lines("/kill");
+        Assert.Contains("Backup não encontrado.", Play.Lines("ro_restore 99"));
+        Assert.Contains("Variante desconhecida.", Play.Lines("ro_variant foo"));
+        Assert.Contains("Equipamentos: RO_Eq_", Play.Lines("ro_equip foo"));
+    });
+}
