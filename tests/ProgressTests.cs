@@ -240,4 +240,149 @@ public class ProgressTests
         Assert.Contains("Variante desconhecida.", Play.Lines("ro_variant foo"));
         Assert.Contains("Equipamentos: RO_Eq_", Play.Lines("ro_equip foo"));
     });
+
+    /// <summary>Removes every creature from the world (world state that a test made).</summary>
+    static void Clear()
+    {
+        foreach (var c in UnityEngine.GameObject.FindObjectsOfType<Character>()) if (!c.IsPlayer()) ZNetScene.instance.Destroy(c.gameObject);
+        Play.Lines("/tick 0.1");
+    }
+
+    static int Count(string item) => Player.m_localPlayer.GetInventory().GetAllItems().Where(i => i.m_dropPrefab?.name == item).Sum(i => i.m_stack);
+
+    [Fact]
+    public void K_LevelJobAndZenyCommands()
+    {
+        Play.NewCharacter();
+        Assert.Contains("Agora: base 60, classe 10, ", Play.Lines("ro_setlevel 60 30"));
+        Assert.Equal(RoPlayer.TotalStatPointsForLevel(60), RoPlayer.Data.StatPoints);
+        Assert.Contains("Classe alterada para Espadachim.", Play.Lines("ro_setjob Swordman"));
+        Assert.Contains("Classe alterada para Mago.", Play.Lines("ro_setjob mago"));
+        Assert.Equal(("Mage", 1), (RoPlayer.Data.JobId, RoPlayer.Data.JobLevel));
+        Assert.Contains("+10,000 z", Play.Lines("ro_addzeny"));
+        Play.Lines("ro_addzeny -300");
+        Assert.Equal(9700, RoPlayer.Data.Zeny);
+        Assert.Contains("Progresso RO apagado", Play.Lines("ro_reset"));
+        Assert.Equal(("Novice", 1, 0L), (RoPlayer.Data.JobId, RoPlayer.Data.BaseLevel, RoPlayer.Data.Zeny));
+    }
+
+    [Fact]
+    public void K_ItemCommands()
+    {
+        Play.NewCharacter();
+        Play.Lines("ro_card Greydwarf", "ro_card boar", "ro_equip RO_Eq_AdvHelm", "ro_ess 5");
+        Assert.Equal(1, Count(Cards.ByMonster["Greydwarf"].ItemName));
+        Assert.Equal(1, Count(Cards.ByMonster["Boar"].ItemName));
+        Assert.Equal(1, Count("RO_Eq_AdvHelm"));
+        Assert.All(ClassGear.Families, f => Assert.Equal(5, Count(ClassGear.Essence(f))));
+        Assert.Equal(1, Count("RO_MvpCore"));
+        Play.Lines("/give Club", "/equip Club", "ro_refine 5");
+        var w = Player.m_localPlayer.GetCurrentWeapon();
+        Assert.Equal(5, EquipData.GetRefine(w));
+        Play.Lines("ro_refine 99");
+        Assert.Equal(10, EquipData.GetRefine(w));
+    }
+
+    [Fact]
+    public void K_WorldCommands() => KeepKeys(() =>
+    {
+        var p = Play.NewCharacter();
+        try
+        {
+            string s = Play.Lines("/tick 2", "ro_dg");
+            Assert.Equal(Dungeons.All.Count(), s.Split('\n').Count(l => l.Contains(" — ")));
+            Assert.DoesNotContain("meadows — Covil dos Javalis: sem local", s);
+            Play.Lines("ro_dgtp meadows", "/tick 0.5");
+            var gate = DungeonSystem.Instance.PositionOf(Dungeons.Get("meadows"));
+            Assert.True(UnityEngine.Vector3.Distance(gate + new UnityEngine.Vector3(6f, 2f, 6f), p.transform.position) < 3f);
+            Play.Lines("/goto 0 0");
+            p.m_customData["ro_dg_meadows"] = "1";
+            Assert.Contains("Recargas zeradas.", Play.Lines("ro_dgreset"));
+            Assert.False(p.m_customData.ContainsKey("ro_dg_meadows"));
+            Clear();
+            Play.Lines("ro_elite 2");
+            Assert.Equal(EliteAffix.Blindado, MonsterMods.Affix(Nearest()));
+            Clear();
+            Play.Lines("ro_variant runic_greydwarf");
+            Assert.Equal("Greydwarf Rúnico", MonsterMods.Title(Nearest()));
+            Assert.Contains("MVP errante: ", Play.Lines("ro_wmvp"));
+            Assert.Contains("Invasão! Mortos-vivos atacam a base!", Play.Lines("ro_invasion", "/tick 1"));
+            Play.Lines("/goto 500 0", "/tick 2");
+            Assert.False(WorldEvents.InvasionActive);
+        }
+        finally { Play.Lines("/goto 0 0"); Clear(); }
+    });
+
+    [Fact]
+    public void L1_WikiHoldsJobsSkillsCardsEquipmentAndDungeons()
+    {
+        string s = Play.Lines("ro_wiki");
+        string path = s.Substring(s.IndexOf("Wiki salva em: ") + 15).Trim();
+        string html = File.ReadAllText(path);
+        Assert.Equal(Path.GetFullPath(Path.Combine(BepInEx.Paths.BepInExRootPath, "..", "RagnarokValheim_Wiki.html")), path);
+        foreach (var t in new[] { "<h2>Classes e habilidades</h2>", "Espadachim", "Golpe Fulminante", "<h2>Cartas</h2>", "Covil dos Javalis", "Lâmina do Recruta" })
+            Assert.Contains(t, html);
+    }
+
+    [Fact]
+    public void L2_L3_BackupOnEnteringAndByCommandKeepsTheNewest15()
+    {
+        Play.NewCharacter();
+        Play.Lines("/tick 1.5");
+        Assert.Contains("(automático ao entrar)", File.ReadAllLines(Backup.List()[0])[0]);
+        for (int i = 0; i < 16; i++) File.WriteAllText(Path.Combine(Backup.Folder, $"Jogador_20200101_0000{i:00}.txt"), "# velho\n");
+        string s = Play.Lines("ro_backup");
+        string path = s.Substring(s.IndexOf("Backup salvo: ") + 14).Trim();
+        Assert.Contains("ro_data\t", File.ReadAllText(path));
+        Assert.Equal(15, Backup.List().Count);
+        Assert.Equal(path, Backup.List()[0]);
+        foreach (var f in Backup.List()) if (Path.GetFileName(f).StartsWith("Jogador_2020")) File.Delete(f);
+    }
+
+    [Fact]
+    public void L4_RestoreBringsBackTheNewestAfterSavingTheCurrentState()
+    {
+        Play.NewCharacter();
+        Play.Lines("ro_addzeny 500", "ro_backup");
+        System.Threading.Thread.Sleep(1100);
+        Play.Lines("ro_addzeny 100");
+        Assert.StartsWith("0: Jogador_", Play.Lines("ro_restore").Trim());
+        string s = Play.Lines("ro_restore 0");
+        Assert.Matches(@"Restaurado: Jogador_\d+_\d+\.txt \(\d+ dados\)\.", s);
+        Assert.Equal(500, RoPlayer.Data.Zeny);
+        Assert.Contains("(antes de restaurar)", File.ReadAllLines(Backup.List()[0])[0]);
+        Assert.Contains("Backup não encontrado.", Play.Lines("ro_restore 99"));
+    }
+
+    [Fact]
+    public void L5_MeasureWritesALineAMinute()
+    {
+        Play.NewCharacter();
+        try
+        {
+            Assert.Contains("Medição ligada. Arquivo: " + Measure.FilePath, Play.Lines("ro_medir"));
+            int before = File.Exists(Measure.FilePath) ? File.ReadAllLines(Measure.FilePath).Length : 1;
+            string s = Play.Lines("/spawn Greydwarf", "/hit", "/tick 1", "/kill", "/tick 60");
+            Assert.Contains("Medição: ", s);
+            var lines = File.ReadAllLines(Measure.FilePath);
+            Assert.Equal(before + 1, lines.Length);
+            Assert.StartsWith("hora;classe;nivel;", lines[0]);
+            Assert.EndsWith(";Greydwarf x1", lines[^1]);
+            Assert.Contains(";Novice;", lines[^1]);
+            Assert.Contains("Medição desligada.", Play.Lines("ro_medir"));
+        }
+        finally { if (Measure.On) Measure.Toggle(); }
+    }
+
+    [Fact]
+    public void L6_ProgressSurvivesLeavingAndReenteringTheWorld()
+    {
+        var p = Play.NewCharacter();
+        Play.Lines("ro_addzeny 1234", "ro_addexp 50", "ro_setjob Thief");
+        var (lv, exp) = (RoPlayer.Data.BaseLevel, RoPlayer.Data.BaseExp);
+        Play.Lines("/relog");
+        Assert.NotSame(p, Player.m_localPlayer);
+        Assert.Equal((1234L, lv, exp, "Thief"), (RoPlayer.Data.Zeny, RoPlayer.Data.BaseLevel, RoPlayer.Data.BaseExp, RoPlayer.Data.JobId));
+        Assert.Contains("Classe Gatuno | Base " + lv, Play.Lines("ro_status"));
+    }
 }
