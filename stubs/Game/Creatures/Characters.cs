@@ -546,6 +546,7 @@ public class Player : Humanoid
     {
         var profile = Game.instance != null ? Game.instance.GetPlayerProfile() : null;
         var pos = profile != null && profile.HaveCustomSpawnPoint() ? profile.GetCustomSpawnPoint() : Vector3.zero;
+        if ((profile == null || !profile.HaveCustomSpawnPoint()) && ZoneSystem.instance != null && ZoneSystem.instance.GetGroundHeight(pos, out float gy)) pos.y = gy;
         m_dead = false;
         TeleportTo(pos, transform.rotation, true);
         UpdateFood(0f);
