@@ -60,6 +60,8 @@ public static class Boot
             case "screen":
                 Frame.Run();
                 foreach (var t in GUI.Lines.Concat(UiHost.VisibleTexts())) System.Console.WriteLine("  " + t);
+                System.Console.WriteLine($"  HP {Player.GetHealth():0}/{Player.GetMaxHealth():0}  Stamina {Player.GetStamina():0}/{Player.GetMaxStamina():0}  Eitr {Player.GetEitr():0}/{Player.GetMaxEitr():0}");
+                foreach (var se in Player.GetSEMan().GetStatusEffects()) System.Console.WriteLine("  [" + (se.m_icon != null ? se.m_icon.name : "") + "] " + se.m_name + (se.m_ttl > 0f ? " " + se.GetRemaningTime().ToString("0") + " s" : ""));
                 break;
             case "inventory": GameWorld.ToggleInventory(); break;
             case "map": GameWorld.OpenMap(Minimap.instance.m_mode != Minimap.MapMode.Large); break;
@@ -115,9 +117,33 @@ public static class Boot
                 Player = GameWorld.SpawnPlayer(name);
                 foreach (var kv in saved) Player.m_customData[kv.Key] = kv.Value;
                 break;
+            case "row":
+                var rb = arg.Split('|');
+                Button btn = null;
+                foreach (var lt in GameObject.FindObjectsOfType<Text>().Where(t => t.transform.parent != null && Bare(t).StartsWith(rb[0].Trim())))
+                {
+                    var rowT = lt.transform.parent;
+                    int k = 0;
+                    while (k < rowT.childCount && rowT.GetChild(k) != lt.transform) k++;
+                    for (k++; btn == null && k < rowT.childCount; k++)
+                        if (rowT.GetChild(k).gameObject.activeSelf && rowT.GetChild(k).GetComponent<Button>() is Button b && Bare(b.GetComponentInChildren<Text>()) == rb[1].Trim()) btn = b;
+                    if (btn != null) break;
+                }
+                if (btn == null) System.Console.WriteLine("Sem o botão: " + arg);
+                else if (!btn.interactable) System.Console.WriteLine("Botão desativado: " + arg);
+                else btn.onClick.Invoke();
+                break;
+            case "tip":
+                var tipAt = GameObject.FindObjectsOfType<Text>().FirstOrDefault(t => Bare(t).StartsWith(arg));
+                var tip = tipAt == null ? null : tipAt.GetComponentInParent<UITooltip>();
+                System.Console.WriteLine(tip == null ? "Sem dica: " + arg : tip.m_topic + ": " + System.Text.RegularExpressions.Regex.Replace(tip.m_text, "<[^<>]*>", ""));
+                break;
             default: System.Console.WriteLine("Verbo desconhecido: /" + verb); break;
         }
     }
+
+    /// <summary>A label's text as the player reads it (tags stripped).</summary>
+    static string Bare(Text t) => t == null ? "" : System.Text.RegularExpressions.Regex.Replace(t.text, "<[^<>]*>", "").Trim();
 
     /// <summary>The live behaviour of type T nearest the player, within 30 m.</summary>
     static T Nearest<T>(Func<T, bool> ok) where T : MonoBehaviour

@@ -158,13 +158,15 @@ namespace UnityEngine.UI
             return false;
         }
 
-        // The texts of every Text/TMP_Text active in the hierarchy, tags stripped, in hierarchy order.
+        // The texts of every Text/TMP_Text active in the hierarchy, tags stripped, in hierarchy order;
+        // an image with a named sprite shows as [name].
         public static List<string> VisibleTexts()
         {
             var r = new List<string>();
             foreach (var g in GameObject.Walk(false))
                 foreach (var c in g.GetComponents<Graphic>())
                     if (c.enabled && Label(c) is string s && GUI.Strip(s).Trim() is var t && t.Length > 0) r.Add(t);
+                    else if (c.enabled && c is Image im && im.sprite != null && im.sprite.name.Length > 0) r.Add("[" + im.sprite.name + "]");
             return r;
         }
     }
