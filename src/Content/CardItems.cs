@@ -30,7 +30,7 @@ namespace RagnarokValheim.Content
                 if (item.ItemDrop == null) continue;
 
                 ItemDrop.ItemData.SharedData s = item.ItemDrop.m_itemData.m_shared;
-                s.m_itemType = ItemDrop.ItemData.ItemType.OneHandedWeapon;
+                s.m_itemType = ItemDrop.ItemData.ItemType.Material;
                 s.m_maxStackSize = 20;
                 s.m_weight = 0.1f;
                 s.m_value = 0;

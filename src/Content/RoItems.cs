@@ -203,7 +203,7 @@ namespace RagnarokValheim.Content
             if (item.ItemDrop == null) return;
             ItemDrop.ItemData.SharedData sd = item.ItemDrop.m_itemData.m_shared;
             // The item type and other settings match those used for cards in CardItems.
-            sd.m_itemType = ItemDrop.ItemData.ItemType.OneHandedWeapon;
+            sd.m_itemType = ItemDrop.ItemData.ItemType.Material;
             sd.m_maxStackSize = stack;
             sd.m_weight = 0.1f;
             sd.m_value = 0;

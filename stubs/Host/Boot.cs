@@ -115,6 +115,27 @@ public static class Boot
                 Player = GameWorld.SpawnPlayer(name);
                 foreach (var kv in saved) Player.m_customData[kv.Key] = kv.Value;
                 break;
+            case "build": // the hammer places the piece 3 m ahead: in range of its crafting station, paying its resources
+                var piece = ZNetScene.instance.GetPrefab(arg)?.GetComponent<Piece>();
+                var bag = Player.GetInventory();
+                var spot = Player.transform.position + Player.transform.forward * 3f;
+                if (piece == null) System.Console.WriteLine("Peça desconhecida: " + arg);
+                else if (!bag.GetAllItems().Exists(i => i.m_dropPrefab != null && i.m_dropPrefab.name == "Hammer")) System.Console.WriteLine("Sem martelo.");
+                else if (piece.m_craftingStation != null && !GameObject.FindObjectsOfType<CraftingStation>().Any(c => c.m_name == piece.m_craftingStation.m_name && Vector3.Distance(c.transform.position, spot) < 20f))
+                    MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, "Requires a crafting station: " + piece.m_craftingStation.m_name);
+                else if (piece.m_resources.Any(r => bag.CountItems(r.m_resItem.m_itemData.m_shared.m_name) < r.m_amount))
+                    MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, "Missing requirements");
+                else
+                {
+                    foreach (var r in piece.m_resources) bag.RemoveItem(r.m_resItem.m_itemData.m_shared.m_name, r.m_amount);
+                    if (ZoneSystem.instance.GetGroundHeight(spot, out float gh)) spot.y = gh;
+                    GameWorld.Spawn(arg, spot);
+                }
+                break;
+            case "tooltip": // hover an item of the inventory
+                var tipItem = Player.GetInventory().GetAllItems().Find(i => (i.m_dropPrefab != null && i.m_dropPrefab.name == arg) || i.m_shared.m_name == arg);
+                System.Console.WriteLine(tipItem == null ? "Sem o item: " + arg : tipItem.GetTooltip());
+                break;
             default: System.Console.WriteLine("Verbo desconhecido: /" + verb); break;
         }
     }

@@ -77,6 +77,16 @@ namespace Jotunn.Configs
         {
             if (!string.IsNullOrEmpty(Name)) piece.m_name = Name;
             if (!string.IsNullOrEmpty(Description)) piece.m_description = Description;
+            // The named station prefab and the required items are resolved, as Jotunn does.
+            var station = string.IsNullOrEmpty(CraftingStation) || ZNetScene.instance == null ? null : ZNetScene.instance.GetPrefab(CraftingStation);
+            if (station != null) piece.m_craftingStation = station.GetComponent<global::CraftingStation>();
+            var reqs = new System.Collections.Generic.List<Piece.Requirement>();
+            foreach (var r in Requirements ?? new RequirementConfig[0])
+            {
+                var item = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(r.Item) : null;
+                if (item != null) reqs.Add(new Piece.Requirement { m_resItem = item.GetComponent<ItemDrop>(), m_amount = r.Amount, m_recover = r.Recover });
+            }
+            piece.m_resources = reqs.ToArray();
         }
     }
 

@@ -113,7 +113,11 @@ public class Piece : MonoBehaviour
     public string m_name = "", m_description = "";
     public Sprite m_icon;
     public CraftingStation m_craftingStation;
+    public Requirement[] m_resources = new Requirement[0];
     long m_creator;
+
+    /// <summary>One resource the hammer takes to build the piece.</summary>
+    public class Requirement { public ItemDrop m_resItem; public int m_amount = 1; public bool m_recover = true; }
 
     void SetCreator(long uid) => m_creator = uid;
     public long GetCreator() => m_creator;
@@ -123,6 +127,21 @@ public class Piece : MonoBehaviour
 public class Container : MonoBehaviour { }
 public class CraftingStation : MonoBehaviour { public string m_name = ""; }
 public class WearNTear : MonoBehaviour { }
+
+/// <summary>A bed: sleeping in it makes it the player's spawn point.</summary>
+public class Bed : MonoBehaviour, Hoverable, Interactable
+{
+    public string GetHoverText() => "Bed\n[E] Sleep";
+    public string GetHoverName() => "Bed";
+    public bool Interact(Humanoid user, bool hold, bool alt)
+    {
+        if (hold || user != Player.m_localPlayer || Game.instance == null) return false;
+        Game.instance.GetPlayerProfile().SetCustomSpawnPoint(transform.position);
+        Utils.Message(MessageHud.MessageType.Center, "Spawn point set");
+        return true;
+    }
+    public bool UseItem(Humanoid user, ItemDrop.ItemData item) => false;
+}
 public class Fireplace : MonoBehaviour { }
 public class TeleportWorld : MonoBehaviour { }
 

@@ -164,6 +164,7 @@ public static partial class GameWorld
     static void Apply(GameObject go, string kind, string key, string value, Dictionary<string, GameObject> all)
     {
         if (key == "station") return;
+        if (key == "bed") { go.AddComponent<Bed>(); return; }
         if (key == "itemPrefab" && go.GetComponent<Pickable>() == null) go.AddComponent<Pickable>();
         if (key == "damage") key = "damages";
         var targets = new List<object>();
