@@ -56,7 +56,7 @@ public static class Boot
         {
             case "tick": for (int i = (int)(float.Parse(arg, CultureInfo.InvariantCulture) * 30); i > 0; i--) Frame.Run(); break;
             case "key": Input.Press(arg.Split('+').Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k, true)).ToArray()); break;
-            case "click": if (!UiHost.Click(arg)) GUI.Click(arg); break;
+            case "click": arg = arg.Replace("\\n", "\n"); if (!UiHost.Click(arg)) GUI.Click(arg); break;
             case "screen":
                 Frame.Run();
                 foreach (var t in GUI.Lines.Concat(UiHost.VisibleTexts())) System.Console.WriteLine("  " + t);
