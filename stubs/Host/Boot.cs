@@ -115,6 +115,20 @@ public static class Boot
                 Player = GameWorld.SpawnPlayer(name);
                 foreach (var kv in saved) Player.m_customData[kv.Key] = kv.Value;
                 break;
+            case "buy":
+                var wares = StoreGui.IsVisible() ? StoreGui.instance.m_trader.GetAvailableItems() : new System.Collections.Generic.List<Trader.TradeItem>();
+                int ware = wares.FindIndex(w => w.m_prefab.name == arg || w.m_prefab.m_itemData.m_shared.m_name == arg);
+                if (ware < 0) { System.Console.WriteLine("Não está à venda: " + arg); break; }
+                StoreGui.instance.SelectItem(ware, true);
+                UiHost.Click("Buy");
+                break;
+            case "sell":
+                var sale = StoreGui.IsVisible() ? StoreGui.instance.GetSellableItem() : null;
+                if (sale == null) System.Console.WriteLine("Nada a vender.");
+                else if (sale.m_dropPrefab.name != arg && sale.m_shared.m_name != arg) System.Console.WriteLine("A loja compra antes: " + sale.m_dropPrefab.name);
+                else UiHost.Click("Sell");
+                break;
+            case "bed": Game.instance.GetPlayerProfile().SetCustomSpawnPoint(Player.transform.position); break;
             default: System.Console.WriteLine("Verbo desconhecido: /" + verb); break;
         }
     }

@@ -164,6 +164,13 @@ public class StoreGui : MonoBehaviour
         Update();
     }
 
+    /// <summary>Selects the index-th available item, as a click on its row does.</summary>
+    public void SelectItem(int index, bool center)
+    {
+        var items = m_trader != null ? m_trader.GetAvailableItems() : new List<Trader.TradeItem>();
+        if (index >= 0 && index < items.Count) m_selectedItem = items[index];
+    }
+
     static string ItemLabel(Trader.TradeItem i) =>
         Localization.instance.Localize(i.m_prefab.m_itemData.m_shared.m_name) + (i.m_stack > 1 ? " x" + i.m_stack : "") + " (" + i.m_price + ")";
 
