@@ -88,7 +88,8 @@ public class FoodTests
         Assert.Equal(meadows.OrderByDescending(f => f.Hp + f.Stamina + f.Eitr).Take(3).Sum(f => f.Hp), meadows.Sum(f => f.GiveHp), 2);
 
         Play.NewCharacter();
-        string panel = Play.Lines("/tick 11", "/give Honey", "/use Honey", "/inventory", "/click RO", "/click Coleções", "/click Alimentos", "/screen", "/inventory");
+        if (InventoryGui.IsVisible()) InventoryGui.instance.Hide();
+        string panel = Play.Lines("/tick 11", "/give Honey", "/use Honey", "/key K", "/click Coleções", "/click Alimentos", "/screen", "/inventory");
         Assert.Contains("Coleção de alimentos   1/" + catalog.Count + " provados", panel);
         Assert.Contains("Campos  1/" + meadows.Count, panel);
         Assert.Contains("Floresta Negra  0/", panel);

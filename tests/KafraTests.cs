@@ -168,12 +168,14 @@ public class KafraTests
         try
         {
             Assert.Contains("Nenhum portal descoberto ainda", Play.Lines("/tick 3", "/spawn RO_KafraShop", "/interact", "/screen", "/inventory"));
-            Play.Lines("ro_dgtp meadows", "/tick 3", "/goto 0 0", "ro_addzeny 500");
+            Play.Lines("ro_dgtp meadows", "/tick 3", "/goto 0 0");
             var dng = Dungeons.All.First(d => d.Id == "meadows");
             var gate = DungeonSystem.GateTravelPoint(dng);
             long cost = KafraServices.Cost(Vector3.Distance(Play.Player.transform.position, gate));
-            Assert.Contains("Covil dos Javalis", Play.Lines("/interact", "/screen"));
-            Play.Lines("/click " + cost + "z");
+            // no zeny: the button is disabled
+            Assert.Contains("Covil dos Javalis", Play.Lines("/interact", "/screen", "/click " + cost + "z"));
+            Assert.True(Mathf.Abs(Play.Player.transform.position.x) + Mathf.Abs(Play.Player.transform.position.z) < 1f);
+            Play.Lines("/inventory", "ro_addzeny 500", "/interact", "/click " + cost + "z");
             Assert.Equal(500 - cost, Zeny);
             Assert.True(Vector3.Distance(Play.Player.transform.position, gate) < 1f);
 
@@ -193,7 +195,8 @@ public class KafraTests
             Play.Lines("/bed", "/goto 80 0", "/give Iron 5", "/give RO_ButterflyWing 2");
             Assert.Contains("Você carrega itens que não podem ser teleportados.", Play.Lines("/use RO_ButterflyWing"));
             Assert.Equal(2, Count("RO_ButterflyWing"));
-            Play.Lines("/inventory", "/click RO", "/click Servidor", "/click Ligar", "/inventory");
+            CleanUp();
+            Play.Lines("/key K", "/click Servidor", "/click Ligar", "/inventory");
             Assert.True(RoConfig.FreeTeleport.Value);
             Play.Lines("/use RO_ButterflyWing", "/tick 1");
             Assert.True(Play.Player.transform.position.x < 5f);
