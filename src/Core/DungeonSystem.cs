@@ -1155,9 +1155,8 @@ namespace RagnarokValheim.Core
             if (_inInstance)
             {
                 Vector3 flat = new Vector3(p.transform.position.x, _instOrigin.y, p.transform.position.z);
-                // Going more than 250 m horizontally from the instance, for example through the
-                // exit portal, removes it. Falling 12 m below the floor puts the player back in
-                // the current room.
+                // Going more than 250 m horizontally from the instance removes it. Falling 12 m
+                // below the floor puts the player back in the current room.
                 if (Vector3.Distance(flat, _instOrigin) > 250f) { ClearInstance(); }
                 else if (p.transform.position.y < _instOrigin.y - 12f && !p.IsDead())
                     p.TeleportTo(RoomCenter(Mathf.Clamp(_currentRoom, 0, 2)) + Vector3.up * 1.5f, p.transform.rotation, false);

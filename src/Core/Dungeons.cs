@@ -125,6 +125,9 @@ public class RoExitPortal : MonoBehaviour, Hoverable, Interactable
     public float GetHoverOffset() { return 0f; }
     public bool Interact(Humanoid user, bool hold, bool alt) {
         if (hold || user != Player.m_localPlayer) return false;
+        // Leaving through the exit drops the local sky rooms, or InstanceSafety would lift the
+        // player back into them from the ground below.
+        DungeonSystem.ClearInstance();
         // With no stored return point, falls back to the profile's custom spawn, else 60 units
         // above the world origin.
         if (!DungeonSystem.GoReturn())

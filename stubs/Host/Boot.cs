@@ -81,7 +81,7 @@ public static class Boot
                 if (GameWorld.Spawn(arg, at) == null) System.Console.WriteLine("Prefab desconhecido: " + arg);
                 break;
             case "hit": case "kill":
-                var target = Nearest<Character>(c => c != Player && !c.IsDead());
+                var target = Nearest<Character>(c => c != Player && !c.IsDead() && (arg == "" || c.name == arg + "(Clone)"));
                 if (target == null) { System.Console.WriteLine("Nenhuma criatura perto."); break; }
                 if (verb == "hit") { Player.StartAttack(target, false); break; }
                 var kill = new HitData { m_attacker = Player.GetZDOID(), m_point = target.transform.position };
@@ -115,6 +115,7 @@ public static class Boot
                 Player = GameWorld.SpawnPlayer(name);
                 foreach (var kv in saved) Player.m_customData[kv.Key] = kv.Value;
                 break;
+            case "walk": Player.transform.position += Player.transform.forward * float.Parse(arg, CultureInfo.InvariantCulture); break;
             default: System.Console.WriteLine("Verbo desconhecido: /" + verb); break;
         }
     }
