@@ -83,7 +83,7 @@ public static class Boot
                 if (GameWorld.Spawn(arg, at) == null) System.Console.WriteLine("Prefab desconhecido: " + arg);
                 break;
             case "hit": case "kill":
-                var target = Nearest<Character>(c => c != Player && !c.IsDead());
+                var target = Nearest<Character>(c => c != Player && !c.IsDead() && (arg == "" || c.name == arg + "(Clone)"));
                 if (target == null) { System.Console.WriteLine("Nenhuma criatura perto."); break; }
                 if (verb == "hit") { Player.StartAttack(target, false); break; }
                 var kill = new HitData { m_attacker = Player.GetZDOID(), m_point = target.transform.position };
@@ -179,6 +179,7 @@ public static class Boot
                 else UiHost.Click("Sell");
                 break;
             case "bed": Game.instance.GetPlayerProfile().SetCustomSpawnPoint(Player.transform.position); break;
+            case "walk": Player.transform.position += Player.transform.forward * float.Parse(arg, CultureInfo.InvariantCulture); break;
             default: System.Console.WriteLine("Verbo desconhecido: /" + verb); break;
         }
     }
