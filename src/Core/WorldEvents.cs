@@ -334,8 +334,9 @@ namespace RagnarokValheim.Core
             while (true)
             {
                 yield return new WaitForSeconds(3f);
-                // On death the loop exits silently; state 2 comes from WanderingDefeated.
-                if (ch != null && ch.IsDead()) break;
+                // On death the loop exits silently (the dead object and its ZDO are already gone);
+                // state 2 comes from WanderingDefeated.
+                if (ch != null ? ch.IsDead() : zdo != null && !zdo.IsValid()) break;
                 if (ch == null || Time.time > until)
                 {
                     // If the character is gone, its ZDO is destroyed only by its owner.

@@ -115,6 +115,14 @@ public static class Boot
                 Player = GameWorld.SpawnPlayer(name);
                 foreach (var kv in saved) Player.m_customData[kv.Key] = kv.Value;
                 break;
+            case "pick":
+                foreach (var d in GameObject.FindObjectsOfType<ItemDrop>())
+                    if (Vector3.Distance(d.transform.position, Player.transform.position) < 12f) Player.Pickup(d.gameObject);
+                break;
+            case "pins":
+                foreach (var pin in Minimap.instance.GetPins())
+                    System.Console.WriteLine("  " + pin.m_name + " @ " + pin.m_pos.x.ToString("0", CultureInfo.InvariantCulture) + " " + pin.m_pos.z.ToString("0", CultureInfo.InvariantCulture));
+                break;
             default: System.Console.WriteLine("Verbo desconhecido: /" + verb); break;
         }
     }

@@ -42,13 +42,11 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            var o = Clone(original, null);
-            var tr = o is GameObject g ? g.transform : ((Component)o).transform;
-            tr.position = position; tr.rotation = rotation;
-            return (T)o;
+            // Unity places the copy before its Awake runs.
+            return (T)Clone(original, null, position, rotation);
         }
 
-        static Object Clone(Object orig, Transform parent)
+        static Object Clone(Object orig, Transform parent, Vector3? position = null, Quaternion? rotation = null)
         {
             if (Dead(orig)) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -62,7 +60,7 @@ namespace UnityEngine
             copy.name = src.name + "(Clone)";
             GameObject.Roots.Add(copy);
             if (parent != null) copy.transform.SetParent(parent, false);
-            else { copy.transform.localPosition = src.transform.position; copy.transform.localRotation = src.transform.rotation; }
+            else { copy.transform.localPosition = position ?? src.transform.position; copy.transform.localRotation = rotation ?? src.transform.rotation; }
             if (copy.activeInHierarchy) copy.WakeTree();
             return orig is GameObject ? copy : (Object)map[orig];
         }
