@@ -180,6 +180,14 @@ public static class Boot
                 break;
             case "bed": Game.instance.GetPlayerProfile().SetCustomSpawnPoint(Player.transform.position); break;
             case "walk": Player.transform.position += Player.transform.forward * float.Parse(arg, CultureInfo.InvariantCulture); break;
+            case "pick":
+                foreach (var d in GameObject.FindObjectsOfType<ItemDrop>())
+                    if (Vector3.Distance(d.transform.position, Player.transform.position) < 12f) Player.Pickup(d.gameObject);
+                break;
+            case "pins":
+                foreach (var pin in Minimap.instance.GetPins())
+                    System.Console.WriteLine("  " + pin.m_name + " @ " + pin.m_pos.x.ToString("0", CultureInfo.InvariantCulture) + " " + pin.m_pos.z.ToString("0", CultureInfo.InvariantCulture));
+                break;
             default: System.Console.WriteLine("Verbo desconhecido: /" + verb); break;
         }
     }
