@@ -115,6 +115,12 @@ public static class Boot
                 Player = GameWorld.SpawnPlayer(name);
                 foreach (var kv in saved) Player.m_customData[kv.Key] = kv.Value;
                 break;
+            case "console": global::Console.instance.m_visible = !global::Console.instance.m_visible; break;
+            case "type":
+                var field = GameObject.FindObjectsOfType<InputField>().FirstOrDefault(f => f.gameObject.activeInHierarchy && f.interactable);
+                if (field == null) System.Console.WriteLine("Nenhum campo de texto.");
+                else { field.text = arg; field.onEndEdit.Invoke(field.text); }
+                break;
             default: System.Console.WriteLine("Verbo desconhecido: /" + verb); break;
         }
     }

@@ -145,13 +145,18 @@ namespace UnityEngine.UI
     {
         static string Label(Component c) => c is Text t ? t.text : c is TMPro.TMP_Text m ? m.text : null;
 
-        // Clicks the active, interactable Button whose label (tags stripped) is `text`.
+        // Clicks the active, interactable Button whose label (tags stripped) is `text`;
+        // "ROW > TEXT" clicks it only in a row (the button's parent) showing a text that contains ROW.
         public static bool Click(string text)
         {
+            int gt = text.IndexOf(" > ");
+            string row = gt < 0 ? null : text.Substring(0, gt).Trim();
+            if (gt >= 0) text = text.Substring(gt + 3);
             foreach (var g in GameObject.Walk(false))
                 foreach (var b in g.GetComponents<Button>())
                 {
                     if (!b.enabled || !b.interactable) continue;
+                    if (row != null && !System.Array.Exists(b.transform.parent.GetComponentsInChildren<Text>(false), t => GUI.Strip(t.text).Contains(row))) continue;
                     foreach (var c in b.GetComponentsInChildren<Graphic>(false))
                         if (c.enabled && Label(c) is string s && GUI.Strip(s).Trim() == text.Trim()) { b.onClick.Invoke(); return true; }
                 }
