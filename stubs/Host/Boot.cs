@@ -187,6 +187,11 @@ public static class Boot
             case "pins":
                 foreach (var pin in Minimap.instance.GetPins())
                     System.Console.WriteLine("  " + pin.m_name + " @ " + pin.m_pos.x.ToString("0", CultureInfo.InvariantCulture) + " " + pin.m_pos.z.ToString("0", CultureInfo.InvariantCulture));
+            case "console": global::Console.instance.m_visible = !global::Console.instance.m_visible; break;
+            case "type":
+                var field = GameObject.FindObjectsOfType<InputField>().FirstOrDefault(f => f.gameObject.activeInHierarchy && f.interactable);
+                if (field == null) System.Console.WriteLine("Nenhum campo de texto.");
+                else { field.text = arg; field.onEndEdit.Invoke(field.text); }
                 break;
             default: System.Console.WriteLine("Verbo desconhecido: /" + verb); break;
         }
