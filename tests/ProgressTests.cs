@@ -99,10 +99,10 @@ public class ProgressTests
     public void A3_PlusSpendsPointsUntilItCanNoLongerBeClicked()
     {
         Play.NewCharacter();
-        Panel("/clickby STR > +", "/clickby STR > +");
+        Panel("/click STR > +", "/click STR > +");
         Assert.Equal(3, RoPlayer.Data.Stats[0]);
         Assert.Equal(48 - 2 * Progression.StatRaiseCost(1), RoPlayer.Data.StatPoints);
-        string s = Panel(Times(30, "/clickby STR > +"));
+        string s = Panel(Times(30, "/click STR > +"));
         Assert.Contains("Botão desativado: STR > +", s);
         var d = RoPlayer.Data;
         Assert.True(d.StatPoints < Progression.StatRaiseCost(d.Stats[0]));
@@ -113,7 +113,7 @@ public class ProgressTests
     public void A4_FreeResetGivesEveryPointBack()
     {
         Play.NewCharacter();
-        string s = Panel("/clickby VIT > +", "/clickby LUK > +", "/click Redefinir atributos (grátis)");
+        string s = Panel("/click VIT > +", "/click LUK > +", "/click Redefinir atributos (grátis)");
         Assert.Contains("Atributos redefinidos.", s);
         Assert.All(RoPlayer.Data.Stats, v => Assert.Equal(1, v));
         Assert.Equal(48, RoPlayer.Data.StatPoints);
@@ -125,7 +125,7 @@ public class ProgressTests
         var p = Play.NewCharacter();
         Play.Lines("ro_setlevel 60", "/tick 1.1");
         float hp = p.GetMaxHealth(), sp = p.GetMaxEitr(), carry = p.GetMaxCarryWeight();
-        Panel(Times(10, "/clickby VIT > +", "/clickby INT > +", "/clickby STR > +"));
+        Panel(Times(10, "/click VIT > +", "/click INT > +", "/click STR > +"));
         Play.Lines("/tick 1.1");
         Assert.True(p.GetMaxHealth() > hp && p.GetMaxEitr() > sp, $"{hp}->{p.GetMaxHealth()} {sp}->{p.GetMaxEitr()}");
         Assert.Equal(carry + 20f * RoConfig.CarryWeightMultiplier.Value, p.GetMaxCarryWeight(), 2);
@@ -160,7 +160,7 @@ public class ProgressTests
         float m1 = RoPlayer.Stats.MeleeMult, h = g.GetHealth();
         Play.Lines("/hit", "/tick 1");
         float d1 = h - g.GetHealth();
-        Panel(Times(20, "/clickby STR > +"));
+        Panel(Times(20, "/click STR > +"));
         float m2 = RoPlayer.Stats.MeleeMult;
         h = g.GetHealth();
         Play.Lines("/hit", "/tick 1");
@@ -179,7 +179,7 @@ public class ProgressTests
         float r1 = RoPlayer.Stats.DamageReduction, h = p.GetHealth();
         Play.Lines("/hurt 10");
         float d1 = h - p.GetHealth();
-        Panel(Times(30, "/clickby VIT > +"));
+        Panel(Times(30, "/click VIT > +"));
         float r2 = RoPlayer.Stats.DamageReduction;
         h = p.GetHealth();
         Play.Lines("/hurt 10");
@@ -194,13 +194,13 @@ public class ProgressTests
     {
         Play.NewCharacter();
         Play.Lines("ro_boss 1", "ro_setlevel 20 10");
-        string s = Panel("/clickby Espadachim > Espadachim");
+        string s = Panel("/click Espadachim > Espadachim");
         Assert.Contains("Requer Habilidades Básicas nv. 9 (aba Habilidades).", s);
         Assert.Contains("Botão desativado: Espadachim > Espadachim", s);
         Open();
-        Play.Lines(new[] { "/click Habilidades" }.Concat(Times(9, "/clickby Habilidades Básicas > +")).ToArray());
+        Play.Lines(new[] { "/click Habilidades" }.Concat(Times(9, "/click Habilidades Básicas > +")).ToArray());
         s = Play.Lines(new[] { "/click Status", "/click Começar" }.Concat(Times(10, "/spawn Boar", "/kill"))
-            .Concat(new[] { "/click Status", "/click Concluir", "/clickby Espadachim > Espadachim", "/inventory" }).ToArray());
+            .Concat(new[] { "/click Status", "/click Concluir", "/click Espadachim > Espadachim", "/inventory" }).ToArray());
         Assert.Contains("Você agora é Espadachim!", s);
         Assert.Contains("Presente de Espadachim: ", s);
         Assert.Equal("Swordman", RoPlayer.Data.JobId);

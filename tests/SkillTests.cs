@@ -41,7 +41,7 @@ public class SkillTests : System.IDisposable
     {
         Hero("Swordman");
         int free = SkillSystem.FreePoints();
-        string s = Panel("/row Golpe Fulminante|+", "/row Impacto Explosivo|+", "/tip Impacto Explosivo");
+        string s = Panel("/click Golpe Fulminante > +", "/click Impacto Explosivo > +", "/tip Impacto Explosivo");
         Closed();
         Assert.Equal(1, SkillSystem.Level("Bash"));
         Assert.Equal(free - 1, SkillSystem.FreePoints());
@@ -70,7 +70,7 @@ public class SkillTests : System.IDisposable
     {
         Hero("Swordman");
         int free = SkillSystem.FreePoints();
-        Panel("/row Golpe Fulminante|+", "/row Golpe Fulminante|+", "/row Golpe Fulminante|3", "/click Redefinir habilidades (grátis)");
+        Panel("/click Golpe Fulminante > +", "/click Golpe Fulminante > +", "/click Golpe Fulminante > 3", "/click Redefinir habilidades (grátis)");
         Closed();
         Assert.Equal(free, SkillSystem.FreePoints());
         Assert.DoesNotContain(RoPlayer.Data.Skills, kv => kv.Value > 0);
@@ -83,7 +83,7 @@ public class SkillTests : System.IDisposable
         Hero("Swordman", "Bash:1", "Provoke:1");
         try
         {
-            Panel("/row Golpe Fulminante|1", "/row Provocar|2", "/row Golpe Fulminante|2");
+            Panel("/click Golpe Fulminante > 1", "/click Provocar > 2", "/click Golpe Fulminante > 2");
             Assert.Equal(new string[] { null, "Bash" }, RoPlayer.Data.Hotbar.Take(2));
             Assert.Contains("Barra de habilidades: página 2/2", Panel("/click Trocar página"));
             Closed();
@@ -103,12 +103,12 @@ public class SkillTests : System.IDisposable
         Hero("Swordman");
         try
         {
-            Panel("/row 2:|Mudar", "/key LeftControl+Alpha9");   // inside the 0.25 s guard: ignored
-            string s = Play.Lines("/tick 0.3", "/key LeftControl+Alpha9", "/row 3:|Mudar", "/tick 0.3", "/key Mouse0", "/key LeftShift", "/key LeftControl+Alpha9");
+            Panel("/click 2: > Mudar", "/key LeftControl+Alpha9");   // inside the 0.25 s guard: ignored
+            string s = Play.Lines("/tick 0.3", "/key LeftControl+Alpha9", "/click 3: > Mudar", "/tick 0.3", "/key Mouse0", "/key LeftShift", "/key LeftControl+Alpha9");
             Assert.Contains("Espaço 2 da barra: C+9", s);
             Assert.Contains("Espaço 3 da barra: C+9", s);
             Assert.Equal(new KeyboardShortcut(KeyCode.None), RoConfig.SkillKeys[1].Value);
-            Panel("/row 4:|Mudar", "/tick 0.3", "/key Escape", "/key Alpha7");
+            Panel("/click 4: > Mudar", "/tick 0.3", "/key Escape", "/key Alpha7");
             Assert.Equal(new KeyboardShortcut(KeyCode.Alpha4, KeyCode.LeftAlt), RoConfig.SkillKeys[3].Value);
             Assert.Contains("4: A+4", Panel("/screen"));
             Panel("/click Teclas padrão (Alt+1…8)");

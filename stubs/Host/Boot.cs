@@ -56,7 +56,13 @@ public static class Boot
         {
             case "tick": for (int i = (int)(float.Parse(arg, CultureInfo.InvariantCulture) * 30); i > 0; i--) Frame.Run(); break;
             case "key": Input.Press(arg.Split('+').Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k, true)).ToArray()); break;
-            case "click": arg = arg.Replace("\\n", "\n"); if (!UiHost.Click(arg)) GUI.Click(arg); break;
+            case "click":
+                arg = arg.Replace("\\n", "\n");
+                var button = UiHost.Find(arg);
+                if (button == null) GUI.Click(arg);
+                else if (!button.interactable) System.Console.WriteLine("Botão desativado: " + arg);
+                else button.onClick.Invoke();
+                break;
             case "screen":
                 Frame.Run();
                 foreach (var t in GUI.Lines.Concat(UiHost.VisibleTexts())) System.Console.WriteLine("  " + t);
@@ -117,33 +123,11 @@ public static class Boot
                 Player = GameWorld.SpawnPlayer(name);
                 foreach (var kv in saved) Player.m_customData[kv.Key] = kv.Value;
                 break;
-            case "clickby": // `/clickby LABEL > TEXT`: the button TEXT in the row whose label's first line is LABEL
-                var lt = arg.Split('>').Select(s => s.Trim()).ToArray();
-                var rowBtn = GameObject.FindObjectsOfType<Text>().Where(t => System.Text.RegularExpressions.Regex.Replace(t.text ?? "", "<[^<>]*>", "").Split('\n')[0].Trim() == lt[0] && t.transform.parent != null)
-                    .SelectMany(t => t.transform.parent.GetComponentsInChildren<Button>(false)).FirstOrDefault(b => b.GetComponentInChildren<Text>(false)?.text == lt[1]);
-                if (rowBtn == null) System.Console.WriteLine("Nada para clicar: " + arg);
-                else if (!rowBtn.interactable) System.Console.WriteLine("Botão desativado: " + arg);
-                else rowBtn.onClick.Invoke();
-            case "row":
-                var rb = arg.Split('|');
-                Button btn = null;
-                foreach (var lt in GameObject.FindObjectsOfType<Text>().Where(t => t.transform.parent != null && Bare(t).StartsWith(rb[0].Trim())))
-                {
-                    var rowT = lt.transform.parent;
-                    int k = 0;
-                    while (k < rowT.childCount && rowT.GetChild(k) != lt.transform) k++;
-                    for (k++; btn == null && k < rowT.childCount; k++)
-                        if (rowT.GetChild(k).gameObject.activeSelf && rowT.GetChild(k).GetComponent<Button>() is Button b && Bare(b.GetComponentInChildren<Text>()) == rb[1].Trim()) btn = b;
-                    if (btn != null) break;
-                }
-                if (btn == null) System.Console.WriteLine("Sem o botão: " + arg);
-                else if (!btn.interactable) System.Console.WriteLine("Botão desativado: " + arg);
-                else btn.onClick.Invoke();
-                break;
             case "tip":
                 var tipAt = GameObject.FindObjectsOfType<Text>().FirstOrDefault(t => Bare(t).StartsWith(arg));
                 var tip = tipAt == null ? null : tipAt.GetComponentInParent<UITooltip>();
                 System.Console.WriteLine(tip == null ? "Sem dica: " + arg : tip.m_topic + ": " + System.Text.RegularExpressions.Regex.Replace(tip.m_text, "<[^<>]*>", ""));
+                break;
             case "build": // the hammer places the piece 3 m ahead: in range of its crafting station, paying its resources
                 var piece = ZNetScene.instance.GetPrefab(arg)?.GetComponent<Piece>();
                 var bag = Player.GetInventory();
@@ -187,6 +171,7 @@ public static class Boot
             case "pins":
                 foreach (var pin in Minimap.instance.GetPins())
                     System.Console.WriteLine("  " + pin.m_name + " @ " + pin.m_pos.x.ToString("0", CultureInfo.InvariantCulture) + " " + pin.m_pos.z.ToString("0", CultureInfo.InvariantCulture));
+                break;
             case "console": global::Console.instance.m_visible = !global::Console.instance.m_visible; break;
             case "type":
                 var field = GameObject.FindObjectsOfType<InputField>().FirstOrDefault(f => f.gameObject.activeInHierarchy && f.interactable);

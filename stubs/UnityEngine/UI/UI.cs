@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.UI, UnityEngine.EventSystems and TMPro (Unity's UI): plain components in the hierarchy.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -145,22 +146,40 @@ namespace UnityEngine.UI
     {
         static string Label(Component c) => c is Text t ? t.text : c is TMPro.TMP_Text m ? m.text : null;
 
-        // Clicks the active, interactable Button whose label (tags stripped) is `text`;
-        // "ROW > TEXT" clicks it only in a row (the button's parent) showing a text that contains ROW.
+        // Clicks the active, interactable Button that Find gives.
         public static bool Click(string text)
+        {
+            var b = Find(text);
+            if (b == null || !b.interactable) return false;
+            b.onClick.Invoke();
+            return true;
+        }
+
+        // The active Button whose label (tags stripped) is `text`, an interactable one first. "ROW > TEXT"
+        // takes the first such button after a label starting with ROW (else containing it) in the label's
+        // row, or the button that label is on.
+        public static Button Find(string text)
         {
             int gt = text.IndexOf(" > ");
             string row = gt < 0 ? null : text.Substring(0, gt).Trim();
-            if (gt >= 0) text = text.Substring(gt + 3);
+            text = (gt < 0 ? text : text.Substring(gt + 3)).Trim();
+            bool Is(Button b) => b != null && b.enabled && System.Array.Exists(b.GetComponentsInChildren<Graphic>(false), c => c.enabled && Label(c) is string s && GUI.Strip(s).Trim() == text);
+            var found = new List<(int rank, Button b)>();
             foreach (var g in GameObject.Walk(false))
-                foreach (var b in g.GetComponents<Button>())
+            {
+                if (row == null) { found.AddRange(g.GetComponents<Button>().Where(Is).Select(b => (0, b))); continue; }
+                foreach (var c in g.GetComponents<Graphic>())
                 {
-                    if (!b.enabled || !b.interactable) continue;
-                    if (row != null && !System.Array.Exists(b.transform.parent.GetComponentsInChildren<Text>(false), t => GUI.Strip(t.text).Contains(row))) continue;
-                    foreach (var c in b.GetComponentsInChildren<Graphic>(false))
-                        if (c.enabled && Label(c) is string s && GUI.Strip(s).Trim() == text.Trim()) { b.onClick.Invoke(); return true; }
+                    string s = Label(c) is string l ? GUI.Strip(l).Trim() : "";
+                    int rank = s.StartsWith(row) ? 0 : s.Contains(row) ? 2 : -1;
+                    if (rank < 0 || c.transform.parent == null) continue;
+                    var own = c.GetComponentInParent<Button>();
+                    var ts = c.transform.parent.GetComponentsInChildren<Transform>(false);
+                    var b = own != null ? (Is(own) ? own : null) : ts.Skip(System.Array.IndexOf(ts, c.transform) + 1).Select(t => t.GetComponent<Button>()).FirstOrDefault(Is);
+                    if (b != null) found.Add((rank, b));
                 }
-            return false;
+            }
+            return found.OrderBy(f => f.rank + (f.b.interactable ? 0 : 1)).Select(f => f.b).FirstOrDefault();
         }
 
         // The texts of every Text/TMP_Text active in the hierarchy, tags stripped, in hierarchy order;
