@@ -139,6 +139,7 @@ public class ProgressTests
         try
         {
             RoConfig.HpRegenPerSec.Value = 0.05f;
+            UnityEngine.Random.InitState(7);
             Play.Lines("/spawn Greydwarf", "/hurt 10");
             float h0 = p.GetHealth();
             Play.Lines("/tick 3");
@@ -153,6 +154,7 @@ public class ProgressTests
     public void A7_HitsAreScaledByTheMeleeMultiplier()
     {
         Play.NewCharacter();
+        Clear();
         UnityEngine.Random.InitState(7);
         Play.Lines("ro_setlevel 60");
         Play.Lines("/spawn Greydwarf");
@@ -233,6 +235,7 @@ public class ProgressTests
         Assert.Contains("Monstros com carta: Neck, Boar", Play.Lines("ro_card Foo"));
         Assert.Equal("", Play.Lines("ro_refine 5"));
         Assert.Contains("Masmorra desconhecida ou sem local.", Play.Lines("ro_dgtp foo"));
+        Clear();
         Play.Lines("ro_elite 9");
         Assert.Equal(EliteAffix.Explosivo, MonsterMods.Affix(Nearest()));
         Play.Lines("/kill");
@@ -324,31 +327,36 @@ public class ProgressTests
             Assert.Contains(t, html);
     }
 
+    /// <summary>A character name of this test process, so that backups of test runs elsewhere on the machine do not mix in.</summary>
+    static string Named() => Player.m_localPlayer.m_playerName = "L" + Environment.ProcessId;
+
     [Fact]
     public void L2_L3_BackupOnEnteringAndByCommandKeepsTheNewest15()
     {
         Play.NewCharacter();
+        string name = Named();
         Play.Lines("/tick 1.5");
         Assert.Contains("(automático ao entrar)", File.ReadAllLines(Backup.List()[0])[0]);
-        for (int i = 0; i < 16; i++) File.WriteAllText(Path.Combine(Backup.Folder, $"Jogador_20200101_0000{i:00}.txt"), "# velho\n");
+        for (int i = 0; i < 16; i++) File.WriteAllText(Path.Combine(Backup.Folder, $"{name}_20200101_0000{i:00}.txt"), "# velho\n");
         string s = Play.Lines("ro_backup");
         string path = s.Substring(s.IndexOf("Backup salvo: ") + 14).Trim();
         Assert.Contains("ro_data\t", File.ReadAllText(path));
         Assert.Equal(15, Backup.List().Count);
         Assert.Equal(path, Backup.List()[0]);
-        foreach (var f in Backup.List()) if (Path.GetFileName(f).StartsWith("Jogador_2020")) File.Delete(f);
+        foreach (var f in Backup.List()) if (Path.GetFileName(f).StartsWith(name + "_2020")) File.Delete(f);
     }
 
     [Fact]
     public void L4_RestoreBringsBackTheNewestAfterSavingTheCurrentState()
     {
         Play.NewCharacter();
-        Play.Lines("ro_addzeny 500", "ro_backup");
+        Named();
+        Play.Lines("/tick 1.5", "ro_addzeny 500", "ro_backup");
         System.Threading.Thread.Sleep(1100);
         Play.Lines("ro_addzeny 100");
-        Assert.StartsWith("0: Jogador_", Play.Lines("ro_restore").Trim());
+        Assert.StartsWith("0: " + Named() + "_", Play.Lines("ro_restore").Trim());
         string s = Play.Lines("ro_restore 0");
-        Assert.Matches(@"Restaurado: Jogador_\d+_\d+\.txt \(\d+ dados\)\.", s);
+        Assert.Matches(@"Restaurado: L\d+_\d+_\d+\.txt \(\d+ dados\)\.", s);
         Assert.Equal(500, RoPlayer.Data.Zeny);
         Assert.Contains("(antes de restaurar)", File.ReadAllLines(Backup.List()[0])[0]);
         Assert.Contains("Backup não encontrado.", Play.Lines("ro_restore 99"));
@@ -361,14 +369,12 @@ public class ProgressTests
         try
         {
             Assert.Contains("Medição ligada. Arquivo: " + Measure.FilePath, Play.Lines("ro_medir"));
-            int before = File.Exists(Measure.FilePath) ? File.ReadAllLines(Measure.FilePath).Length : 1;
             string s = Play.Lines("/spawn Greydwarf", "/hit", "/tick 1", "/kill", "/tick 60");
-            Assert.Contains("Medição: ", s);
+            string line = s.Substring(s.IndexOf("Medição: ") + 9).Split('\n')[0].Trim();
             var lines = File.ReadAllLines(Measure.FilePath);
-            Assert.Equal(before + 1, lines.Length);
             Assert.StartsWith("hora;classe;nivel;", lines[0]);
-            Assert.EndsWith(";Greydwarf x1", lines[^1]);
-            Assert.Contains(";Novice;", lines[^1]);
+            Assert.Contains(line, lines);
+            Assert.Matches(@";Novice;\d+;Meadows;[\d.,]+;[\d.,]+;[\d.,]+;1;[\d.,]+;\d+;Greydwarf x1$", line);
             Assert.Contains("Medição desligada.", Play.Lines("ro_medir"));
         }
         finally { if (Measure.On) Measure.Toggle(); }
