@@ -74,10 +74,13 @@ public class ProgressTests
         Assert.Contains("Base 1 → 20", s);
         Assert.Contains("Derrote Eikthyr (ou use ro_boss) para liberar mais.", s);
         Assert.Equal(Progression.BaseExpToNext(20) - 1, RoPlayer.Data.BaseExp);
-        s = Play.Lines("ro_boss 1", "ro_addexp 100000");
-        Assert.Contains("Chefes marcados até Eikthyr. Teto de base: 35.", s);
+        s = Play.Lines("/spawn Eikthyr", "/kill", "ro_addexp 100000");
+        Assert.Contains("MVP!</color> ", s);
         Assert.Contains("Base 20 → 35", s);
         Assert.Contains("Derrote O Ancião", s);
+        s = Play.Lines("ro_boss 2", "ro_addexp 100000");
+        Assert.Contains("Chefes marcados até O Ancião. Teto de base: 50.", s);
+        Assert.Contains("Base 35 → 50", s);
     });
 
     [Fact]

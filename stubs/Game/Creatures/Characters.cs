@@ -18,6 +18,7 @@ public class Character : MonoBehaviour, Hoverable
     public string m_name = "";
     public Faction m_faction = Faction.ForestMonsters;
     public bool m_boss, m_tamed;
+    public string m_defeatSetGlobalKey = "";
     public float m_health = 10f, m_walkSpeed = 1.6f, m_speed = 4f, m_runSpeed = 7f;
     public Transform m_eye;
     public EffectList m_deathEffects = new EffectList();
@@ -188,6 +189,7 @@ public class Character : MonoBehaviour, Hoverable
             ragdoll.Setup(drop);
         }
         if (drop != null) drop.OnDeath();
+        if (m_defeatSetGlobalKey.Length > 0 && ZoneSystem.instance != null) ZoneSystem.instance.SetGlobalKey(m_defeatSetGlobalKey);
         ZNetScene.Remove(gameObject);
     }
 }
