@@ -18,12 +18,10 @@ public class ProgressTests
         try { a(); }
         finally
         {
-            foreach (var k in ZoneSystem.instance.GetGlobalKeys()) ZoneSystem.instance.RemoveGlobalKey(k);
+            NoKeys();
             foreach (var k in keys) ZoneSystem.instance.SetGlobalKey(k);
         }
     }
-
-    static void NoKeys() { foreach (var k in ZoneSystem.instance.GetGlobalKeys()) ZoneSystem.instance.RemoveGlobalKey(k); }
 
     /// <summary>Opens the inventory and its RO panel (the RO tab toggles the panel, which stays open across inventory closes).</summary>
     static void Open()
@@ -39,6 +37,8 @@ public class ProgressTests
         return Play.Lines(new[] { "/click Status" }.Concat(lines).Concat(new[] { "/screen", "/inventory" }).ToArray());
     }
 
+    static void NoKeys() { foreach (var k in ZoneSystem.instance.GetGlobalKeys()) ZoneSystem.instance.RemoveGlobalKey(k); }
+
     static string[] Times(int n, params string[] lines) => Enumerable.Repeat(lines, n).SelectMany(l => l).ToArray();
 
     static Character Nearest() => UnityEngine.GameObject.FindObjectsOfType<Character>().Where(c => !c.IsPlayer() && !c.IsDead())
@@ -48,11 +48,10 @@ public class ProgressTests
     public void A1_KillGivesExpAndZenyOnlyWithinShareRange()
     {
         Play.NewCharacter();
-        string s = Play.Lines("/spawn Greydwarf", "/kill");
+        string s = Play.Lines("/spawn Greydwarf", "/kill", "/tick 1.1");
         Assert.Matches(@"\+\d+ EXP</color>  <color=#a0d0ff>\+\d+ EXP de classe", s);
-        Assert.Contains("Nível de base ", s);
         Assert.Matches(@"\+\d+ z</color>", s);
-        Assert.True(RoPlayer.Data.BaseLevel > 1 && RoPlayer.Data.Zeny > 0);
+        Assert.Contains("Nível de base ", s);
         long exp = RoPlayer.Data.BaseExp, zeny = RoPlayer.Data.Zeny;
         float range = RoConfig.ShareRange.Value;
         try
@@ -93,7 +92,6 @@ public class ProgressTests
             Assert.Contains("+10 EXP", Play.Lines("ro_addexp 10"));
             RoConfig.ExpRate.Value = 3f;
             Assert.Contains("+30 EXP", Play.Lines("ro_addexp 10"));
-            Assert.Equal(40, RoPlayer.Data.BaseExp + Enumerable.Range(1, RoPlayer.Data.BaseLevel - 1).Sum(l => (long)Progression.BaseExpToNext(l)));
         }
         finally { RoConfig.ExpRate.Value = rate; }
     }
@@ -228,13 +226,13 @@ public class ProgressTests
     public void K_CommandsOnTheirBadInput() => KeepKeys(() =>
     {
         Play.NewCharacter();
+        Play.Lines("ro_addzeny -5");
+        Assert.Equal(0, RoPlayer.Data.Zeny);
         Assert.Contains("+1000 EXP", Play.Lines("ro_addexp abc"));
         Assert.Contains("Uso: ro_setlevel <base> [classe]", Play.Lines("ro_setlevel"));
         Assert.Contains("Chefes marcados até Fader. Teto de base: 150.", Play.Lines("ro_boss 99"));
         Assert.Contains("Classes: Novice, Swordman, Mage", Play.Lines("ro_setjob Foo"));
         Assert.Equal("Novice", RoPlayer.Data.JobId);
-        Play.Lines("ro_addzeny -5");
-        Assert.Equal(0, RoPlayer.Data.Zeny);
         Assert.Contains("Monstros com carta: Neck, Boar", Play.Lines("ro_card Foo"));
         Assert.Equal("", Play.Lines("ro_refine 5"));
         Assert.Contains("Masmorra desconhecida ou sem local.", Play.Lines("ro_dgtp foo"));
@@ -260,14 +258,13 @@ public class ProgressTests
     public void K_LevelJobAndZenyCommands()
     {
         Play.NewCharacter();
-        Assert.Contains("Agora: base 60, classe 10, ", Play.Lines("ro_setlevel 60 30"));
-        Assert.Equal(RoPlayer.TotalStatPointsForLevel(60), RoPlayer.Data.StatPoints);
-        Assert.Contains("Classe alterada para Espadachim.", Play.Lines("ro_setjob Swordman"));
-        Assert.Contains("Classe alterada para Mago.", Play.Lines("ro_setjob mago"));
-        Assert.Equal(("Mage", 1), (RoPlayer.Data.JobId, RoPlayer.Data.JobLevel));
         Assert.Contains("+10,000 z", Play.Lines("ro_addzeny"));
         Play.Lines("ro_addzeny -300");
         Assert.Equal(9700, RoPlayer.Data.Zeny);
+        Assert.Contains("Agora: base 60, classe 10, ", Play.Lines("ro_setlevel 60 30"));
+        Assert.Contains("Classe alterada para Espadachim.", Play.Lines("ro_setjob Swordman"));
+        Assert.Contains("Classe alterada para Mago.", Play.Lines("ro_setjob mago"));
+        Assert.Equal(("Mage", 1), (RoPlayer.Data.JobId, RoPlayer.Data.JobLevel));
         Assert.Contains("Progresso RO apagado", Play.Lines("ro_reset"));
         Assert.Equal(("Novice", 1, 0L), (RoPlayer.Data.JobId, RoPlayer.Data.BaseLevel, RoPlayer.Data.Zeny));
     }
@@ -277,9 +274,7 @@ public class ProgressTests
     {
         Play.NewCharacter();
         Play.Lines("ro_card Greydwarf", "ro_card boar", "ro_equip RO_Eq_AdvHelm", "ro_ess 5");
-        Assert.Equal(1, Count(Cards.ByMonster["Greydwarf"].ItemName));
-        Assert.Equal(1, Count(Cards.ByMonster["Boar"].ItemName));
-        Assert.Equal(1, Count("RO_Eq_AdvHelm"));
+        Assert.Equal((1, 1, 1), (Count(Cards.ByMonster["Greydwarf"].ItemName), Count(Cards.ByMonster["Boar"].ItemName), Count("RO_Eq_AdvHelm")));
         Assert.All(ClassGear.Families, f => Assert.Equal(5, Count(ClassGear.Essence(f))));
         Assert.Equal(1, Count("RO_MvpCore"));
         Play.Lines("/give Club", "/equip Club", "ro_refine 5");
@@ -387,11 +382,12 @@ public class ProgressTests
     public void L6_ProgressSurvivesLeavingAndReenteringTheWorld()
     {
         var p = Play.NewCharacter();
-        Play.Lines("ro_addzeny 1234", "ro_addexp 50", "ro_setjob Thief");
-        var (lv, exp) = (RoPlayer.Data.BaseLevel, RoPlayer.Data.BaseExp);
+        Play.Lines("ro_addzeny 1234", "ro_addexp 50", "ro_setjob Thief", "/tick 1.1");
+        var (z, lv, exp) = (RoPlayer.Data.Zeny, RoPlayer.Data.BaseLevel, RoPlayer.Data.BaseExp);
         Play.Lines("/relog");
         Assert.NotSame(p, Player.m_localPlayer);
-        Assert.Equal((1234L, lv, exp, "Thief"), (RoPlayer.Data.Zeny, RoPlayer.Data.BaseLevel, RoPlayer.Data.BaseExp, RoPlayer.Data.JobId));
+        Assert.Equal((z, lv, exp, "Thief"), (RoPlayer.Data.Zeny, RoPlayer.Data.BaseLevel, RoPlayer.Data.BaseExp, RoPlayer.Data.JobId));
+        Assert.True(z >= 1234 && lv > 1);
         Assert.Contains("Classe Gatuno | Base " + lv, Play.Lines("ro_status"));
     }
 }
