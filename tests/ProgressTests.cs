@@ -125,10 +125,11 @@ public class ProgressTests
     {
         var p = Play.NewCharacter();
         Play.Lines("ro_setlevel 60", "/tick 1.1");
-        float hp = p.GetMaxHealth(), sp = p.GetMaxEitr(), carry = p.GetMaxCarryWeight();
-        Panel(Times(10, "/clickby VIT > +", "/clickby INT > +", "/clickby STR > +"));
+        float hp = p.GetMaxHealth(), sp = p.GetMaxEitr(), st = p.GetMaxStamina(), carry = p.GetMaxCarryWeight();
+        Panel(Times(10, "/clickby VIT > +", "/clickby INT > +", "/clickby STR > +", "/clickby AGI > +"));
         Play.Lines("/tick 1.1");
         Assert.True(p.GetMaxHealth() > hp && p.GetMaxEitr() > sp, $"{hp}->{p.GetMaxHealth()} {sp}->{p.GetMaxEitr()}");
+        Assert.Equal(st + 3f, p.GetMaxStamina(), 2);
         Assert.Equal(carry + 20f * RoConfig.CarryWeightMultiplier.Value, p.GetMaxCarryWeight(), 2);
     }
 
