@@ -362,6 +362,22 @@ public class ProgressTests
     }
 
     [Fact]
+    public void L4_L6_RestoreSkipsLinesWithoutATabAndMendsUnknownData()
+    {
+        Play.NewCharacter();
+        var f = Path.Combine(Backup.Folder, Named() + "_20200101_000000.txt");
+        Play.Lines("/tick 1.5");
+        File.WriteAllText(f, "# velho\nro_data\tv=1;bl=0;job=Foo;sk=Nope:3,BasicSkill:2;z=77\nsem tabulação\n");
+        try
+        {
+            Assert.Contains("_20200101_000000.txt (1 dados).", Play.Lines("ro_restore " + Backup.List().IndexOf(f)));
+            var d = RoPlayer.Data;
+            Assert.Equal(("Novice", 1, 77L, "BasicSkill"), (d.JobId, d.BaseLevel, d.Zeny, string.Join(",", d.Skills.Keys)));
+        }
+        finally { File.Delete(f); }
+    }
+
+    [Fact]
     public void L5_MeasureWritesALineAMinute()
     {
         Play.NewCharacter();
