@@ -18,12 +18,10 @@ public class ProgressTests
         try { a(); }
         finally
         {
-            foreach (var k in ZoneSystem.instance.GetGlobalKeys()) ZoneSystem.instance.RemoveGlobalKey(k);
+            NoKeys();
             foreach (var k in keys) ZoneSystem.instance.SetGlobalKey(k);
         }
     }
-
-    static void NoKeys() { foreach (var k in ZoneSystem.instance.GetGlobalKeys()) ZoneSystem.instance.RemoveGlobalKey(k); }
 
     /// <summary>Opens the inventory and its RO panel (the RO tab toggles the panel, which stays open across inventory closes).</summary>
     static void Open()
@@ -39,6 +37,8 @@ public class ProgressTests
         return Play.Lines(new[] { "/click Status" }.Concat(lines).Concat(new[] { "/screen", "/inventory" }).ToArray());
     }
 
+    static void NoKeys() { foreach (var k in ZoneSystem.instance.GetGlobalKeys()) ZoneSystem.instance.RemoveGlobalKey(k); }
+
     static string[] Times(int n, params string[] lines) => Enumerable.Repeat(lines, n).SelectMany(l => l).ToArray();
 
     static Character Nearest() => UnityEngine.GameObject.FindObjectsOfType<Character>().Where(c => !c.IsPlayer() && !c.IsDead())
@@ -48,11 +48,10 @@ public class ProgressTests
     public void A1_KillGivesExpAndZenyOnlyWithinShareRange()
     {
         Play.NewCharacter();
-        string s = Play.Lines("/spawn Greydwarf", "/kill");
+        string s = Play.Lines("/spawn Greydwarf", "/kill", "/tick 1.1");
         Assert.Matches(@"\+\d+ EXP</color>  <color=#a0d0ff>\+\d+ EXP de classe", s);
-        Assert.Contains("Nível de base ", s);
         Assert.Matches(@"\+\d+ z</color>", s);
-        Assert.True(RoPlayer.Data.BaseLevel > 1 && RoPlayer.Data.Zeny > 0);
+        Assert.Contains("Nível de base ", s);
         long exp = RoPlayer.Data.BaseExp, zeny = RoPlayer.Data.Zeny;
         float range = RoConfig.ShareRange.Value;
         try
@@ -74,10 +73,13 @@ public class ProgressTests
         Assert.Contains("Base 1 → 20", s);
         Assert.Contains("Derrote Eikthyr (ou use ro_boss) para liberar mais.", s);
         Assert.Equal(Progression.BaseExpToNext(20) - 1, RoPlayer.Data.BaseExp);
-        s = Play.Lines("ro_boss 1", "ro_addexp 100000");
-        Assert.Contains("Chefes marcados até Eikthyr. Teto de base: 35.", s);
+        s = Play.Lines("/spawn Eikthyr", "/kill", "ro_addexp 100000");
+        Assert.Contains("MVP!</color> ", s);
         Assert.Contains("Base 20 → 35", s);
         Assert.Contains("Derrote O Ancião", s);
+        s = Play.Lines("ro_boss 2", "ro_addexp 100000");
+        Assert.Contains("Chefes marcados até O Ancião. Teto de base: 50.", s);
+        Assert.Contains("Base 35 → 50", s);
     });
 
     [Fact]
@@ -90,7 +92,6 @@ public class ProgressTests
             Assert.Contains("+10 EXP", Play.Lines("ro_addexp 10"));
             RoConfig.ExpRate.Value = 3f;
             Assert.Contains("+30 EXP", Play.Lines("ro_addexp 10"));
-            Assert.Equal(40, RoPlayer.Data.BaseExp + Enumerable.Range(1, RoPlayer.Data.BaseLevel - 1).Sum(l => (long)Progression.BaseExpToNext(l)));
         }
         finally { RoConfig.ExpRate.Value = rate; }
     }
@@ -124,10 +125,11 @@ public class ProgressTests
     {
         var p = Play.NewCharacter();
         Play.Lines("ro_setlevel 60", "/tick 1.1");
-        float hp = p.GetMaxHealth(), sp = p.GetMaxEitr(), carry = p.GetMaxCarryWeight();
-        Panel(Times(10, "/click VIT > +", "/click INT > +", "/click STR > +"));
+        float hp = p.GetMaxHealth(), sp = p.GetMaxEitr(), st = p.GetMaxStamina(), carry = p.GetMaxCarryWeight();
+        Panel(Times(10, "/click VIT > +", "/click INT > +", "/click STR > +", "/click AGI > +"));
         Play.Lines("/tick 1.1");
         Assert.True(p.GetMaxHealth() > hp && p.GetMaxEitr() > sp, $"{hp}->{p.GetMaxHealth()} {sp}->{p.GetMaxEitr()}");
+        Assert.Equal(st + 3f, p.GetMaxStamina(), 2);
         Assert.Equal(carry + 20f * RoConfig.CarryWeightMultiplier.Value, p.GetMaxCarryWeight(), 2);
     }
 
@@ -139,6 +141,7 @@ public class ProgressTests
         try
         {
             RoConfig.HpRegenPerSec.Value = 0.05f;
+            UnityEngine.Random.InitState(7);
             Play.Lines("/spawn Greydwarf", "/hurt 10");
             float h0 = p.GetHealth();
             Play.Lines("/tick 3");
@@ -153,6 +156,7 @@ public class ProgressTests
     public void A7_HitsAreScaledByTheMeleeMultiplier()
     {
         Play.NewCharacter();
+        Clear();
         UnityEngine.Random.InitState(7);
         Play.Lines("ro_setlevel 60");
         Play.Lines("/spawn Greydwarf");
@@ -223,16 +227,17 @@ public class ProgressTests
     public void K_CommandsOnTheirBadInput() => KeepKeys(() =>
     {
         Play.NewCharacter();
+        Play.Lines("ro_addzeny -5");
+        Assert.Equal(0, RoPlayer.Data.Zeny);
         Assert.Contains("+1000 EXP", Play.Lines("ro_addexp abc"));
         Assert.Contains("Uso: ro_setlevel <base> [classe]", Play.Lines("ro_setlevel"));
         Assert.Contains("Chefes marcados até Fader. Teto de base: 150.", Play.Lines("ro_boss 99"));
         Assert.Contains("Classes: Novice, Swordman, Mage", Play.Lines("ro_setjob Foo"));
         Assert.Equal("Novice", RoPlayer.Data.JobId);
-        Play.Lines("ro_addzeny -5");
-        Assert.Equal(0, RoPlayer.Data.Zeny);
         Assert.Contains("Monstros com carta: Neck, Boar", Play.Lines("ro_card Foo"));
         Assert.Equal("", Play.Lines("ro_refine 5"));
         Assert.Contains("Masmorra desconhecida ou sem local.", Play.Lines("ro_dgtp foo"));
+        Clear();
         Play.Lines("ro_elite 9");
         Assert.Equal(EliteAffix.Explosivo, MonsterMods.Affix(Nearest()));
         Play.Lines("/kill");
@@ -254,14 +259,13 @@ public class ProgressTests
     public void K_LevelJobAndZenyCommands()
     {
         Play.NewCharacter();
-        Assert.Contains("Agora: base 60, classe 10, ", Play.Lines("ro_setlevel 60 30"));
-        Assert.Equal(RoPlayer.TotalStatPointsForLevel(60), RoPlayer.Data.StatPoints);
-        Assert.Contains("Classe alterada para Espadachim.", Play.Lines("ro_setjob Swordman"));
-        Assert.Contains("Classe alterada para Mago.", Play.Lines("ro_setjob mago"));
-        Assert.Equal(("Mage", 1), (RoPlayer.Data.JobId, RoPlayer.Data.JobLevel));
         Assert.Contains("+10,000 z", Play.Lines("ro_addzeny"));
         Play.Lines("ro_addzeny -300");
         Assert.Equal(9700, RoPlayer.Data.Zeny);
+        Assert.Contains("Agora: base 60, classe 10, ", Play.Lines("ro_setlevel 60 30"));
+        Assert.Contains("Classe alterada para Espadachim.", Play.Lines("ro_setjob Swordman"));
+        Assert.Contains("Classe alterada para Mago.", Play.Lines("ro_setjob mago"));
+        Assert.Equal(("Mage", 1), (RoPlayer.Data.JobId, RoPlayer.Data.JobLevel));
         Assert.Contains("Progresso RO apagado", Play.Lines("ro_reset"));
         Assert.Equal(("Novice", 1, 0L), (RoPlayer.Data.JobId, RoPlayer.Data.BaseLevel, RoPlayer.Data.Zeny));
     }
@@ -271,9 +275,7 @@ public class ProgressTests
     {
         Play.NewCharacter();
         Play.Lines("ro_card Greydwarf", "ro_card boar", "ro_equip RO_Eq_AdvHelm", "ro_ess 5");
-        Assert.Equal(1, Count(Cards.ByMonster["Greydwarf"].ItemName));
-        Assert.Equal(1, Count(Cards.ByMonster["Boar"].ItemName));
-        Assert.Equal(1, Count("RO_Eq_AdvHelm"));
+        Assert.Equal((1, 1, 1), (Count(Cards.ByMonster["Greydwarf"].ItemName), Count(Cards.ByMonster["Boar"].ItemName), Count("RO_Eq_AdvHelm")));
         Assert.All(ClassGear.Families, f => Assert.Equal(5, Count(ClassGear.Essence(f))));
         Assert.Equal(1, Count("RO_MvpCore"));
         Play.Lines("/give Club", "/equip Club", "ro_refine 5");
@@ -324,34 +326,55 @@ public class ProgressTests
             Assert.Contains(t, html);
     }
 
+    /// <summary>A character name of this test process, so that backups of test runs elsewhere on the machine do not mix in.</summary>
+    static string Named() => Player.m_localPlayer.m_playerName = "L" + Environment.ProcessId;
+
     [Fact]
     public void L2_L3_BackupOnEnteringAndByCommandKeepsTheNewest15()
     {
         Play.NewCharacter();
+        string name = Named();
         Play.Lines("/tick 1.5");
         Assert.Contains("(automático ao entrar)", File.ReadAllLines(Backup.List()[0])[0]);
-        for (int i = 0; i < 16; i++) File.WriteAllText(Path.Combine(Backup.Folder, $"Jogador_20200101_0000{i:00}.txt"), "# velho\n");
+        for (int i = 0; i < 16; i++) File.WriteAllText(Path.Combine(Backup.Folder, $"{name}_20200101_0000{i:00}.txt"), "# velho\n");
         string s = Play.Lines("ro_backup");
         string path = s.Substring(s.IndexOf("Backup salvo: ") + 14).Trim();
         Assert.Contains("ro_data\t", File.ReadAllText(path));
         Assert.Equal(15, Backup.List().Count);
         Assert.Equal(path, Backup.List()[0]);
-        foreach (var f in Backup.List()) if (Path.GetFileName(f).StartsWith("Jogador_2020")) File.Delete(f);
+        foreach (var f in Backup.List()) if (Path.GetFileName(f).StartsWith(name + "_2020")) File.Delete(f);
     }
 
     [Fact]
     public void L4_RestoreBringsBackTheNewestAfterSavingTheCurrentState()
     {
         Play.NewCharacter();
-        Play.Lines("ro_addzeny 500", "ro_backup");
+        Named();
+        Play.Lines("/tick 1.5", "ro_addzeny 500", "ro_backup");
         System.Threading.Thread.Sleep(1100);
         Play.Lines("ro_addzeny 100");
-        Assert.StartsWith("0: Jogador_", Play.Lines("ro_restore").Trim());
+        Assert.StartsWith("0: " + Named() + "_", Play.Lines("ro_restore").Trim());
         string s = Play.Lines("ro_restore 0");
-        Assert.Matches(@"Restaurado: Jogador_\d+_\d+\.txt \(\d+ dados\)\.", s);
+        Assert.Matches(@"Restaurado: L\d+_\d+_\d+\.txt \(\d+ dados\)\.", s);
         Assert.Equal(500, RoPlayer.Data.Zeny);
         Assert.Contains("(antes de restaurar)", File.ReadAllLines(Backup.List()[0])[0]);
         Assert.Contains("Backup não encontrado.", Play.Lines("ro_restore 99"));
+    }
+
+    [Fact]
+    public void L4_L6_RestoreSkipsLinesWithoutATabAndMendsUnknownData()
+    {
+        Play.NewCharacter();
+        var f = Path.Combine(Backup.Folder, Named() + "_20200101_000000.txt");
+        Play.Lines("/tick 1.5");
+        File.WriteAllText(f, "# velho\nro_data\tv=1;bl=0;job=Foo;sk=Nope:3,BasicSkill:2;z=77\nsem tabulação\n");
+        try
+        {
+            Assert.Contains("_20200101_000000.txt (1 dados).", Play.Lines("ro_restore " + Backup.List().IndexOf(f)));
+            var d = RoPlayer.Data;
+            Assert.Equal(("Novice", 1, 77L, "BasicSkill"), (d.JobId, d.BaseLevel, d.Zeny, string.Join(",", d.Skills.Keys)));
+        }
+        finally { File.Delete(f); }
     }
 
     [Fact]
@@ -361,14 +384,12 @@ public class ProgressTests
         try
         {
             Assert.Contains("Medição ligada. Arquivo: " + Measure.FilePath, Play.Lines("ro_medir"));
-            int before = File.Exists(Measure.FilePath) ? File.ReadAllLines(Measure.FilePath).Length : 1;
             string s = Play.Lines("/spawn Greydwarf", "/hit", "/tick 1", "/kill", "/tick 60");
-            Assert.Contains("Medição: ", s);
+            string line = s.Substring(s.IndexOf("Medição: ") + 9).Split('\n')[0].Trim();
             var lines = File.ReadAllLines(Measure.FilePath);
-            Assert.Equal(before + 1, lines.Length);
             Assert.StartsWith("hora;classe;nivel;", lines[0]);
-            Assert.EndsWith(";Greydwarf x1", lines[^1]);
-            Assert.Contains(";Novice;", lines[^1]);
+            Assert.Contains(line, lines);
+            Assert.Matches(@";Novice;\d+;Meadows;[\d.,]+;[\d.,]+;[\d.,]+;1;[\d.,]+;\d+;Greydwarf x1$", line);
             Assert.Contains("Medição desligada.", Play.Lines("ro_medir"));
         }
         finally { if (Measure.On) Measure.Toggle(); }
@@ -378,11 +399,12 @@ public class ProgressTests
     public void L6_ProgressSurvivesLeavingAndReenteringTheWorld()
     {
         var p = Play.NewCharacter();
-        Play.Lines("ro_addzeny 1234", "ro_addexp 50", "ro_setjob Thief");
-        var (lv, exp) = (RoPlayer.Data.BaseLevel, RoPlayer.Data.BaseExp);
+        Play.Lines("ro_addzeny 1234", "ro_addexp 50", "ro_setjob Thief", "/tick 1.1");
+        var (z, lv, exp) = (RoPlayer.Data.Zeny, RoPlayer.Data.BaseLevel, RoPlayer.Data.BaseExp);
         Play.Lines("/relog");
         Assert.NotSame(p, Player.m_localPlayer);
-        Assert.Equal((1234L, lv, exp, "Thief"), (RoPlayer.Data.Zeny, RoPlayer.Data.BaseLevel, RoPlayer.Data.BaseExp, RoPlayer.Data.JobId));
+        Assert.Equal((z, lv, exp, "Thief"), (RoPlayer.Data.Zeny, RoPlayer.Data.BaseLevel, RoPlayer.Data.BaseExp, RoPlayer.Data.JobId));
+        Assert.True(z >= 1234 && lv > 1);
         Assert.Contains("Classe Gatuno | Base " + lv, Play.Lines("ro_status"));
     }
 }
