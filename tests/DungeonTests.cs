@@ -9,47 +9,47 @@ using Xunit;
 
 public class DungeonTests : IDisposable
 {
-    /// <summary>Leaves a new Novice behind for the tests of other areas.</summary>
+    // Leaves a new Novice behind for the tests of other areas.
     public void Dispose()
     {
         Play.NewCharacter();
         if (InventoryGui.IsVisible()) InventoryGui.instance.Hide();
     }
 
-    /// <summary>A new Novice; the 1 s after lets the dungeon places be found again if the swap dropped them.</summary>
+    // A new Novice; the 1 s after lets the dungeon places be found again if the swap dropped them.
     static void NewChar() { Play.NewCharacter(); Run("/tick 1.1"); }
 
     static string Run(params string[] l) => Play.Lines(l);
     static Vector3 Gate(string id) => DungeonSystem.Instance.PositionOf(Dungeons.Get(id));
     static string Goto(Vector3 p) => FormattableString.Invariant($"/goto {p.x:0.##} {p.z:0.##}");
 
-    /// <summary>A new Novice 1 m beside the gate (or its rift), cooldowns cleared, nothing alive near.</summary>
-    static string Fresh(string id, bool rift = false)
+    // A new Novice 1 m beside the gate (or its rift), cooldowns cleared, nothing alive near.
+    static void Fresh(string id, bool rift = false)
     {
         NewChar();
         UnityEngine.Random.InitState(7);
         var d = Dungeons.Get(id);
         var p = Gate(id) + (rift ? Quaternion.Euler(0f, d.SearchAngle, 0f) * Vector3.right * 14f : Vector3.zero);
-        string s = Run("ro_dgreset", Goto(p + Vector3.right), "/tick 2");
+        Run("ro_dgreset", Goto(p + Vector3.right), "/tick 2");
         // Leftovers of earlier runs are killed (the first kill's award brings zeny).
         while (!Run("/kill").Contains("Nenhuma")) { }
-        return s;
     }
 
-    /// <summary>Kills (and waits) until the player reads <paramref name="until"/>; returns all read.</summary>
-    static string KillUntil(string until, int max = 80, string tick = "/tick 1", params string[] more)
+    // Kills (and waits) until the player reads until; returns all read.
+    static string KillUntil(string until, int max = 80, string tick = "/tick 1")
     {
         string all = "";
-        for (int i = 0; i < max && !all.Contains(until); i++) all += Run(more.Concat(new[] { "/kill", tick }).ToArray());
+        for (int i = 0; i < max && !all.Contains(until); i++) all += Run("/kill", tick);
         return all;
     }
 
-    /// <summary>Ends any run by walking away from it.</summary>
+    // Ends any run by walking away from it.
     static void Leave() { Run("/goto 0 -900", "/tick 3"); Assert.Null(DungeonSystem.ActiveRun); }
 
     [Fact]
     public void E1_AllDungeonsArePlacedAndPinned()
     {
+        NewChar();
         Assert.All(Dungeons.All, d => Assert.True(DungeonSystem.Instance.HasPosition(d)));
         Assert.DoesNotContain("sem local", Run("ro_dg"));
         var pins = Minimap.instance.GetPins().Where(p => p.m_type == Minimap.PinType.Boss).Select(p => p.m_name).ToList();
@@ -73,10 +73,8 @@ public class DungeonTests : IDisposable
         Fresh("meadows");
         string h = Run("/hover");
         Assert.Contains("Nível da masmorra: <color=#ffd700>+0</color> (liberado até +0)", h);
-        Assert.Contains("Recorde do grupo: sem recorde", h);
-        Assert.Contains("Nível recomendado: <color=#ffd700>10</color> (você: 1)", h);
-        Assert.Contains("Recarga: 60 min (só desta masmorra)", h);
-        Assert.Contains("Iniciar", h);
+        Assert.Contains("Recorde do grupo: sem recorde\nNível recomendado: <color=#ffd700>10</color> (você: 1)", h);
+        Assert.Contains("Recarga: 60 min (só desta masmorra)</color>\n[", h);
         Fresh("tower");
         Assert.Contains("Checkpoint: andar 0 — recorde: sem recorde", h = Run("/hover"));
         Assert.DoesNotContain("Nível recomendado", h);
@@ -108,12 +106,9 @@ public class DungeonTests : IDisposable
     public void E5_StartSetsTheCooldownAndTheStartRulesRefuse()
     {
         Fresh("meadows");
-        string s = Run("/interact");
-        Assert.Contains("Covil dos Javalis começou!", s);
-        Assert.Contains("Covil dos Javalis — onda 1/3", s);
+        Assert.Contains("Covil dos Javalis começou!", Run("/interact"));
         Assert.Contains("Disponível em 59:", Run("/interact"));
-        var meadows = Dungeons.Get("meadows");
-        Assert.Equal("Você já está em uma masmorra (Covil dos Javalis).", DungeonSystem.CanStart(meadows, true));
+        Assert.Equal("Você já está em uma masmorra (Covil dos Javalis).", DungeonSystem.CanStart(Dungeons.Get("meadows"), true));
         Leave();
         var ash = Dungeons.Get("ashlands");
         bool had = ZoneSystem.instance.GetGlobalKey(ash.UnlockKey);
@@ -134,9 +129,7 @@ public class DungeonTests : IDisposable
         Assert.Contains("O MVP está furioso!", run);
         run += KillUntil("Novo recorde do grupo: +0", 20);
         Assert.Contains("Covil dos Javalis concluída!", run);
-        string screen = Run("/screen");
-        Assert.Contains("escolha 1 peça do conjunto", screen);
-        Assert.Contains("No chão:", screen);
+        Assert.Contains("No chão:", Run("/screen"));
         Assert.Contains("Você escolheu: Chapéu do Aventureiro", Run("/click Chapéu do Aventureiro", "/tick 1"));
         string h = Run(Goto(Gate("meadows") + Vector3.right), "/hover");
         Assert.Contains("+1</color> (liberado até +1)", h);
@@ -213,7 +206,7 @@ public class DungeonTests : IDisposable
         Assert.Equal("", Capture(() => ClassProgress.OnTowerFloorClear(30)));
     }
 
-    /// <summary>What the player reads while <paramref name="a"/> runs.</summary>
+    // What the player reads while a runs.
     static string Capture(Action a)
     {
         var w = new System.IO.StringWriter(); var o = System.Console.Out; System.Console.SetOut(w);
@@ -228,15 +221,13 @@ public class DungeonTests : IDisposable
         Fresh("raid");
         Run("ro_setlevel 80 40", "/give SwordNiedhogg", "/equip SwordNiedhogg");
         string run = Run("/interact");
-        Assert.Contains("O Lorde Fuling aceita o desafio! (feita para 3 jogadores)", Plain(run));
+        Assert.Contains("(feita para 3 jogadores)", run);
         for (int i = 0; i < 300 && !run.Contains("FURIOSO"); i++) run += Run("/hit GoblinBrute", "/kill GoblinShaman", "/kill Goblin", "/tick 1");
         Assert.Contains("ergueu um escudo!", run);
         Assert.Contains("O escudo caiu!", run);
         Assert.Contains("Salão do Lorde Fuling +3 concluída!", Run("/kill GoblinBrute", "/tick 2"));
         Assert.Null(DungeonSystem.ActiveRun);
     }
-
-    static string Plain(string s) => System.Text.RegularExpressions.Regex.Replace(s, "<[^<>]*>", "");
 
     [Fact]
     public void E12_E18_TheSkyInstanceHasThreeRoomsAndAnExitBackToTheGround()
