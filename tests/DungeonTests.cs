@@ -301,6 +301,7 @@ public class DungeonTests : IDisposable
     [Fact]
     public void E16_TheCooldownIsConfiguredPerDungeonAndSharedOnlyNearTheGate()
     {
+        NewChar();
         string old = RoConfig.DungeonCooldowns.Value;
         var m = Dungeons.Get("meadows");
         try
@@ -310,7 +311,6 @@ public class DungeonTests : IDisposable
             Assert.Equal(2f, DungeonSystem.CooldownMinutes(m, true));
             Assert.Equal(60f, DungeonSystem.CooldownMinutes(Dungeons.Get("blackforest"), false));
             Assert.Equal(120f, DungeonSystem.CooldownMinutes(Dungeons.Get("raid"), false));
-            NewChar();
             var here = Play.Player.transform.position;
             ZRoutedRpc.instance.InvokeRoutedRPC(0L, DungeonSystem.CooldownRpc, "meadows", here + Vector3.right * 50f);
             Assert.Equal(0, DungeonSystem.CooldownLeft(m));
