@@ -23,10 +23,11 @@ public class DungeonTests : IDisposable
     static Vector3 Gate(string id) => DungeonSystem.Instance.PositionOf(Dungeons.Get(id));
     static string Goto(Vector3 p) => FormattableString.Invariant($"/goto {p.x:0.##} {p.z:0.##}");
 
-    // A new Novice 1 m beside the gate (or its rift), cooldowns cleared, nothing alive near.
-    static void Fresh(string id, bool rift = false)
+    // A new Novice 1 m beside the gate (or its rift), bosses marked up to `boss`, cooldowns cleared, nothing alive near.
+    static void Fresh(string id, bool rift = false, int boss = 0)
     {
         NewChar();
+        if (boss > 0) Run("ro_boss " + boss);
         UnityEngine.Random.InitState(7);
         var d = Dungeons.Get(id);
         var p = Gate(id) + (rift ? Quaternion.Euler(0f, d.SearchAngle, 0f) * Vector3.right * 14f : Vector3.zero);
@@ -91,10 +92,9 @@ public class DungeonTests : IDisposable
         Assert.Contains("+2</color>", Run("/interact alt", "/hover"));
         Assert.Contains("+1</color>", Run("/interact alt", "/hover"));
         Assert.Null(DungeonSystem.ActiveRun);
-        Run("ro_boss 3");
         foreach (var id in new[] { "glacial", "sewer" })
         {
-            Fresh(id);
+            Fresh(id, boss: 3);
             Play.Player.m_customData["ro_dglv_" + id] = "6";
             string h = Run("/interact alt", "/hover");
             Assert.Contains("+5</color> (liberado até +6)", h);
@@ -139,8 +139,7 @@ public class DungeonTests : IDisposable
     [Fact]
     public void E6_ARunFailsOnTimeoutOrWhenTheGroupLeaves()
     {
-        Run("ro_boss 1");
-        Fresh("blackforest");
+        Fresh("blackforest", boss: 1);
         Assert.Contains("Cripta dos Anciões falhou.", Run("/interact", "/tick 170"));
         Assert.Null(DungeonSystem.ActiveRun);
         Run("ro_dgreset", "/interact", "/tick 1");
@@ -151,8 +150,7 @@ public class DungeonTests : IDisposable
     [Fact]
     public void E7_TheIceHazardSparesOnlyThoseByTheFire()
     {
-        Run("ro_boss 3");
-        Fresh("glacial");
+        Fresh("glacial", boss: 3);
         Assert.Contains("Fique perto da fogueira!", Run("/interact"));
         Assert.DoesNotContain("on player", Run("/tick 5"));
         Assert.Contains("on player", Run(Goto(Gate("glacial") + Vector3.right * 12f), "/tick 5"));
@@ -162,8 +160,7 @@ public class DungeonTests : IDisposable
     [Fact]
     public void E8_TheSewerMazeRisesHoldsTheMvpAndFalls()
     {
-        Run("ro_boss 2");
-        Fresh("sewer");
+        Fresh("sewer", boss: 2);
         Assert.Contains("O labirinto se ergueu.", Run("/interact", "/tick 2"));
         int Glows() => GameObject.FindObjectsOfType<Light>().Count(l => l.gameObject.name == "RO_MazeGlow");
         Assert.Equal(6, Glows());
@@ -217,8 +214,7 @@ public class DungeonTests : IDisposable
     [Fact]
     public void E11_TheRaidShieldsRagesAndFalls()
     {
-        Run("ro_boss 4");
-        Fresh("raid");
+        Fresh("raid", boss: 4);
         Run("ro_setlevel 80 40", "/give SwordNiedhogg", "/equip SwordNiedhogg");
         string run = Run("/interact");
         Assert.Contains("(feita para 3 jogadores)", run);
@@ -232,8 +228,7 @@ public class DungeonTests : IDisposable
     [Fact]
     public void E12_E18_TheSkyInstanceHasThreeRoomsAndAnExitBackToTheGround()
     {
-        Run("ro_boss 1");
-        Fresh("guild");
+        Fresh("guild", boss: 1);
         string run = Run("/interact", "/tick 4");
         Assert.True(Play.Player.transform.position.y > Gate("guild").y + 300f);
         Assert.Contains("Esconderijo da Guilda — sala 1/3", run);
@@ -257,8 +252,8 @@ public class DungeonTests : IDisposable
             string run = Run("/interact") + KillUntil("Novo recorde da Fenda");
             Assert.Contains("medalha de Ouro!", run);
             Assert.Contains("Disponível em 29:", Run("/interact"));
-            RoConfig.RiftMinutes.Value = 1f;
             Fresh("meadows", rift: true);
+            RoConfig.RiftMinutes.Value = 1f;
             Assert.Contains("2:00 para limpar", Run("/interact", "/tick 50"));
             Assert.Contains("medalha de Prata!", KillUntil("Fenda fechada", 80, "/tick 0.5"));
         }
@@ -347,8 +342,7 @@ public class DungeonTests : IDisposable
         Fresh("tower");
         Assert.DoesNotContain("Cuidado", Run("/interact"));
         Leave();
-        Run("ro_boss 3");
-        Fresh("glacial");
+        Fresh("glacial", boss: 3);
         Assert.Contains("Cuidado: Abismo Glacial é recomendada para nível 50 (você está no 1).", Run("/interact"));
         Leave();
     }

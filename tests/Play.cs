@@ -1,22 +1,34 @@
 // Test helper: starts the plug-in through the same boot as the example and plays lines,
 // returning what the player would read on standard output.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using BepInEx.Configuration;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("ByName", "Tests")]
+[assembly: TestCaseOrderer("ByName", "Tests")]
+
+/// <summary>The tests share one world, so they run in one fixed order: by class, then by name.</summary>
+public class ByName : ITestCollectionOrderer, ITestCaseOrderer
+{
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> c) => c.OrderBy(x => x.DisplayName, StringComparer.Ordinal);
+    public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> c) where T : ITestCase => c.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
+}
 
 static class Play
 {
     public static Player Player => Boot.Start(typeof(RagnarokValheim.Plugin).Assembly, Path.Combine(Path.GetTempPath(), "ro-tests-" + Environment.ProcessId, "BepInEx"));
 
-    /// <summary>Leaves the world and enters it with a new character (a new Novice), for a test of its own.</summary>
     /// <summary>
-    /// The world is put back as it started (settings at their defaults, day, no global keys, no
-    /// creatures nor things near the centre, windows closed, no buffs, a fixed random seed, timers in step), so a test doesn't depend on the
+    /// Leaves the world and enters it with a new character (a new Novice), for a test of its own.
+    /// The world is put back as it started (settings at their defaults, day, no bosses
+    /// defeated, no     /// creatures nor things near the centre, windows closed, no buffs, a fixed random seed, timers in step), so a test doesn't depend on the
     /// ones before.
     /// </summary>
     public static Player NewCharacter()
@@ -35,14 +47,12 @@ static class Play
         var panel = RagnarokValheim.UI.RoPanel.Instance;
         (panel == null ? null : typeof(RagnarokValheim.UI.RoPanel).GetField("_window", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel) as UnityEngine.GameObject)?.SetActive(false);
         typeof(PlayerProfile).GetField("m_customSpawnPoint", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game.instance.GetPlayerProfile(), null);
-        // One long frame lets every timer and ticker run out, so each test starts them in step.
         foreach (var name in new[] { "Buffs", "Cooldowns" })
             ((System.Collections.IDictionary)typeof(RagnarokValheim.Core.SkillSystem).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        // One long frame lets every timer and ticker run out, so each test starts them in step.
         UnityEngine.Frame.Run(10f);
         UnityEngine.Random.InitState(1);
-        Boot.Player = GameWorld.SpawnPlayer();
-        UnityEngine.Frame.Run(10f);
-        return Boot.Player;
+        return Boot.Player = GameWorld.SpawnPlayer();
     }
 
     /// <summary>Runs each line as the example does and returns everything printed meanwhile.</summary>
