@@ -12,9 +12,21 @@ using Xunit;
 public class SkillTests : System.IDisposable
 {
     /// <summary>Each test leaves a fresh Novice behind, as the boot gives.</summary>
-    public void Dispose() { Closed(); Play.NewCharacter(); }
+    public void Dispose()
+    {
+        Closed();
+        foreach (var c in Character.GetAllCharacters().ToArray()) if (!c.IsPlayer()) ZNetScene.instance.Destroy(c.gameObject);
+        Play.NewCharacter();
+    }
 
-    /// <summary>A fresh character of that class and levels, with the given skills, full SP and nothing on cooldown.</summary>
+    /// <summary>Spawns the creature 3 m in front of the player and returns it.</summary>
+    static Character Spawn(string prefab)
+    {
+        Play.Lines("/spawn " + prefab);
+        return Character.GetAllCharacters().Last(c => !c.IsPlayer());
+    }
+
+    /// <summary>A fresh character of that class at base 60, with the given skills, full HP and SP.</summary>
     static Player Hero(string job, params string[] skills)
     {
         var p = Play.NewCharacter();
@@ -23,7 +35,15 @@ public class SkillTests : System.IDisposable
         RoPlayer.Recalculate();
         Play.Lines("/tick 0.1");
         p.AddEitr(1000f);
+        p.Heal(1000f, false);
+        DefaultKeys();
         return p;
+    }
+
+    static void DefaultKeys()
+    {
+        RoHud.CaptureSlot = -1;
+        for (int i = 0; i < 8; i++) RoConfig.SkillKeys[i].Value = new KeyboardShortcut(KeyCode.Alpha1 + i, KeyCode.LeftAlt);
     }
 
     /// <summary>Opens the inventory on the panel's Habilidades page and plays the lines there.</summary>
@@ -114,11 +134,90 @@ public class SkillTests : System.IDisposable
             Panel("/click Teclas padrão (Alt+1…8)");
             Assert.Equal(new KeyboardShortcut(KeyCode.Alpha3, KeyCode.LeftAlt), RoConfig.SkillKeys[2].Value);
         }
-        finally
-        {
-            RoHud.CaptureSlot = -1;
-            for (int i = 0; i < 8; i++) RoConfig.SkillKeys[i].Value = new KeyboardShortcut(KeyCode.Alpha1 + i, KeyCode.LeftAlt);
-            Closed();
-        }
+        finally { DefaultKeys(); }
+    }
+
+    [Fact]
+    public void B5_TheSlotKeyStrikesSpendsSpStartsTheCooldownAndWantsSp()
+    {
+        var p = Hero("Swordman", "Bash:6");
+        SkillSystem.Bind(0, "Bash");
+        Random.InitState(1);
+        var troll = Spawn("Troll");
+        Play.Lines("/hit", "/tick 1.5");
+        float plain = troll.GetMaxHealth() - troll.GetHealth(), sp = p.GetEitr();
+        Assert.Contains("[Normal]", Play.Lines("/key LeftAlt+Alpha1"));
+        Assert.InRange(troll.GetMaxHealth() - troll.GetHealth() - plain, plain * 1.8f, plain * 2f);
+        Assert.Equal(SkillSystem.SpCost(SkillDefs.Get("Bash"), 6), sp - p.GetEitr(), 0.5f);
+        Assert.True(SkillSystem.CooldownLeft("Bash") > 0f);
+        p.UseEitr(p.GetEitr());
+        Assert.Contains("SP insuficiente", Play.Lines("/tick 1.5", "/key LeftAlt+Alpha1"));
+    }
+
+    [Fact]
+    public void UseNeedsTheSkillAndGemSpellsCastFirstAndAreDelayedByHits()
+    {
+        var p = Hero("Wizard", "LightningBolt:1", "JupitelThunder:1");
+        SkillSystem.Bind(0, "Bash");
+        Assert.Contains("Você ainda não aprendeu Golpe Fulminante.", Play.Lines("/key LeftAlt+Alpha1"));
+        SkillSystem.Bind(0, "JupitelThunder");
+        var troll = Spawn("Troll");
+        float sp = p.GetEitr();
+        Play.Lines("/tick 0.5", "/key LeftAlt+Alpha1");
+        Assert.Contains("Trovão de Júpiter  |", Play.Lines("/screen"));
+        float end = SkillSystem.CastEnd;
+        Play.Lines("/hurt 1");
+        Assert.Equal(end + 0.3f, SkillSystem.CastEnd, 0.01f);
+        Assert.True(p.GetEitr() >= sp - 1f);
+        Play.Lines("/tick 2");
+        Assert.Null(SkillSystem.Casting);
+        Assert.True(p.GetEitr() < sp - 20f);
+        Assert.True(troll.GetHealth() < troll.GetMaxHealth());
+    }
+
+    [Fact]
+    public void B6_ABuffShowsItsIconAndAWeakerCastDoesNotReplaceIt()
+    {
+        Hero("Swordman", "Provoke:5", "Endure:3");
+        SkillSystem.Bind(0, "Endure");
+        Play.Lines("/tick 11", "/key LeftAlt+Alpha1", "/tick 1");
+        Assert.Contains("[ShieldWood] Vigor Inabalável 18 s", Play.Lines("/screen"));
+        // another player's weaker Endure arrives by RPC
+        ZRoutedRpc.instance.InvokeRoutedRPC(0L, SkillSystem.BuffRpc, "Endure", 1);
+        Assert.Equal(3, SkillSystem.BuffLevel("Endure"));
+        Assert.InRange(SkillSystem.BuffRemaining("Endure"), 17f, 18f);
+    }
+
+    [Fact]
+    public void B7_HealAndFirstAidHealThePlayer()
+    {
+        var p = Hero("Acolyte", "Heal:2");
+        SkillSystem.Bind(0, "Heal");
+        SkillSystem.Bind(1, "FirstAid");
+        long journal = Journal.Get("heal");
+        Play.Lines("/tick 2", "/hurt 60");
+        float hp = p.GetHealth();
+        Play.Lines("/key LeftAlt+Alpha1");
+        var st = RoPlayer.Stats;
+        Assert.Equal((60 + st.Int) / 8f * 20f * 0.15f * st.HealMult, p.GetHealth() - hp, 0.5f);
+        Assert.True(Journal.Get("heal") > journal);
+        Play.Lines("/tick 0.5");
+        hp = p.GetHealth();
+        Play.Lines("/key LeftAlt+Alpha2");
+        Assert.Equal(12f, p.GetHealth() - hp, 0.5f);
+    }
+
+    [Fact]
+    public void B8_ProvokeAndLexAeternaMarkTheCreatureInFront()
+    {
+        Hero("Priest", "Provoke:1", "LexAeterna:1");
+        SkillSystem.Bind(0, "Provoke");
+        Assert.Contains("Nenhum alvo à frente.", Play.Lines("/key LeftAlt+Alpha1"));
+        var troll = Spawn("Troll");
+        Assert.Contains("Provocado!", Play.Lines("/tick 1", "/key LeftAlt+Alpha1"));
+        Assert.True(SkillSystem.ProvokeBonus(troll) > 0f);
+        SkillSystem.Bind(1, "LexAeterna");
+        Assert.Contains("Lex Aeterna", Play.Lines("/tick 1", "/key LeftAlt+Alpha2"));
+        Assert.True(SkillSystem.HasMarkKind(troll, "Lex Aeterna"));
     }
 }
