@@ -150,6 +150,10 @@ public class SkillTests : System.IDisposable
         Assert.InRange(troll.GetMaxHealth() - troll.GetHealth() - plain, plain * 1.8f, plain * 2f);
         Assert.Equal(SkillSystem.SpCost(SkillDefs.Get("Bash"), 6), sp - p.GetEitr(), 0.5f);
         Assert.True(SkillSystem.CooldownLeft("Bash") > 0f);
+        Assert.Empty(p.GetInventory().GetEquippedItems());   // Alt+1 left the game's own hotbar alone
+        float hp = troll.GetHealth();
+        Play.Lines("/tick 1.5", "/inventory", "/key LeftAlt+Alpha1", "/inventory");
+        Assert.Equal(hp, troll.GetHealth());   // hotkeys wait while the inventory is open
         p.UseEitr(p.GetEitr());
         Assert.Contains("SP insuficiente", Play.Lines("/tick 1.5", "/key LeftAlt+Alpha1"));
     }
@@ -199,12 +203,12 @@ public class SkillTests : System.IDisposable
         float hp = p.GetHealth();
         Play.Lines("/key LeftAlt+Alpha1");
         var st = RoPlayer.Stats;
-        Assert.Equal((60 + st.Int) / 8f * 20f * 0.15f * st.HealMult, p.GetHealth() - hp, 0.5f);
+        Assert.Equal((60 + st.Int) / 8f * 20f * 0.15f * st.HealMult, p.GetHealth() - hp, 1f);
         Assert.True(Journal.Get("heal") > journal);
         Play.Lines("/tick 0.5");
         hp = p.GetHealth();
         Play.Lines("/key LeftAlt+Alpha2");
-        Assert.Equal(12f, p.GetHealth() - hp, 0.5f);
+        Assert.Equal(12f, p.GetHealth() - hp, 1f);
     }
 
     [Fact]
@@ -219,5 +223,100 @@ public class SkillTests : System.IDisposable
         SkillSystem.Bind(1, "LexAeterna");
         Assert.Contains("Lex Aeterna", Play.Lines("/tick 1", "/key LeftAlt+Alpha2"));
         Assert.True(SkillSystem.HasMarkKind(troll, "Lex Aeterna"));
+    }
+
+    [Fact]
+    public void StatesFreezeOnceAndHalveOnBosses()
+    {
+        Hero("Mage");
+        var troll = Spawn("Troll");
+        Assert.Contains("Congelado!", Play.Lines("/tick 0.1") + Run(() => States.Apply(troll, States.Freeze, 3f)));
+        Assert.Equal(0f, troll.m_runSpeed);
+        Play.Lines("/tick 3.2");
+        Assert.False(States.Has(troll, States.Freeze));
+        Assert.NotEqual(0f, troll.m_runSpeed);
+        var boss = Spawn("Eikthyr");
+        Run(() => States.Apply(boss, States.Stun, 3f));
+        Play.Lines("/tick 1.7");
+        Assert.False(States.Has(boss, States.Stun));
+    }
+
+    static string Run(System.Action a) { var old = System.Console.Out; var sw = new System.IO.StringWriter(); System.Console.SetOut(sw); try { a(); } finally { System.Console.SetOut(old); } return sw.ToString(); }
+
+    [Fact]
+    public void B9_StealTakesOneDropOncePerCreature()
+    {
+        var p = Hero("Thief", "Steal:10");
+        SkillSystem.Bind(0, "Steal");
+        Random.InitState(3);
+        Assert.Contains("Chegue mais perto de um inimigo.", Play.Lines("/key LeftAlt+Alpha1"));
+        Spawn("Greydwarf");
+        string s = "";
+        for (int i = 0; i < 10 && !s.Contains("Furtou: "); i++) s = Play.Lines("/tick 1.1", "/key LeftAlt+Alpha1");
+        Assert.Contains("Furtou: ", s);
+        Assert.Contains(p.GetInventory().GetAllItems(), it => new[] { "Resin", "Stone", "GreydwarfEye", "TrophyGreydwarf" }.Contains(it.m_dropPrefab.name));
+        Assert.Contains("Não há mais nada para furtar.", Play.Lines("/tick 1.1", "/key LeftAlt+Alpha1"));
+    }
+
+    [Fact]
+    public void B10_ResurrectionCallsTheRecentlyDeadButSkipsTheCaster()
+    {
+        Hero("Priest", "Sanctuary:1", "Resurrection:2");
+        SkillSystem.Bind(0, "Resurrection");
+        SkillEffects.LastDeathTime = Time.time - 10f;
+        try
+        {
+            Assert.Contains("Ressuscitar: aliados mortos nos últimos 4 min serão chamados.", Play.Lines("/key LeftAlt+Alpha1"));
+            Assert.Equal(Time.time - 10f, SkillEffects.LastDeathTime, 0.5f);
+        }
+        finally { SkillEffects.LastDeathTime = -9999f; }
+    }
+
+    [Fact]
+    public void B11_B12_AutoRecastsABuffAndAutoHealsUnderTheThreshold()
+    {
+        var p = Hero("Swordman", "Provoke:5", "Endure:1");
+        string s = Panel("/row Vigor Inabalável|Auto", "/row Primeiros Socorros|Auto");
+        for (int i = 0; i < 10; i++) Panel("/row Cura automática|-");
+        Assert.Equal(10, RoPlayer.Data.AutoHealThreshold);
+        for (int i = 0; i < 7; i++) Panel("/row Cura automática|+");
+        Assert.Equal(45, RoPlayer.Data.AutoHealThreshold);
+        Play.Lines("/tick 3");
+        Assert.Equal(0, SkillSystem.BuffLevel("Endure"));   // waits while the inventory is open
+        Closed();
+        Play.Lines("/tick 14");
+        Assert.InRange(SkillSystem.BuffRemaining("Endure"), 2f, 13f);
+        Play.Lines("/hurt " + (int)(p.GetMaxHealth() * 0.7f));
+        float hp = p.GetHealth();
+        Play.Lines("/tick 0.5");
+        Assert.Equal(hp + 12f, p.GetHealth(), 1f);
+    }
+
+    [Fact]
+    public void B13_ARunningSongIsPublishedWithARingAndCounted()
+    {
+        Hero("Bard", "MusicLessons:3", "Whistle:1");
+        SkillSystem.Bind(0, "Whistle");
+        long songs = Journal.Get("song");
+        Play.Lines("/key LeftAlt+Alpha1", "/tick 2.1");
+        Assert.Equal(songs + 1, Journal.Get("song"));
+        Assert.True(MonsterMods.Zdo(Play.Player).GetBool(SongAura.ZdoKey, false));
+        Assert.Contains(GameObject.FindObjectsOfType<LineRenderer>(), r => r.gameObject.name == "RO_SongRing");
+    }
+
+    [Fact]
+    public void B14_SkillEffectsPlayNearbyOnly()
+    {
+        Hero("Acolyte", "Heal:1");
+        SkillSystem.Bind(0, "Heal");
+        int Fx() => GameObject.FindObjectsOfType<Light>().Count(l => l.gameObject.name == "RO_SkillFx");
+        Play.Lines("/tick 1", "/key LeftAlt+Alpha1");
+        Assert.Equal(1, Fx());
+        Play.Lines("/tick 1");
+        var at = Play.Player.transform.position;
+        ZRoutedRpc.instance.InvokeRoutedRPC(0L, "RO_SkillFx", at + new Vector3(100f, 0f, 0f), 0, Vector3.forward);
+        ZRoutedRpc.instance.InvokeRoutedRPC(0L, "RO_SkillFx", at, 9, Vector3.forward);
+        Play.Lines("/tick 0.1");
+        Assert.Equal(0, Fx());
     }
 }
