@@ -6,6 +6,7 @@ public class BootTests
     public void BootStartsANewNoviceAndTheConsoleRunsCommands()
     {
         Assert.NotNull(Play.Player);
+        Play.NewCharacter();
         string status = Play.Lines("ro_status");
         Assert.Contains("Classe Aprendiz | Base 1 (0/", status);
         Assert.Contains("Zeny 0", status);
