@@ -13,11 +13,12 @@ public class WorldTests : System.IDisposable
     public WorldTests() { _ = Play.Player; _elite = RoConfig.EliteChance.Value; RoConfig.EliteChance.Value = 0f; Random.InitState(14); }
     public void Dispose() => RoConfig.EliteChance.Value = _elite;
 
-    /// <summary>A fresh Novice at the centre, with no creature left in the world.</summary>
+    /// <summary>A fresh Novice at the centre, with no creature or workbench left in the world.</summary>
     static Player Fresh()
     {
         foreach (var c in Character.GetAllCharacters().ToArray())
             if (!c.IsPlayer()) ZNetScene.instance.Destroy(c.gameObject);
+        foreach (var b in GameObject.FindObjectsOfType<CraftingStation>()) ZNetScene.instance.Destroy(b.gameObject);
         var p = Play.NewCharacter();
         Play.Lines("/tick 3");
         p.SetHealth(p.GetMaxHealth());
@@ -26,15 +27,35 @@ public class WorldTests : System.IDisposable
 
     static Character Last() => Character.GetAllCharacters().Last(c => !c.IsPlayer());
 
+    /// <summary>Plays the line again while chance (a dodge, a critical hit) changed its result.</summary>
+    static string Again(string line, string chance)
+    {
+        string s;
+        do s = Play.Lines(line, "/tick 2"); while (s.Contains(chance));
+        return s;
+    }
+
+    /// <summary>Runs the line until the creature it makes did not roll a rare world variant.</summary>
+    static Character Plain(string line)
+    {
+        while (true)
+        {
+            Play.Lines(line);
+            var c = Last();
+            if (MonsterMods.Zdo(c).GetString(Variants.Key) == "") return c;
+            ZNetScene.instance.Destroy(c.gameObject);
+        }
+    }
+
     [Fact]
     public void EliteCommandMakesEachAffixWork()
     {
         var p = Fresh();
-        Assert.Contains("Elite Veloz", Play.Lines("ro_elite 1", "/hover"));
-        var fast = Last();
+        var fast = Plain("ro_elite 1");
+        Assert.Contains("Elite Veloz", Play.Lines("/hover"));
         Assert.Equal(7f * 1.4f, fast.m_runSpeed, 3);
         Assert.Equal(100f, fast.GetMaxHealth(), 1); // 40 × 2.5
-        Assert.Contains("on player] 13", Play.Lines("/hurt 10")); // × 1.3
+        Assert.Contains("on player] 13", Again("/hurt 10", "Esquiva!")); // × 1.3
         ZNetScene.instance.Destroy(fast.gameObject);
 
         Assert.Contains("Elite Blindado", Play.Lines("ro_elite 2", "/hover"));
@@ -44,7 +65,7 @@ public class WorldTests : System.IDisposable
         Play.Lines("ro_elite 3");
         var vamp = Last();
         vamp.SetHealth(50f);
-        Play.Lines("/hurt 20");
+        Again("/hurt 20", "Esquiva!");
         Assert.True(vamp.GetHealth() > 50f, "o vampírico se cura");
         ZNetScene.instance.Destroy(vamp.gameObject);
 
@@ -119,15 +140,16 @@ public class WorldTests : System.IDisposable
         try
         {
             RoConfig.BiomeScaling.Value = "Meadows=2/1.5,BlackForest=3/2,Swamp=x/2";
-            Assert.Contains("on player] 15", Play.Lines("/spawn Greydwarf", "/hurt 10"));
-            Assert.Equal(80f, Last().GetMaxHealth(), 1);
-            Play.Lines("/kill", "/goto 1500 0", "/spawn Greydwarf");
-            Assert.Equal(120f, Last().GetMaxHealth(), 1);
-            Play.Lines("/kill", "/goto 2500 0", "/spawn Greydwarf"); // the malformed pair is skipped
-            Assert.Equal(40f, Last().GetMaxHealth(), 1);
+            Play.Lines("/spawn Boar");
+            Assert.Contains("on player] 15", Again("/hurt 10", "Esquiva!"));
+            Assert.Equal(20f, Last().GetMaxHealth(), 1);
+            Play.Lines("/kill", "/goto 1500 0", "/spawn Boar");
+            Assert.Equal(30f, Last().GetMaxHealth(), 1);
+            Play.Lines("/kill", "/goto 2500 0", "/spawn Boar"); // the malformed pair is skipped
+            Assert.Equal(10f, Last().GetMaxHealth(), 1);
             RoConfig.Difficulty.Value = "Valhalla";
-            Play.Lines("/kill", "/spawn Greydwarf");
-            Assert.Equal(88f, Last().GetMaxHealth(), 1);
+            Play.Lines("/kill", "/spawn Boar");
+            Assert.Equal(22f, Last().GetMaxHealth(), 1);
         }
         finally { RoConfig.BiomeScaling.Value = old; RoConfig.Difficulty.Value = dif; }
     }
@@ -194,6 +216,7 @@ public class WorldTests : System.IDisposable
         Fresh();
         Assert.DoesNotContain("MVP errante", Play.Lines("/spawn piece_table", "ro_wmvp")); // inside a base
         Assert.DoesNotContain("MVP errante", Play.Lines("/goto 0 8000", "ro_wmvp")); // Deep North
+        Fresh();
     }
 
     [Fact]
@@ -210,7 +233,8 @@ public class WorldTests : System.IDisposable
             string s = Play.Lines("ro_boss 1", "/night", "/tick 3", "/screen");
             Assert.Contains("A Lua de Sangue nasceu!", s);
             Assert.Contains("0 z     Lua de Sangue", s);
-            Assert.Contains("+50 EXP", Play.Lines("/spawn Greydwarf", "/kill")); // 40 × 1.25
+            Plain("/spawn Greydwarf");
+            Assert.Contains("+50 EXP", Play.Lines("/kill")); // 40 × 1.25
             Assert.Contains("A Lua de Sangue se pôs.", Play.Lines("/day", "/tick 3"));
         }
         finally
@@ -225,17 +249,31 @@ public class WorldTests : System.IDisposable
     public void InvasionRunsThreeWavesAndRefusesASecond()
     {
         Fresh();
-        Assert.Contains("Invasão! Mortos-vivos atacam a base!", Play.Lines("ro_invasion"));
+        float chance = RoConfig.InvasionChance.Value, moon = RoConfig.BloodMoonChance.Value;
+        try
+        {
+            RoConfig.InvasionChance.Value = 1f;
+            RoConfig.BloodMoonChance.Value = 0f;
+            Assert.DoesNotContain("Invasão!", Play.Lines("ro_boss 1", "/night", "/tick 3", "/day", "/tick 3")); // no base
+            Assert.Contains("Invasão! Mortos-vivos atacam a base!", Play.Lines("/spawn piece_table", "/night", "/tick 3"));
+        }
+        finally
+        {
+            RoConfig.InvasionChance.Value = chance; RoConfig.BloodMoonChance.Value = moon;
+            Play.Lines("/day");
+            ZoneSystem.instance.RemoveGlobalKey("defeated_eikthyr");
+        }
         Assert.DoesNotContain("Invasão!", Play.Lines("/tick 2", "ro_invasion"));
         string s = "";
         for (int i = 0; i < 60 && !s.Contains("Invasão repelida!"); i++) s += Play.Lines("/tick 1", "/kill", "/kill");
         Assert.Contains("Onda 2 repelida. Mais virão...", s);
         Assert.Contains("Invasão repelida! A base está segura.", s);
-        Assert.Contains("$item_coins x40", Play.Lines("/tick 2", "/pick"));
+        Assert.Contains("Added $item_coins x80", Play.Lines("/tick 2", "/pick")); // world tier 2
 
         Play.Lines("ro_invasion", "/tick 4");
         Assert.Contains("Os invasores recuaram", Play.Lines("/hurt 5000", "/tick 2"));
         Assert.False(WorldEvents.InvasionActive);
+        Fresh();
     }
 
     [Fact]
@@ -282,11 +320,12 @@ public class WorldTests : System.IDisposable
         Fresh();
         Assert.Contains("Equipe uma arma para encantar.", Play.Lines("/give RO_Stone_Fire", "/use RO_Stone_Fire"));
         Play.Lines("/give Club", "/equip Club", "/use RO_Stone_Fire", "/spawn Greydwarf");
-        string s = Play.Lines("/hit");
+        string s = Again("/hit", "CRÍTICO");
         Assert.Contains("FRAQUEZA! Fogo +20%", s);
         Assert.Contains("[Normal] 15", s); // 12 × 1.2
         Play.Lines("/kill", "/tick 2");
-        Assert.Contains("[Normal] 10", Play.Lines("/spawn Surtling", "/hit")); // 12 × 0.85
+        Play.Lines("/spawn Surtling");
+        Assert.Contains("[Normal] 10", Again("/hit", "CRÍTICO")); // 12 × 0.85
     }
 
     [Fact]
