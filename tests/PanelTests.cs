@@ -3,13 +3,16 @@ using System.IO;
 using RagnarokValheim;
 using Xunit;
 
-public class PanelTests
+public class PanelTests : System.IDisposable
 {
+    /// <summary>Each test leaves a new Novice behind it, as the boot gives one.</summary>
+    public void Dispose() { JournalTests.Shut(); Play.NewCharacter(); }
+
     /// <summary>Opens the inventory and the RO panel, plays the lines, then /screen; closes both after.</summary>
     static string Panel(params string[] lines)
     {
         try { return Play.Lines(new[] { "/inventory", "/click Ragnarok" }) + Play.Lines(lines) + Play.Lines("/screen"); }
-        finally { Play.Lines("/click X"); if (InventoryGui.IsVisible()) InventoryGui.instance.Hide(); }
+        finally { JournalTests.Shut(); }
     }
 
     [Fact]
@@ -43,7 +46,7 @@ public class PanelTests
             Assert.DoesNotContain("Habilidades", Play.Lines("/console", "/key K", "/screen"));
             Assert.False(InventoryGui.IsVisible());
         }
-        finally { Play.Lines("/console"); if (InventoryGui.IsVisible()) InventoryGui.instance.Hide(); }
+        finally { Play.Lines("/console"); }
     }
 
     [Fact]
