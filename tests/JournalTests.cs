@@ -14,7 +14,7 @@ public class JournalTests : System.IDisposable
     static int Count(string prefab) => WorldDrops.Count(Play.Player, prefab);
 
     /// <summary>Closes the RO panel (its window stays open inside a hidden inventory otherwise) and the inventory.</summary>
-    public static void Shut() { if (!InventoryGui.IsVisible()) Play.Lines("/inventory"); Play.Lines("/click X", "/inventory"); }
+    internal static void Shut() { if (!InventoryGui.IsVisible()) Play.Lines("/inventory"); Play.Lines("/click X", "/inventory"); }
 
     [Fact]
     public void DailyQuestsPayAtTheKafraAndADeliveryNeedsItsItems()
@@ -29,7 +29,7 @@ public class JournalTests : System.IDisposable
             foreach (var q in quests)
             {
                 if (q.Type == "deliver") Play.Lines("/give " + q.Target + " " + q.Need);
-                else if (q.Type == "kill") for (int i = 0; i < q.Need; i++) Play.Lines("/spawn " + q.Target, "/kill");
+                else if (q.Type == "kill") while (Journal.Progress(q) < q.Need) Play.Lines("/spawn " + q.Target, "/kill");
                 else Journal.Add(q.Type == "elite" ? "elite" : "dg", q.Need);
             }
             Play.Lines("/tick 1", "/click X", "/interact");
@@ -102,5 +102,83 @@ public class JournalTests : System.IDisposable
             Assert.Contains("Bioma 2  0/", page);
         }
         finally { Shut(); }
+    }
+
+    [Fact]
+    public void JourneyChapterAndLevelMilestonesPayOnce()
+    {
+        Play.NewCharacter();
+        try
+        {
+            string lv = P("ro_setlevel 30", "/tick 3");
+            Assert.Contains("Marco do nível 30: 4,500z, 3 Essências", lv);
+            Assert.DoesNotContain("Marco do nível 30", P("/tick 3"));
+            Play.Lines("ro_setjob Swordman", "ro_boss 1");
+            Journal.Add("dg:meadows", 1);
+            string eaten = "";
+            foreach (var f in new[] { "Raspberry", "Mushroom", "RoyalJelly", "NeckTailGrilled", "CookedMeat", "Honey", "CookedDeerMeat", "FeastMeadows" })
+                eaten += P("/give " + f, "/use " + f, "/tick 10.5");
+            Assert.Contains("Jornada: capítulo \"Campos\" concluído!  Título: Desbravador dos Campos", eaten);
+            Assert.Contains("Desbravador dos Campos", Journal.UnlockedTitles());
+            Assert.Equal(1, Count("RO_BattleManual"));
+            Assert.Contains("[x] 1. Campos", P("/inventory", "/click Ragnarok", "/click Coleções", "/click Jornada", "/screen"));
+        }
+        finally { ZoneSystem.instance.RemoveGlobalKey("defeated_eikthyr"); }
+    }
+
+    [Fact]
+    public void TowerAuraShinesUntilTurnedOff()
+    {
+        Play.NewCharacter();
+        Journal.Add("twch", 1);
+        Play.Lines("/tick 2");
+        Assert.Equal(1, MonsterMods.Zdo(Play.Player).GetInt(TowerAura.ZdoKey, 0));
+        Assert.Contains(UnityEngine.GameObject.FindObjectsOfType<UnityEngine.Light>(), l => l.transform.parent == Play.Player.transform);
+        Assert.Contains("Nível 1/3 (1 desafios). ligada", P("/inventory", "/click Ragnarok", "/click Coleções", "/click Jornada", "/screen"));
+        Play.Lines("/click Desligar", "/tick 2");
+        Assert.True(ClassProgress.AuraHidden());
+        Assert.Equal(0, MonsterMods.Zdo(Play.Player).GetInt(TowerAura.ZdoKey, 9));
+        Assert.DoesNotContain(UnityEngine.GameObject.FindObjectsOfType<UnityEngine.Light>(), l => l.transform.parent == Play.Player.transform);
+    }
+
+    [Fact]
+    public void GroupCountersReachPlayersInRangeAndShowOnTheCountersPage()
+    {
+        Play.NewCharacter();
+        float chance = RagnarokValheim.RoConfig.BloodMoonChance.Value;
+        bool invasions = RagnarokValheim.RoConfig.InvasionsEnabled.Value;
+        try
+        {
+            RagnarokValheim.RoConfig.BloodMoonChance.Value = 1f;
+            RagnarokValheim.RoConfig.InvasionsEnabled.Value = false;
+            var bm = P("ro_boss 1", "/night", "/tick 3", "/day", "/tick 5");
+            Assert.Contains("Conquista: Sobrevivente da Lua de Sangue! Título: Filho da Lua", bm);
+            Journal.CountNear(Play.Player.transform.position + UnityEngine.Vector3.right * 50f, 20f, "camp");
+            Journal.CountNear(Play.Player.transform.position, 20f, "treasure");
+            string page = P("/tick 1", "/inventory", "/click Ragnarok", "/click Coleções", "/click Missões", "/screen");
+            Assert.Contains("Acampamentos: 0   Tesouros: 1   Luas de Sangue: 1", page);
+        }
+        finally { RagnarokValheim.RoConfig.BloodMoonChance.Value = chance; RagnarokValheim.RoConfig.InvasionsEnabled.Value = invasions; ZoneSystem.instance.RemoveGlobalKey("defeated_eikthyr"); }
+    }
+
+    [Fact]
+    public void EmblemExchangeNeedsEnoughEmblemsAndAnOpenOffer()
+    {
+        Play.NewCharacter();
+        try
+        {
+            Assert.Contains("Mude para uma classe de 1ª", P("/spawn RO_KafraShop", "/interact", "/screen"));
+            Play.Lines("/click X", "ro_setjob Priest", "ro_boss 2", "/interact");
+            string page = P("/screen");
+            Assert.Contains("Livro da Absolvição  relíquia de Sacerdote  você já tem", page);
+            Assert.Contains("Relicário de Odin  relíquia de Arcebispo  precisa ser Arcebispo", page);
+            Assert.Contains("derrote Moder", page);
+            Assert.DoesNotContain("Troca:", P("/click Capuz do Peregrino > 4 emblemas"));
+            Play.Lines("/give RO_ClassEmblem 4", "/click X", "/interact");
+            Assert.Contains("Troca: Capuz do Peregrino!", P("/click Capuz do Peregrino > 4 emblemas"));
+            Assert.Equal(2, Count("RO_ClassEmblem"));
+            Assert.Equal(1, Count("RO_Eq_PilHelm"));
+        }
+        finally { ZoneSystem.instance.RemoveGlobalKey("defeated_eikthyr"); ZoneSystem.instance.RemoveGlobalKey("defeated_gdking"); }
     }
 }

@@ -78,12 +78,13 @@ public class PanelTests : System.IDisposable
         {
             RoConfig.Difficulty.Value = "Normal";
             RoConfig.ZenyRate.Value = 0.2f;
+            RoConfig.EliteChance.Value = 0.05f;
             RoConfig.DirectLoot.Value = true;
             string page = Panel("/click Servidor", "/click Trocar", "/click Taxa de zeny > −", "/click Chance de elite > +", "/click Saque direto no inventário > Desligar");
             Assert.Contains("Dificuldade: Pesadelo", page);
             Assert.Contains("Saque direto no inventário: desligado", page);
             Assert.Equal(0.1f, RoConfig.ZenyRate.Value, 4);
-            Assert.Equal(elite + 0.01f, RoConfig.EliteChance.Value, 4);
+            Assert.Equal(0.06f, RoConfig.EliteChance.Value, 4);
             string file = File.ReadAllText(RoConfig.ZenyRate.ConfigFile.ConfigFilePath);
             Assert.Contains("Dificuldade = Pesadelo", file);
             Assert.Contains("SaqueDireto = false", file);
