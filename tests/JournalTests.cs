@@ -6,7 +6,16 @@ using Xunit;
 public class JournalTests : System.IDisposable
 {
     /// <summary>Each test leaves a new Novice behind it, as the boot gives one.</summary>
-    public void Dispose() { Shut(); Play.NewCharacter(); }
+    public void Dispose() => Clean();
+
+    /// <summary>Closes the panel, removes what the test left in the world (creatures, drops, bushes, stations) and gives a new Novice.</summary>
+    internal static void Clean()
+    {
+        Shut();
+        foreach (var b in UnityEngine.GameObject.FindObjectsOfType<UnityEngine.MonoBehaviour>())
+            if ((b is Character && b != Play.Player) || b is ItemDrop || b is Pickable || b is RagnarokValheim.Content.RoStation) ZNetScene.instance.Destroy(b.gameObject);
+        Play.NewCharacter();
+    }
 
     /// <summary>Plays the lines and returns what was printed, colour tags stripped.</summary>
     static string P(params string[] lines) => System.Text.RegularExpressions.Regex.Replace(Play.Lines(lines), "<[^>]+>", "");

@@ -6,7 +6,7 @@ using Xunit;
 public class PanelTests : System.IDisposable
 {
     /// <summary>Each test leaves a new Novice behind it, as the boot gives one.</summary>
-    public void Dispose() { JournalTests.Shut(); Play.NewCharacter(); }
+    public void Dispose() => JournalTests.Clean();
 
     /// <summary>Opens the inventory and the RO panel, plays the lines, then /screen; closes both after.</summary>
     static string Panel(params string[] lines)

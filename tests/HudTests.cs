@@ -1,0 +1,92 @@
+// HUDs, map and quality of life, and the party's local part, played through the example's boot.
+using System.Linq;
+using RagnarokValheim;
+using RagnarokValheim.Core;
+using UnityEngine;
+using Xunit;
+
+public class HudTests : System.IDisposable
+{
+    public void Dispose() => JournalTests.Clean();
+
+    static ZDO Zdo => MonsterMods.Zdo(Play.Player);
+
+    [Fact]
+    public void RefineGlowLightsAWeaponFromPlusSeven()
+    {
+        Play.NewCharacter();
+        Light Glow() => Play.Player.GetComponentsInChildren<Light>(false).FirstOrDefault();
+        Play.Lines("/give SwordBronze", "/equip SwordBronze", "ro_refine 6", "/tick 2");
+        Assert.Equal(6, Zdo.GetInt(RefineGlow.ZdoKey));
+        Assert.Null(Glow());
+        Play.Lines("ro_refine 7", "/tick 2");
+        Assert.Equal(7, Zdo.GetInt(RefineGlow.ZdoKey));
+        var blue = Glow().color;
+        Play.Lines("ro_refine 10", "/tick 2");
+        Assert.NotEqual(blue, Glow().color);
+    }
+
+    [Fact]
+    public void SkillBarTrackerAndPartyDataShowAndHideWithTheGameHud()
+    {
+        Play.NewCharacter();
+        string hud = Play.Lines("ro_addexp 5", "/tick 1", "/screen");
+        Assert.Contains("Aprendiz     Base 1     Classe 1", hud);
+        Assert.Contains("50.0%", hud);
+        Assert.Contains("Jornada — Campos: Chegue ao nível de base 15 1/15", hud);
+        // the party HUD's local part: what this player publishes for the others' rows
+        Assert.Equal("Novice", Zdo.GetString("ro_job", ""));
+        Assert.Equal(1, Zdo.GetInt("ro_bl", 0));
+        Assert.Equal(Play.Player.GetMaxHealth(), Zdo.GetFloat("ro_hpmax", -1f), 0);
+        Assert.Contains("Agora: nenhum aliado por perto", Play.Lines("/inventory", "/click Ragnarok", "/click Coleções", "/click Grupo", "/screen"));
+        try
+        {
+            Hud.instance.m_userHidden = true;
+            Assert.DoesNotContain("Aprendiz     Base", Play.Lines("/tick 1", "/screen"));
+        }
+        finally { Hud.instance.m_userHidden = false; }
+    }
+
+    [Fact]
+    public void LargeMapShowsCoordinatesAndEnemiesGetMapPins()
+    {
+        Play.NewCharacter();
+        Assert.DoesNotContain("Você: X", Play.Lines("/screen"));
+        Play.Lines("/goto 120 -40");
+        string map = Play.Lines("/map", "/screen", "/map");
+        Assert.Contains("Você: X 120   Z -40", map);
+        Assert.Contains("X 120   Z -40", map.Replace("Você: X 120   Z -40", ""));
+        Play.Lines("/spawn Greydwarf", "/tick 1");
+        Assert.Contains(Minimap.instance.GetPins(), p => p.m_type == Minimap.PinType.Icon3);
+        Play.Lines("/kill", "/tick 1");
+        Assert.DoesNotContain(Minimap.instance.GetPins(), p => p.m_type == Minimap.PinType.Icon3);
+        Play.Lines("/goto 0 0");
+    }
+
+    [Fact]
+    public void LightKeyTogglesTheLightButNotWithTheInventoryOpen()
+    {
+        Play.NewCharacter();
+        Assert.Contains("Luz ligada", Play.Lines("/key L", "/tick 1"));
+        Assert.True(Zdo.GetBool("ro_light"));
+        Assert.DoesNotContain("Luz", Play.Lines("/inventory", "/key L", "/inventory"));
+        Assert.True(Zdo.GetBool("ro_light"));
+        Assert.Contains("Luz desligada", Play.Lines("/key L", "/tick 1"));
+    }
+
+    [Fact]
+    public void HarvestGoesStraightIntoTheInventory()
+    {
+        Play.NewCharacter();
+        Play.Lines("/spawn RaspberryBush", "/interact", "/tick 1");
+        Assert.Equal(1, WorldDrops.Count(Play.Player, "Raspberry"));
+        Assert.DoesNotContain(GameObject.FindObjectsOfType<ItemDrop>(), d => d.name.StartsWith("Raspberry"));
+        try
+        {
+            RoConfig.HarvestToInventory.Value = false;
+            Play.Lines("/spawn RaspberryBush", "/interact", "/tick 5");
+            Assert.Equal(1, WorldDrops.Count(Play.Player, "Raspberry"));
+        }
+        finally { RoConfig.HarvestToInventory.Value = true; }
+    }
+}
