@@ -89,4 +89,32 @@ public class HudTests : System.IDisposable
         }
         finally { RoConfig.HarvestToInventory.Value = true; }
     }
+
+    [Fact]
+    public void MarkerPingsWhatTheCameraAimsAtButNotTheSky()
+    {
+        Play.NewCharacter();
+        try
+        {
+            Assert.Contains("Jogador marcou: Alvo:", Play.Lines("/spawn Greydwarf", "/look -12", "/key Mouse2"));
+            Assert.DoesNotContain("marcou", Play.Lines("/tick 2", "/look 30", "/key Mouse2"));
+            Assert.DoesNotContain("marcou", Play.Lines("/tick 2", "/look -12", "/inventory", "/key Mouse2", "/inventory"));
+        }
+        finally { Play.Lines("/look 0"); }
+    }
+
+    [Fact]
+    public void RewardWindowLetsThePlayerPickOnePieceAfterADungeon()
+    {
+        Play.NewCharacter();
+        try
+        {
+            string run = Play.Lines("/tick 3", "ro_dgtp meadows", "/tick 2", "/interact");
+            for (int i = 0; i < 60 && !run.Contains("Covil dos Javalis concluída!"); i++) run += Play.Lines("/kill", "/tick 1");
+            Assert.Contains("escolha 1 peça do conjunto", run + Play.Lines("/screen"));
+            Assert.Contains("Você escolheu: Calças do Aventureiro", Play.Lines("/click Calças do Aventureiro (nova)", "/tick 1"));
+            Assert.Contains(Play.Player.GetInventory().GetAllItems(), it => it.m_shared.m_name == "Calças do Aventureiro");
+        }
+        finally { Play.Lines("ro_dgreset", "/goto 0 0"); }
+    }
 }

@@ -121,6 +121,7 @@ public static class Boot
                 if (field == null) System.Console.WriteLine("Nenhum campo de texto.");
                 else { field.text = arg; field.onEndEdit.Invoke(field.text); }
                 break;
+            case "look": GameCamera.instance.m_pitch = float.Parse(arg, CultureInfo.InvariantCulture); break;
             default: System.Console.WriteLine("Verbo desconhecido: /" + verb); break;
         }
     }

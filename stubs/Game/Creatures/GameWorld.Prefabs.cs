@@ -128,7 +128,7 @@ public static partial class GameWorld
                 var c = player ? go.AddComponent<Player>() : go.AddComponent<Humanoid>();
                 c.m_name = name;
                 if (player) c.m_faction = Character.Faction.Players;
-                else { go.AddComponent<MonsterAI>(); go.AddComponent<CharacterDrop>(); }
+                else { go.AddComponent<MonsterAI>(); go.AddComponent<CharacterDrop>(); go.AddComponent<Collider>(); }
                 var visual = Child(go, "Visual", Vector3.zero);
                 visual.gameObject.AddComponent<Animator>();
                 visual.gameObject.AddComponent<CharacterAnimEvent>();

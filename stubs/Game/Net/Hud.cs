@@ -126,6 +126,8 @@ public class GameCamera : MonoBehaviour
 {
     public static GameCamera instance;
     public float m_distance = 4f, m_shake;
+    /// <summary>Host: how far the camera looks up (degrees; negative looks down).</summary>
+    public float m_pitch;
 
     void Awake() => instance = this;
 
@@ -134,7 +136,7 @@ public class GameCamera : MonoBehaviour
         var p = Player.m_localPlayer;
         if (p != null)
         {
-            transform.rotation = p.transform.rotation;
+            transform.rotation = p.transform.rotation * Quaternion.Euler(-m_pitch, 0f, 0f);
             transform.position = p.transform.position + Vector3.up * 2f - p.transform.forward * m_distance;
         }
         m_shake = Mathf.Max(0f, m_shake - Time.deltaTime);

@@ -66,12 +66,12 @@ namespace UnityEngine
         internal static void ResetState() { enabled = true; matrix = Matrix4x4.identity; }
         internal static string Strip(string s) => s == null ? "" : Regex.Replace(s, "<[^<>]*>", "");
         internal static void Draw(string text) { if (!string.IsNullOrEmpty(text)) Lines.Add(text); }
-        // A button (or toggle) drawn with the text the host clicked answers true once; a disabled one never does.
+        // A button (or toggle) drawn with the text the host clicked (or its first line) answers true once; a disabled one never does.
         internal static bool Clicked(string text)
         {
             Draw(text);
             if (!enabled || text == null) return false;
-            int i = clicks.FindIndex(c => c == text || c == Strip(text));
+            int i = clicks.FindIndex(c => c == text || c == Strip(text) || c == Strip(text).Split('\n')[0]);
             if (i < 0) return false;
             clicks.RemoveAt(i);
             return true;

@@ -73,7 +73,8 @@ namespace UnityEngine
         public void SetTrigger(string name) { }
     }
     public class Rigidbody : Component { public Vector3 linearVelocity { get; set; } }
-    public class Collider : Component { public bool enabled { get; set; } = true; }
+    // A collider is an upright capsule of `radius` around its transform, from its foot up `height` metres.
+    public class Collider : Component { public bool enabled { get; set; } = true; public float radius = 0.5f, height = 2f; }
 
     public struct RaycastHit
     {
@@ -82,10 +83,23 @@ namespace UnityEngine
         public Collider collider { get; set; }
     }
 
-    // No physics scene here: nothing is ever hit.
+    // The ray is walked in 0.1 m steps; it hits each enabled collider of an active object at its first step inside it.
     public static class Physics
     {
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) => new RaycastHit[0];
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+        {
+            var hits = new List<RaycastHit>();
+            var dir = direction.normalized;
+            foreach (var c in GameObject.FindObjectsOfType<Collider>())
+                for (float d = 0f; c.enabled && d <= maxDistance; d += 0.1f)
+                {
+                    Vector3 p = origin + dir * d, b = c.transform.position;
+                    if (p.y < b.y || p.y > b.y + c.height || new Vector2(p.x - b.x, p.z - b.z).magnitude > c.radius) continue;
+                    hits.Add(new RaycastHit { point = p, distance = d, collider = c });
+                    break;
+                }
+            return hits.ToArray();
+        }
     }
 
     public struct LayerMask
