@@ -3,13 +3,16 @@ using System.IO;
 using RagnarokValheim;
 using Xunit;
 
-public class PanelTests
+public class PanelTests : System.IDisposable
 {
+    /// <summary>Each test leaves a new Novice behind it, as the boot gives one.</summary>
+    public void Dispose() => JournalTests.Clean();
+
     /// <summary>Opens the inventory and the RO panel, plays the lines, then /screen; closes both after.</summary>
     static string Panel(params string[] lines)
     {
         try { return Play.Lines(new[] { "/inventory", "/click Ragnarok" }) + Play.Lines(lines) + Play.Lines("/screen"); }
-        finally { Play.Lines("/click X"); if (InventoryGui.IsVisible()) InventoryGui.instance.Hide(); }
+        finally { JournalTests.Shut(); }
     }
 
     [Fact]
@@ -43,7 +46,7 @@ public class PanelTests
             Assert.DoesNotContain("Habilidades", Play.Lines("/console", "/key K", "/screen"));
             Assert.False(InventoryGui.IsVisible());
         }
-        finally { Play.Lines("/console"); if (InventoryGui.IsVisible()) InventoryGui.instance.Hide(); }
+        finally { Play.Lines("/console"); }
     }
 
     [Fact]
@@ -75,12 +78,13 @@ public class PanelTests
         {
             RoConfig.Difficulty.Value = "Normal";
             RoConfig.ZenyRate.Value = 0.2f;
+            RoConfig.EliteChance.Value = 0.05f;
             RoConfig.DirectLoot.Value = true;
             string page = Panel("/click Servidor", "/click Trocar", "/click Taxa de zeny > −", "/click Chance de elite > +", "/click Saque direto no inventário > Desligar");
             Assert.Contains("Dificuldade: Pesadelo", page);
             Assert.Contains("Saque direto no inventário: desligado", page);
             Assert.Equal(0.1f, RoConfig.ZenyRate.Value, 4);
-            Assert.Equal(elite + 0.01f, RoConfig.EliteChance.Value, 4);
+            Assert.Equal(0.06f, RoConfig.EliteChance.Value, 4);
             string file = File.ReadAllText(RoConfig.ZenyRate.ConfigFile.ConfigFilePath);
             Assert.Contains("Dificuldade = Pesadelo", file);
             Assert.Contains("SaqueDireto = false", file);
