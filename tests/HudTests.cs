@@ -57,9 +57,9 @@ public class HudTests : System.IDisposable
         Assert.Contains("Você: X 120   Z -40", map);
         Assert.Contains("X 120   Z -40", map.Replace("Você: X 120   Z -40", ""));
         Play.Lines("/spawn Greydwarf", "/tick 1");
-        Assert.Contains(Minimap.instance.GetPins(), p => p.m_type == Minimap.PinType.Icon3);
+        Assert.Contains(Minimap.instance.GetPins(), p => p.m_type == Minimap.PinType.Icon3 && Vector3.Distance(p.m_pos, Play.Player.transform.position) < 10f);
         Play.Lines("/kill", "/tick 1");
-        Assert.DoesNotContain(Minimap.instance.GetPins(), p => p.m_type == Minimap.PinType.Icon3);
+        Assert.DoesNotContain(Minimap.instance.GetPins(), p => p.m_type == Minimap.PinType.Icon3 && Vector3.Distance(p.m_pos, Play.Player.transform.position) < 10f);
         Play.Lines("/goto 0 0");
     }
 

@@ -3,10 +3,6 @@ using System.Linq;
 using RagnarokValheim.Core;
 using Xunit;
 
-<<<<<<< HEAD
-public class JournalTests
-{
-=======
 public class JournalTests : System.IDisposable
 {
     /// <summary>Each test leaves a new Novice behind it, as the boot gives one.</summary>
@@ -21,18 +17,13 @@ public class JournalTests : System.IDisposable
         Play.NewCharacter();
     }
 
->>>>>>> job-g
     /// <summary>Plays the lines and returns what was printed, colour tags stripped.</summary>
     static string P(params string[] lines) => System.Text.RegularExpressions.Regex.Replace(Play.Lines(lines), "<[^>]+>", "");
 
     static int Count(string prefab) => WorldDrops.Count(Play.Player, prefab);
 
-<<<<<<< HEAD
-    static void Shut() { Play.Lines("/click X"); if (InventoryGui.IsVisible()) InventoryGui.instance.Hide(); }
-=======
     /// <summary>Closes the RO panel (its window stays open inside a hidden inventory otherwise) and the inventory.</summary>
     internal static void Shut() { if (!InventoryGui.IsVisible()) Play.Lines("/inventory"); Play.Lines("/click X", "/inventory"); }
->>>>>>> job-g
 
     [Fact]
     public void DailyQuestsPayAtTheKafraAndADeliveryNeedsItsItems()
@@ -47,11 +38,7 @@ public class JournalTests : System.IDisposable
             foreach (var q in quests)
             {
                 if (q.Type == "deliver") Play.Lines("/give " + q.Target + " " + q.Need);
-<<<<<<< HEAD
-                else if (q.Type == "kill") for (int i = 0; i < q.Need; i++) Play.Lines("/spawn " + q.Target, "/kill");
-=======
                 else if (q.Type == "kill") while (Journal.Progress(q) < q.Need) Play.Lines("/spawn " + q.Target, "/kill");
->>>>>>> job-g
                 else Journal.Add(q.Type == "elite" ? "elite" : "dg", q.Need);
             }
             Play.Lines("/tick 1", "/click X", "/interact");
@@ -125,8 +112,6 @@ public class JournalTests : System.IDisposable
         }
         finally { Shut(); }
     }
-<<<<<<< HEAD
-=======
 
     [Fact]
     public void JourneyChapterAndLevelMilestonesPayOnce()
@@ -205,5 +190,4 @@ public class JournalTests : System.IDisposable
         }
         finally { ZoneSystem.instance.RemoveGlobalKey("defeated_eikthyr"); ZoneSystem.instance.RemoveGlobalKey("defeated_gdking"); }
     }
->>>>>>> job-g
 }

@@ -276,10 +276,10 @@ public class SkillTests : System.IDisposable
     public void B11_B12_AutoRecastsABuffAndAutoHealsUnderTheThreshold()
     {
         var p = Hero("Swordman", "Provoke:5", "Endure:1");
-        string s = Panel("/row Vigor Inabalável|Auto", "/row Primeiros Socorros|Auto");
-        for (int i = 0; i < 10; i++) Panel("/row Cura automática|-");
+        string s = Panel("/click Vigor Inabalável > Auto", "/click Primeiros Socorros > Auto");
+        for (int i = 0; i < 10; i++) Panel("/click Cura automática > -");
         Assert.Equal(10, RoPlayer.Data.AutoHealThreshold);
-        for (int i = 0; i < 7; i++) Panel("/row Cura automática|+");
+        for (int i = 0; i < 7; i++) Panel("/click Cura automática > +");
         Assert.Equal(45, RoPlayer.Data.AutoHealThreshold);
         Play.Lines("/tick 3");
         Assert.Equal(0, SkillSystem.BuffLevel("Endure"));   // waits while the inventory is open

@@ -20,6 +20,7 @@ public class WorldTests : System.IDisposable
             if (!c.IsPlayer()) ZNetScene.instance.Destroy(c.gameObject);
         foreach (var b in GameObject.FindObjectsOfType<CraftingStation>()) ZNetScene.instance.Destroy(b.gameObject);
         var p = Play.NewCharacter();
+        RoConfig.EliteChance.Value = 0f;
         Play.Lines("/tick 3");
         p.SetHealth(p.GetMaxHealth());
         return p;
@@ -214,7 +215,7 @@ public class WorldTests : System.IDisposable
 
         Assert.Contains("MVP errante: Troll Ancestral", Play.Lines("/goto 1500 0", "ro_wmvp"));
         Fresh();
-        Assert.DoesNotContain("MVP errante", Play.Lines("/spawn piece_table", "ro_wmvp")); // inside a base
+        Assert.DoesNotContain("MVP errante", Play.Lines("/spawn piece_workbench", "ro_wmvp")); // inside a base
         Assert.DoesNotContain("MVP errante", Play.Lines("/goto 0 8000", "ro_wmvp")); // Deep North
         Fresh();
     }
@@ -255,7 +256,7 @@ public class WorldTests : System.IDisposable
             RoConfig.InvasionChance.Value = 1f;
             RoConfig.BloodMoonChance.Value = 0f;
             Assert.DoesNotContain("Invasão!", Play.Lines("ro_boss 1", "/night", "/tick 3", "/day", "/tick 3")); // no base
-            Assert.Contains("Invasão! Mortos-vivos atacam a base!", Play.Lines("/spawn piece_table", "/night", "/tick 3"));
+            Assert.Contains("Invasão! Mortos-vivos atacam a base!", Play.Lines("/spawn piece_workbench", "/night", "/tick 3"));
         }
         finally
         {

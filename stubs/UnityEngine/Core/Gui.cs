@@ -71,13 +71,9 @@ namespace UnityEngine
         {
             Draw(text);
             if (!enabled || text == null) return false;
-<<<<<<< HEAD
             // A many-line label is also clicked by the first words of its first line ("Chapéu (nova)" by "Chapéu").
             string first = Strip(text).Split('\n')[0];
             int i = clicks.FindIndex(c => c == text || c == Strip(text) || first == c || first.StartsWith(c + " "));
-=======
-            int i = clicks.FindIndex(c => c == text || c == Strip(text) || c == Strip(text).Split('\n')[0]);
->>>>>>> job-g
             if (i < 0) return false;
             clicks.RemoveAt(i);
             return true;
