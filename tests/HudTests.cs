@@ -57,9 +57,10 @@ public class HudTests : System.IDisposable
         Assert.Contains("Você: X 120   Z -40", map);
         Assert.Contains("X 120   Z -40", map.Replace("Você: X 120   Z -40", ""));
         Play.Lines("/spawn Greydwarf", "/tick 1");
-        Assert.Contains(Minimap.instance.GetPins(), p => p.m_type == Minimap.PinType.Icon3);
+        bool Greydwarf(Minimap.PinData p) => p.m_type == Minimap.PinType.Icon3 && p.m_icon != null && p.m_icon.name == "TrophyGreydwarf";
+        Assert.Contains(Minimap.instance.GetPins(), Greydwarf);
         Play.Lines("/kill", "/tick 1");
-        Assert.DoesNotContain(Minimap.instance.GetPins(), p => p.m_type == Minimap.PinType.Icon3);
+        Assert.DoesNotContain(Minimap.instance.GetPins(), Greydwarf);
         Play.Lines("/goto 0 0");
     }
 
@@ -116,5 +117,21 @@ public class HudTests : System.IDisposable
             Assert.Contains(Play.Player.GetInventory().GetAllItems(), it => it.m_shared.m_name == "Calças do Aventureiro");
         }
         finally { Play.Lines("ro_dgreset", "/goto 0 0"); }
+    }
+
+    [Fact]
+    public void KillRewardReachesOnlyPlayersWithinShareRange()
+    {
+        Play.NewCharacter();
+        float range = RoConfig.ShareRange.Value;
+        try
+        {
+            RoConfig.ShareRange.Value = 1f;
+            Assert.DoesNotContain("EXP", Play.Lines("/spawn Boar", "/kill"));
+            Assert.Equal(0, RoPlayer.Data.BaseExp);
+            RoConfig.ShareRange.Value = range;
+            Assert.Contains("+10 EXP", Play.Lines("/spawn Boar", "/kill"));
+        }
+        finally { RoConfig.ShareRange.Value = range; }
     }
 }
