@@ -29,88 +29,72 @@ public class JournalTests : System.IDisposable
     public void DailyQuestsPayAtTheKafraAndADeliveryNeedsItsItems()
     {
         Play.NewCharacter();
-        try
+        var quests = Journal.Daily();
+        string Button(QuestState q) => "/click " + Journal.Describe(q) + " > " + (q.Type == "deliver" ? "Entregar" : "Concluir");
+        Play.Lines("/spawn RO_KafraShop", "/interact");
+        Assert.DoesNotContain("Missão concluída", Play.Lines(quests.Select(Button).ToArray()));
+        foreach (var q in quests)
         {
-            var quests = Journal.Daily();
-            string Button(QuestState q) => "/click " + Journal.Describe(q) + " > " + (q.Type == "deliver" ? "Entregar" : "Concluir");
-            Play.Lines("/spawn RO_KafraShop", "/interact");
-            Assert.DoesNotContain("Missão concluída", Play.Lines(quests.Select(Button).ToArray()));
-            foreach (var q in quests)
-            {
-                if (q.Type == "deliver") Play.Lines("/give " + q.Target + " " + q.Need);
-                else if (q.Type == "kill") while (Journal.Progress(q) < q.Need) Play.Lines("/spawn " + q.Target, "/kill");
-                else Journal.Add(q.Type == "elite" ? "elite" : "dg", q.Need);
-            }
-            Play.Lines("/tick 1", "/click X", "/interact");
-            string paid = Play.Lines(quests.Select(Button).ToArray());
-            Assert.Equal(2, paid.Split("Missão concluída!").Length - 1);
-            Assert.Contains("Todas as missões do dia concluídas! Bônus da Kafra recebido.", paid);
-            Assert.Equal(0, Count(quests.First(q => q.Type == "deliver").Target));
-            Assert.Equal(2, Count("RO_BlueGem"));
-            Assert.Equal(3, Count("RO_Oridecon") + Count("RO_Elunium"));
-            Assert.Equal(3, Journal.Get("quest"));
-            Assert.DoesNotContain("Missão concluída", Play.Lines("/click X", "/interact", Button(quests[0])));
+            if (q.Type == "deliver") Play.Lines("/give " + q.Target + " " + q.Need);
+            else if (q.Type == "kill") while (Journal.Progress(q) < q.Need) Play.Lines("/spawn " + q.Target, "/kill");
+            else Journal.Add(q.Type == "elite" ? "elite" : "dg", q.Need);
         }
-        finally { Shut(); }
+        Play.Lines("/tick 1", "/click X", "/interact");
+        string paid = Play.Lines(quests.Select(Button).ToArray());
+        Assert.Equal(2, paid.Split("Missão concluída!").Length - 1);
+        Assert.Contains("Todas as missões do dia concluídas! Bônus da Kafra recebido.", paid);
+        Assert.Equal(0, Count(quests.First(q => q.Type == "deliver").Target));
+        Assert.Equal(2, Count("RO_BlueGem"));
+        Assert.Equal(3, Count("RO_Oridecon") + Count("RO_Elunium"));
+        Assert.Equal(3, Journal.Get("quest"));
+        Assert.DoesNotContain("Missão concluída", Play.Lines("/click X", "/interact", Button(quests[0])));
     }
 
     [Fact]
     public void ClassQuestFinishesOnlyAtItsNeed()
     {
         Play.NewCharacter();
-        try
-        {
-            Play.Lines("/inventory", "/click Ragnarok", "/click Status");
-            Assert.Contains("Missão de classe (etapa 1/1): Derrote 10× Javali", Play.Lines("/click Espadachim > Começar"));
-            for (int i = 0; i < 7; i++) Play.Lines("/spawn Boar", "/kill");
-            Assert.Contains("etapa 1/1: Derrote 10× Javali  7/10", Play.Lines("/click Status", "/screen"));
-            Assert.DoesNotContain("concluída", Play.Lines("/click Espadachim > Concluir"));
-            for (int i = 0; i < 3; i++) Play.Lines("/spawn Boar", "/kill");
-            Assert.Contains("Missão de classe concluída! Você já pode mudar de classe.", P("/click Status", "/click Espadachim > Concluir"));
-            Assert.True(Journal.JobQuestDone("Swordman"));
-            // a delivery quest takes its items
-            Play.Lines("/click Mago > Começar", "/give GreydwarfEye 5", "/click Status");
-            Assert.Contains("concluída", Play.Lines("/click Mago > Entregar"));
-            Assert.Equal(0, Count("GreydwarfEye"));
-        }
-        finally { Shut(); }
+        Play.Lines("/inventory", "/click Ragnarok", "/click Status");
+        Assert.Contains("Missão de classe (etapa 1/1): Derrote 10× Javali", Play.Lines("/click Espadachim > Começar"));
+        for (int i = 0; i < 7; i++) Play.Lines("/spawn Boar", "/kill");
+        Assert.Contains("etapa 1/1: Derrote 10× Javali  7/10", Play.Lines("/click Status", "/screen"));
+        Assert.DoesNotContain("concluída", Play.Lines("/click Espadachim > Concluir"));
+        for (int i = 0; i < 3; i++) Play.Lines("/spawn Boar", "/kill");
+        Assert.Contains("Missão de classe concluída! Você já pode mudar de classe.", P("/click Status", "/click Espadachim > Concluir"));
+        Assert.True(Journal.JobQuestDone("Swordman"));
+        // a delivery quest takes its items
+        Play.Lines("/click Mago > Começar", "/give GreydwarfEye 5", "/click Status");
+        Assert.Contains("concluída", Play.Lines("/click Mago > Entregar"));
+        Assert.Equal(0, Count("GreydwarfEye"));
     }
 
     [Fact]
     public void AchievementsPayOnceAndTheirTitlesCanBeChosen()
     {
         Play.NewCharacter();
-        try
-        {
-            Assert.Contains("Conquista: Primeiro Sangue!", Play.Lines("/spawn Boar", "/kill", "/tick 3"));
-            Assert.DoesNotContain("Conquista:", Play.Lines("/spawn Boar", "/kill", "/tick 3"));
-            Assert.Contains("Conquista: Magnata! Título: Magnata", P("ro_addzeny 1000000", "/tick 3"));
-            Play.Lines("/inventory", "/click Ragnarok", "/click Coleções", "/click Conquistas", "/click Magnata", "/tick 3");
-            Assert.Equal("Magnata", RagnarokValheim.Core.RoPlayer.Data.Title);
-            Assert.Equal("Magnata", MonsterMods.Zdo(Play.Player).GetString(Journal.TitleZdoKey, ""));
-            Assert.Contains("Atual: Magnata", Play.Lines("/screen"));
-            Play.Lines("/click Nenhum", "/tick 3");
-            Assert.Equal("", MonsterMods.Zdo(Play.Player).GetString(Journal.TitleZdoKey, "x"));
-        }
-        finally { Shut(); }
+        Assert.Contains("Conquista: Primeiro Sangue!", Play.Lines("/spawn Boar", "/kill", "/tick 3"));
+        Assert.DoesNotContain("Conquista:", Play.Lines("/spawn Boar", "/kill", "/tick 3"));
+        Assert.Contains("Conquista: Magnata! Título: Magnata", P("ro_addzeny 1000000", "/tick 3"));
+        Play.Lines("/inventory", "/click Ragnarok", "/click Coleções", "/click Conquistas", "/click Magnata", "/tick 3");
+        Assert.Equal("Magnata", RagnarokValheim.Core.RoPlayer.Data.Title);
+        Assert.Equal("Magnata", MonsterMods.Zdo(Play.Player).GetString(Journal.TitleZdoKey, ""));
+        Assert.Contains("Atual: Magnata", Play.Lines("/screen"));
+        Play.Lines("/click Nenhum", "/tick 3");
+        Assert.Equal("", MonsterMods.Zdo(Play.Player).GetString(Journal.TitleZdoKey, "x"));
     }
 
     [Fact]
     public void CardsPassingThroughTheInventoryFillTheAlbum()
     {
         Play.NewCharacter();
-        try
-        {
-            Assert.Contains("Álbum: Carta Javali registrada", Play.Lines("ro_card Boar", "/tick 3"));
-            string full = Play.Lines("ro_card Neck", "ro_card Deer", "ro_card Greyling", "/tick 3");
-            Assert.Contains("Álbum do bioma 1 completo! +1 em todos os atributos.", full);
-            foreach (var it in Play.Player.GetInventory().GetAllItems().ToArray()) Play.Player.GetInventory().RemoveItem(it);
-            string page = Play.Lines("/tick 3", "/inventory", "/click Ragnarok", "/click Coleções", "/click Álbum de cartas", "/screen");
-            Assert.Contains("Bônus atual: Todos os atributos +1", page);
-            Assert.Contains("Bioma 1  4/4", page);
-            Assert.Contains("Bioma 2  0/", page);
-        }
-        finally { Shut(); }
+        Assert.Contains("Álbum: Carta Javali registrada", Play.Lines("ro_card Boar", "/tick 3"));
+        string full = Play.Lines("ro_card Neck", "ro_card Deer", "ro_card Greyling", "/tick 3");
+        Assert.Contains("Álbum do bioma 1 completo! +1 em todos os atributos.", full);
+        foreach (var it in Play.Player.GetInventory().GetAllItems().ToArray()) Play.Player.GetInventory().RemoveItem(it);
+        string page = Play.Lines("/tick 3", "/inventory", "/click Ragnarok", "/click Coleções", "/click Álbum de cartas", "/screen");
+        Assert.Contains("Bônus atual: Todos os atributos +1", page);
+        Assert.Contains("Bioma 1  4/4", page);
+        Assert.Contains("Bioma 2  0/", page);
     }
 
     [Fact]
