@@ -30,7 +30,7 @@ public class HudTests : System.IDisposable
     public void SkillBarTrackerAndPartyDataShowAndHideWithTheGameHud()
     {
         Play.NewCharacter();
-        string hud = Play.Lines("ro_addexp 5", "/tick 1", "/screen");
+        string hud = Play.Lines("ro_addexp 5", "/tick 3", "/screen");
         Assert.Contains("Aprendiz     Base 1     Classe 1", hud);
         Assert.Contains("50.0%", hud);
         Assert.Contains("Jornada — Campos: Chegue ao nível de base 15 1/15", hud);
@@ -133,5 +133,16 @@ public class HudTests : System.IDisposable
             Assert.Contains("+10 EXP", Play.Lines("/spawn Boar", "/kill"));
         }
         finally { RoConfig.ShareRange.Value = range; }
+    }
+
+    [Fact]
+    public void SkillBarShowsTheCooldownOfABoundSkill()
+    {
+        Play.NewCharacter();
+        Play.Lines("ro_setlevel 20 10", "/inventory", "/click Ragnarok", "/click Habilidades", "/click Habilidades Básicas > +",
+            "/click Primeiros Socorros > +", "/click Primeiros Socorros > 1", "/click X", "/inventory", "/hurt 10");
+        Assert.Contains("SP insuficiente", Play.Lines("/key LeftAlt+Alpha1"));
+        Assert.Contains("  3.0\n", Play.Lines("/tick 60", "/key LeftAlt+Alpha1", "/screen"));
+        Assert.DoesNotContain("  3.0\n", Play.Lines("/tick 4", "/screen"));
     }
 }
