@@ -30,7 +30,7 @@ public class HudTests : System.IDisposable
     public void SkillBarTrackerAndPartyDataShowAndHideWithTheGameHud()
     {
         Play.NewCharacter();
-        string hud = Play.Lines("ro_addexp 5", "/tick 1", "/screen");
+        string hud = Play.Lines("ro_addexp 5", "/tick 3", "/screen");
         Assert.Contains("Aprendiz     Base 1     Classe 1", hud);
         Assert.Contains("50.0%", hud);
         Assert.Contains("Jornada — Campos: Chegue ao nível de base 15 1/15", hud);
@@ -57,9 +57,10 @@ public class HudTests : System.IDisposable
         Assert.Contains("Você: X 120   Z -40", map);
         Assert.Contains("X 120   Z -40", map.Replace("Você: X 120   Z -40", ""));
         Play.Lines("/spawn Greydwarf", "/tick 1");
-        Assert.Contains(Minimap.instance.GetPins(), p => p.m_type == Minimap.PinType.Icon3 && Vector3.Distance(p.m_pos, Play.Player.transform.position) < 10f);
+        bool Greydwarf(Minimap.PinData p) => p.m_type == Minimap.PinType.Icon3 && p.m_icon != null && p.m_icon.name == "TrophyGreydwarf";
+        Assert.Contains(Minimap.instance.GetPins(), Greydwarf);
         Play.Lines("/kill", "/tick 1");
-        Assert.DoesNotContain(Minimap.instance.GetPins(), p => p.m_type == Minimap.PinType.Icon3 && Vector3.Distance(p.m_pos, Play.Player.transform.position) < 10f);
+        Assert.DoesNotContain(Minimap.instance.GetPins(), Greydwarf);
         Play.Lines("/goto 0 0");
     }
 
@@ -116,5 +117,32 @@ public class HudTests : System.IDisposable
             Assert.Contains(Play.Player.GetInventory().GetAllItems(), it => it.m_shared.m_name == "Calças do Aventureiro");
         }
         finally { Play.Lines("ro_dgreset", "/goto 0 0"); }
+    }
+
+    [Fact]
+    public void KillRewardReachesOnlyPlayersWithinShareRange()
+    {
+        Play.NewCharacter();
+        float range = RoConfig.ShareRange.Value;
+        try
+        {
+            RoConfig.ShareRange.Value = 1f;
+            Assert.DoesNotContain("EXP", Play.Lines("/spawn Boar", "/kill"));
+            Assert.Equal(0, RoPlayer.Data.BaseExp);
+            RoConfig.ShareRange.Value = range;
+            Assert.Contains("+10 EXP", Play.Lines("/spawn Boar", "/kill"));
+        }
+        finally { RoConfig.ShareRange.Value = range; }
+    }
+
+    [Fact]
+    public void SkillBarShowsTheCooldownOfABoundSkill()
+    {
+        Play.NewCharacter();
+        Play.Lines("ro_setlevel 20 10", "/inventory", "/click Ragnarok", "/click Habilidades", "/click Habilidades Básicas > +",
+            "/click Primeiros Socorros > +", "/click Primeiros Socorros > 1", "/click X", "/inventory", "/hurt 10");
+        Assert.Contains("SP insuficiente", Play.Lines("/key LeftAlt+Alpha1"));
+        Assert.Contains("  3.0\n", Play.Lines("/tick 60", "/key LeftAlt+Alpha1", "/screen"));
+        Assert.DoesNotContain("  3.0\n", Play.Lines("/tick 4", "/screen"));
     }
 }
