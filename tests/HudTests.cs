@@ -57,7 +57,8 @@ public class HudTests : System.IDisposable
         Assert.Contains("Você: X 120   Z -40", map);
         Assert.Contains("X 120   Z -40", map.Replace("Você: X 120   Z -40", ""));
         Play.Lines("/spawn Greydwarf", "/tick 1");
-        bool Greydwarf(Minimap.PinData p) => p.m_type == Minimap.PinType.Icon3 && p.m_icon != null && p.m_icon.name == "TrophyGreydwarf";
+        bool Greydwarf(Minimap.PinData p) => p.m_type == Minimap.PinType.Icon3 && p.m_icon != null && p.m_icon.name == "TrophyGreydwarf"
+            && Vector3.Distance(p.m_pos, Play.Player.transform.position) < 10f;
         Assert.Contains(Minimap.instance.GetPins(), Greydwarf);
         Play.Lines("/kill", "/tick 1");
         Assert.DoesNotContain(Minimap.instance.GetPins(), Greydwarf);
