@@ -321,7 +321,7 @@ public class ProgressTests
         string s = Play.Lines("ro_wiki");
         string path = s.Substring(s.IndexOf("Wiki salva em: ") + 15).Trim();
         string html = File.ReadAllText(path);
-        Assert.Equal(Path.GetFullPath(Path.Combine(BepInEx.Paths.BepInExRootPath, "..", "RagnarokValheim_Wiki.html")), path);
+        Assert.Equal(Path.GetFullPath(Path.Combine(BepInEx.Paths.BepInExRootPath, "..", RagnarokValheim.Plugin.ModName + "_Wiki.html")), path);
         foreach (var t in new[] { "<h2>Classes e habilidades</h2>", "Espadachim", "Golpe Fulminante", "<h2>Cartas</h2>", "Covil dos Javalis", "Lâmina do Recruta" })
             Assert.Contains(t, html);
     }
