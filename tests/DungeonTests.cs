@@ -13,7 +13,6 @@ public class DungeonTests : IDisposable
     public void Dispose()
     {
         Play.NewCharacter();
-        if (InventoryGui.IsVisible()) InventoryGui.instance.Hide();
     }
 
     // A new Novice; the 1 s after lets the dungeon places be found again if the swap dropped them.

@@ -15,7 +15,6 @@ public class SkillTests : System.IDisposable
     public void Dispose()
     {
         Closed();
-        foreach (var c in Character.GetAllCharacters().ToArray()) if (!c.IsPlayer()) ZNetScene.instance.Destroy(c.gameObject);
         Play.NewCharacter();
     }
 

@@ -16,8 +16,6 @@ public class WorldTests : System.IDisposable
     /// <summary>A fresh Novice at the centre, with no creature or workbench left in the world.</summary>
     static Player Fresh()
     {
-        foreach (var c in Character.GetAllCharacters().ToArray())
-            if (!c.IsPlayer()) ZNetScene.instance.Destroy(c.gameObject);
         foreach (var b in GameObject.FindObjectsOfType<CraftingStation>()) ZNetScene.instance.Destroy(b.gameObject);
         var p = Play.NewCharacter();
         RoConfig.EliteChance.Value = 0f;
