@@ -24,7 +24,7 @@ namespace RagnarokValheim.Content
                 if (def.Kind != SkillKind.Buff) continue;
 
                 SE_Stats se = ScriptableObject.CreateInstance<SE_Stats>();
-                se.name = "SE_RO_" + def.Id;
+                se.name = "SE_RO_Skill_" + def.Id;
                 se.m_name = def.Name;
                 se.m_tooltip = def.Summary;
                 // 60 s is only the starting value; Show overwrites it on every call.
