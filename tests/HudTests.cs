@@ -98,7 +98,9 @@ public class HudTests : System.IDisposable
         Play.NewCharacter();
         try
         {
-            Assert.Contains("Jogador marcou: Alvo:", Play.Lines("/spawn Greydwarf", "/look -12", "/key Mouse2"));
+            Assert.Contains("Jogador marcou: Aqui!", Play.Lines("/look -30", "/key Mouse2"));
+            Assert.Contains("Jogador @ 0 -1", Play.Lines("/pins")); // the ground point, half a metre behind the player
+            Assert.Contains("Jogador marcou: Alvo:", Play.Lines("/tick 2", "/spawn Greydwarf", "/look -12", "/key Mouse2"));
             Assert.DoesNotContain("marcou", Play.Lines("/tick 2", "/look 30", "/key Mouse2"));
             Assert.DoesNotContain("marcou", Play.Lines("/tick 2", "/look -12", "/inventory", "/key Mouse2", "/inventory"));
         }

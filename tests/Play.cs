@@ -23,13 +23,26 @@ public class ByName : ITestCollectionOrderer, ITestCaseOrderer
 
 static class Play
 {
-    public static Player Player => Boot.Start(typeof(RagnarokValheim.Plugin).Assembly, Path.Combine(Path.GetTempPath(), "ro-tests-" + Environment.ProcessId, "BepInEx"));
+    static readonly string Root = Path.Combine(Path.GetTempPath(), "ro-tests-" + Environment.ProcessId, "BepInEx");
+
+    /// <summary>
+    /// The world starts from a settings file with bigger stacks, as a player may write it (C22 reads them),
+    /// and with a fixed random seed, so that the world's own timers (a wandering MVP) come at the same time in every run.
+    /// </summary>
+    static Play()
+    {
+        UnityEngine.Random.InitState(1);
+        Directory.CreateDirectory(Path.Combine(Root, "config"));
+        File.WriteAllText(Path.Combine(Root, "config", RagnarokValheim.Plugin.Guid + ".cfg"), "[11 - Conveniências]\nMultiplicadorPilha = 2.5\n");
+    }
+
+    public static Player Player => Boot.Start(typeof(RagnarokValheim.Plugin).Assembly, Root);
 
     /// <summary>
     /// Leaves the world and enters it with a new character (a new Novice), for a test of its own.
-    /// The world is put back as it started (settings at their defaults, day, no bosses
-    /// defeated, no     /// creatures nor things near the centre, windows closed, no buffs, a fixed random seed, timers in step), so a test doesn't depend on the
-    /// ones before.
+    /// The world is put back as it started (settings at their defaults, day, no bosses defeated,
+    /// no creatures nor things near the centre, windows closed, no buffs, a fixed random seed,
+    /// timers in step), so a test doesn't depend on the ones before.
     /// </summary>
     public static Player NewCharacter()
     {

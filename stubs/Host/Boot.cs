@@ -59,7 +59,12 @@ public static class Boot
             case "click":
                 arg = arg.Replace("\\n", "\n");
                 var button = UiHost.Find(arg);
-                if (button == null) GUI.Click(arg);
+                if (button == null)
+                {
+                    GUI.Click(arg);
+                    Frame.Run();
+                    if (GUI.Missed.Contains(arg)) System.Console.WriteLine("Nenhum botão ativo: " + arg);
+                }
                 else if (!button.interactable) System.Console.WriteLine("Botão desativado: " + arg);
                 else button.onClick.Invoke();
                 break;

@@ -10,10 +10,12 @@ public static partial class GameWorld
 {
     /// <summary>Inactive holder of the prefabs, so that only their clones wake up.</summary>
     public static GameObject PrefabRoot;
+    /// <summary>The game's own items, as the world's ObjectDB holds them before it copies the main menu's.</summary>
+    static List<GameObject> VanillaItems;
 
     /// <summary>
-    /// Builds one placeholder prefab per line of prefabs.txt (plus the player and its unarmed weapon), then the
-    /// ObjectDB (its Awake runs, then CopyOtherDB from the prefab database) and the ZNetScene.
+    /// Builds one placeholder prefab per line of prefabs.txt (plus the player and its unarmed weapon), then the main
+    /// menu's ObjectDB (its Awake runs; the plug-ins register their items into it) and the ZNetScene.
     /// </summary>
     public static void LoadPrefabs()
     {
@@ -56,15 +58,23 @@ public static partial class GameWorld
             if (d != null && d.m_itemData.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Bow) d.m_itemData.m_shared.m_attack.m_bowDraw = true;
         }
 
-        var src = PrefabRoot.AddComponent<ObjectDB>();
-        src.m_items = items;
-        var db = Inactive<ObjectDB>("ObjectDB");
-        db.m_items = new List<GameObject>(items);
-        db.gameObject.SetActive(true);
-        db.CopyOtherDB(src);
+        VanillaItems = items;
+        var menu = Inactive<ObjectDB>("ObjectDB (main menu)");
+        menu.m_items = new List<GameObject>(items);
+        menu.gameObject.SetActive(true);
         var scene = Inactive<ZNetScene>("ZNetScene");
         scene.m_prefabs = new List<GameObject>(all.Values);
         scene.gameObject.SetActive(true);
+    }
+
+    /// <summary>The world's ObjectDB: its Awake runs, then CopyOtherDB from the main menu's (the plug-ins' items with it).</summary>
+    static void LoadWorldObjectDB()
+    {
+        var menu = ObjectDB.instance;
+        var db = Inactive<ObjectDB>("ObjectDB");
+        db.m_items = new List<GameObject>(VanillaItems);
+        db.gameObject.SetActive(true);
+        db.CopyOtherDB(menu);
     }
 
     /// <summary>Makes the local player at the world centre: Awake runs (→ SetupMaxHealth), then it becomes the local player.</summary>

@@ -9,14 +9,16 @@ public static partial class GameWorld
     public static GameObject GuiRoot;
 
     /// <summary>
-    /// Starts the world once: WorldGenerator, ZNet (server), ZRoutedRpc, ZDOMan, ZoneSystem, EnvMan, Game, then the GUI
+    /// Starts the world once: its ObjectDB, WorldGenerator and the terrain, ZNet (server), ZRoutedRpc, ZDOMan, ZoneSystem, EnvMan, Game, then the GUI
     /// (InventoryGui, Hud, Minimap, MessageHud, Chat, Console, StoreGui, DamageText, Menu, TextInput), Localization and
     /// GameCamera; then runs the world's first frame, in which Game.Start runs (the plug-in registers its RPCs there).
     /// </summary>
     public static void StartWorld()
     {
         if (ZNet.instance != null) return;
+        LoadWorldObjectDB();
         new WorldGenerator();
+        Make<HeightmapCollider>("Terrain");
         Make<ZNet>("_NetWork");
         new ZRoutedRpc(true);
         new ZDOMan();

@@ -10,6 +10,12 @@ public class Heightmap : MonoBehaviour
     public enum Biome { None = 0, Meadows = 1, Swamp = 2, Mountain = 4, BlackForest = 8, Plains = 16, AshLands = 32, DeepNorth = 64, Ocean = 256, Mistlands = 512 }
 }
 
+/// <summary>The terrain's collider: a ray hits the ground where it goes below the ground height.</summary>
+public class HeightmapCollider : Collider
+{
+    protected override bool Inside(Vector3 p) => WorldGenerator.instance != null && p.y <= WorldGenerator.instance.GetHeight(p.x, p.z);
+}
+
 /// <summary>
 /// Biomes in 1000 m rings around the world centre: Meadows, BlackForest, Swamp, Mountain, Plains, Mistlands;
 /// from 6000 m to the edge (10000 m) AshLands in the south (z &lt; 0) and DeepNorth in the north; Ocean beyond.

@@ -57,23 +57,30 @@ namespace UnityEngine
         static List<string> pending = new(), clicks = new();
         static GUISkin defaultSkin;
 
-        // Host API: the text drawn in the last OnGUI pass, and a click on a button/toggle for the next pass.
+        // Host API: the text drawn in the last OnGUI pass, a click on a button/toggle for the next pass, and the
+        // clicks of the last pass that no enabled button took.
         public static List<string> Lines { get; } = new();
         public static void Click(string text) => pending.Add(text);
+        public static List<string> Missed { get; private set; } = new();
 
         internal static void BeginPass() { Lines.Clear(); clicks = pending; pending = new List<string>(); }
-        internal static void EndPass() => clicks.Clear();
+        internal static void EndPass() { Missed = clicks; clicks = new List<string>(); }
         internal static void ResetState() { enabled = true; matrix = Matrix4x4.identity; }
         internal static string Strip(string s) => s == null ? "" : Regex.Replace(s, "<[^<>]*>", "");
+        // A label (tags stripped) is clicked by its whole text, its first line or the first words of that line.
+        internal static bool Labels(string label, string text)
+        {
+            string first = Strip(label).Split('\n')[0].Trim();
+            return Strip(label).Trim() == text || first == text || first.StartsWith(text + " ");
+        }
         internal static void Draw(string text) { if (!string.IsNullOrEmpty(text)) Lines.Add(text); }
         // A button (or toggle) drawn with the text the host clicked (or its first line) answers true once; a disabled one never does.
         internal static bool Clicked(string text)
         {
             Draw(text);
             if (!enabled || text == null) return false;
-            // A many-line label is also clicked by the first words of its first line ("Chapéu (nova)" by "Chapéu").
-            string first = Strip(text).Split('\n')[0];
-            int i = clicks.FindIndex(c => c == text || c == Strip(text) || first == c || first.StartsWith(c + " "));
+            // "Chapéu (nova)" is also clicked by "Chapéu".
+            int i = clicks.FindIndex(c => c == text || Labels(text, c));
             if (i < 0) return false;
             clicks.RemoveAt(i);
             return true;

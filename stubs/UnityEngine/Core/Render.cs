@@ -74,7 +74,15 @@ namespace UnityEngine
     }
     public class Rigidbody : Component { public Vector3 linearVelocity { get; set; } }
     // A collider is an upright capsule of `radius` around its transform, from its foot up `height` metres.
-    public class Collider : Component { public bool enabled { get; set; } = true; public float radius = 0.5f, height = 2f; }
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true; public float radius = 0.5f, height = 2f;
+        protected internal virtual bool Inside(Vector3 p)
+        {
+            Vector3 b = transform.position;
+            return p.y >= b.y && p.y <= b.y + height && new Vector2(p.x - b.x, p.z - b.z).magnitude <= radius;
+        }
+    }
 
     public struct RaycastHit
     {
@@ -93,8 +101,8 @@ namespace UnityEngine
             foreach (var c in GameObject.FindObjectsOfType<Collider>())
                 for (float d = 0f; c.enabled && d <= maxDistance; d += 0.1f)
                 {
-                    Vector3 p = origin + dir * d, b = c.transform.position;
-                    if (p.y < b.y || p.y > b.y + c.height || new Vector2(p.x - b.x, p.z - b.z).magnitude > c.radius) continue;
+                    Vector3 p = origin + dir * d;
+                    if (!c.Inside(p)) continue;
                     hits.Add(new RaycastHit { point = p, distance = d, collider = c });
                     break;
                 }

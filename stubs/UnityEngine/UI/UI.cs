@@ -155,7 +155,7 @@ namespace UnityEngine.UI
             return true;
         }
 
-        // The active Button whose label (tags stripped) is `text`, an interactable one first. "ROW > TEXT"
+        // The active Button whose label GUI.Labels clicks by `text`, the whole label first, then an interactable one. "ROW > TEXT"
         // takes the first such button after a label starting with ROW (else containing it) in the label's
         // row, or the button that label is on.
         public static Button Find(string text)
@@ -163,7 +163,8 @@ namespace UnityEngine.UI
             int gt = text.IndexOf(" > ");
             string row = gt < 0 ? null : text.Substring(0, gt).Trim();
             text = (gt < 0 ? text : text.Substring(gt + 3)).Trim();
-            bool Is(Button b) => b != null && b.enabled && System.Array.Exists(b.GetComponentsInChildren<Graphic>(false), c => c.enabled && Label(c) is string s && GUI.Strip(s).Trim() == text);
+            bool Has(Button b, System.Func<string, bool> label) => b != null && b.enabled && System.Array.Exists(b.GetComponentsInChildren<Graphic>(false), c => c.enabled && Label(c) is string s && label(s));
+            bool Is(Button b) => Has(b, s => GUI.Labels(s, text));
             var found = new List<(int rank, Button b)>();
             foreach (var g in GameObject.Walk(false))
             {
@@ -179,7 +180,7 @@ namespace UnityEngine.UI
                     if (b != null) found.Add((rank, b));
                 }
             }
-            return found.OrderBy(f => f.rank + (f.b.interactable ? 0 : 1)).Select(f => f.b).FirstOrDefault();
+            return found.OrderBy(f => f.rank).ThenBy(f => Has(f.b, s => GUI.Strip(s).Trim() == text) ? 0 : 1).ThenBy(f => f.b.interactable ? 0 : 1).Select(f => f.b).FirstOrDefault();
         }
 
         // The texts of every Text/TMP_Text active in the hierarchy, tags stripped, in hierarchy order;
