@@ -243,20 +243,15 @@ public class DungeonTests : IDisposable
     public void E13_TheRiftGivesAMedalByTimeAndHasItsOwnCooldown()
     {
         Fresh("meadows", rift: true);
-        float old = RoConfig.RiftMinutes.Value;
-        try
-        {
-            RoConfig.RiftMinutes.Value = 15f;
-            Assert.Contains("4 ondas + MVP em 15:00", Run("/hover"));
-            string run = Run("/interact") + KillUntil("Novo recorde da Fenda");
-            Assert.Contains("medalha de Ouro!", run);
-            Assert.Contains("Disponível em 29:", Run("/interact"));
-            Fresh("meadows", rift: true);
-            RoConfig.RiftMinutes.Value = 1f;
-            Assert.Contains("2:00 para limpar", Run("/interact", "/tick 50"));
-            Assert.Contains("medalha de Prata!", KillUntil("Fenda fechada", 80, "/tick 0.5"));
-        }
-        finally { RoConfig.RiftMinutes.Value = old; }
+        RoConfig.RiftMinutes.Value = 15f;
+        Assert.Contains("4 ondas + MVP em 15:00", Run("/hover"));
+        string run = Run("/interact") + KillUntil("Novo recorde da Fenda");
+        Assert.Contains("medalha de Ouro!", run);
+        Assert.Contains("Disponível em 29:", Run("/interact"));
+        Fresh("meadows", rift: true);
+        RoConfig.RiftMinutes.Value = 1f;
+        Assert.Contains("2:00 para limpar", Run("/interact", "/tick 50"));
+        Assert.Contains("medalha de Prata!", KillUntil("Fenda fechada", 80, "/tick 0.5"));
     }
 
     [Fact]
@@ -296,23 +291,18 @@ public class DungeonTests : IDisposable
     public void E16_TheCooldownIsConfiguredPerDungeonAndSharedOnlyNearTheGate()
     {
         NewChar();
-        string old = RoConfig.DungeonCooldowns.Value;
         var m = Dungeons.Get("meadows");
-        try
-        {
-            RoConfig.DungeonCooldowns.Value = "meadows=5, Rift = 2,junk,tower=x";
-            Assert.Equal(5f, DungeonSystem.CooldownMinutes(m, false));
-            Assert.Equal(2f, DungeonSystem.CooldownMinutes(m, true));
-            Assert.Equal(60f, DungeonSystem.CooldownMinutes(Dungeons.Get("blackforest"), false));
-            Assert.Equal(120f, DungeonSystem.CooldownMinutes(Dungeons.Get("raid"), false));
-            var here = Play.Player.transform.position;
-            ZRoutedRpc.instance.InvokeRoutedRPC(0L, DungeonSystem.CooldownRpc, "meadows", here + Vector3.right * 50f);
-            Assert.Equal(0, DungeonSystem.CooldownLeft(m));
-            ZRoutedRpc.instance.InvokeRoutedRPC(0L, DungeonSystem.CooldownRpc, "rift:meadows", here);
-            Assert.InRange(DungeonSystem.CooldownLeft(m, true), 119, 120);
-            Assert.Equal(0, DungeonSystem.CooldownLeft(m));
-        }
-        finally { RoConfig.DungeonCooldowns.Value = old; }
+        RoConfig.DungeonCooldowns.Value = "meadows=5, Rift = 2,junk,tower=x";
+        Assert.Equal(5f, DungeonSystem.CooldownMinutes(m, false));
+        Assert.Equal(2f, DungeonSystem.CooldownMinutes(m, true));
+        Assert.Equal(60f, DungeonSystem.CooldownMinutes(Dungeons.Get("blackforest"), false));
+        Assert.Equal(120f, DungeonSystem.CooldownMinutes(Dungeons.Get("raid"), false));
+        var here = Play.Player.transform.position;
+        ZRoutedRpc.instance.InvokeRoutedRPC(0L, DungeonSystem.CooldownRpc, "meadows", here + Vector3.right * 50f);
+        Assert.Equal(0, DungeonSystem.CooldownLeft(m));
+        ZRoutedRpc.instance.InvokeRoutedRPC(0L, DungeonSystem.CooldownRpc, "rift:meadows", here);
+        Assert.InRange(DungeonSystem.CooldownLeft(m, true), 119, 120);
+        Assert.Equal(0, DungeonSystem.CooldownLeft(m));
     }
 
     [Fact]

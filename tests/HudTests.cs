@@ -83,13 +83,9 @@ public class HudTests : System.IDisposable
         Play.Lines("/spawn RaspberryBush", "/interact", "/tick 1");
         Assert.Equal(1, WorldDrops.Count(Play.Player, "Raspberry"));
         Assert.DoesNotContain(GameObject.FindObjectsOfType<ItemDrop>(), d => d.name.StartsWith("Raspberry"));
-        try
-        {
-            RoConfig.HarvestToInventory.Value = false;
-            Play.Lines("/spawn RaspberryBush", "/interact", "/tick 5");
-            Assert.Equal(1, WorldDrops.Count(Play.Player, "Raspberry"));
-        }
-        finally { RoConfig.HarvestToInventory.Value = true; }
+        RoConfig.HarvestToInventory.Value = false;
+        Play.Lines("/spawn RaspberryBush", "/interact", "/tick 5");
+        Assert.Equal(1, WorldDrops.Count(Play.Player, "Raspberry"));
     }
 
     [Fact]
@@ -127,15 +123,11 @@ public class HudTests : System.IDisposable
     {
         Play.NewCharacter();
         float range = RoConfig.ShareRange.Value;
-        try
-        {
-            RoConfig.ShareRange.Value = 1f;
-            Assert.DoesNotContain("EXP", Play.Lines("/spawn Boar", "/kill"));
-            Assert.Equal(0, RoPlayer.Data.BaseExp);
-            RoConfig.ShareRange.Value = range;
-            Assert.Contains("+10 EXP", Play.Lines("/spawn Boar", "/kill"));
-        }
-        finally { RoConfig.ShareRange.Value = range; }
+        RoConfig.ShareRange.Value = 1f;
+        Assert.DoesNotContain("EXP", Play.Lines("/spawn Boar", "/kill"));
+        Assert.Equal(0, RoPlayer.Data.BaseExp);
+        RoConfig.ShareRange.Value = range;
+        Assert.Contains("+10 EXP", Play.Lines("/spawn Boar", "/kill"));
     }
 
     [Fact]

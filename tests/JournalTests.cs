@@ -138,20 +138,14 @@ public class JournalTests : System.IDisposable
     public void GroupCountersReachPlayersInRangeAndShowOnTheCountersPage()
     {
         Play.NewCharacter();
-        float chance = RagnarokValheim.RoConfig.BloodMoonChance.Value;
-        bool invasions = RagnarokValheim.RoConfig.InvasionsEnabled.Value;
-        try
-        {
-            RagnarokValheim.RoConfig.BloodMoonChance.Value = 1f;
-            RagnarokValheim.RoConfig.InvasionsEnabled.Value = false;
-            var bm = P("ro_boss 1", "/night", "/tick 3", "/day", "/tick 5");
-            Assert.Contains("Conquista: Sobrevivente da Lua de Sangue! Título: Filho da Lua", bm);
-            Journal.CountNear(Play.Player.transform.position + UnityEngine.Vector3.right * 50f, 20f, "camp");
-            Journal.CountNear(Play.Player.transform.position, 20f, "treasure");
-            string page = P("/tick 1", "/inventory", "/click Ragnarok", "/click Coleções", "/click Missões", "/screen");
-            Assert.Contains("Acampamentos: 0   Tesouros: 1   Luas de Sangue: 1", page);
-        }
-        finally { RagnarokValheim.RoConfig.BloodMoonChance.Value = chance; RagnarokValheim.RoConfig.InvasionsEnabled.Value = invasions; ZoneSystem.instance.RemoveGlobalKey("defeated_eikthyr"); }
+        RagnarokValheim.RoConfig.BloodMoonChance.Value = 1f;
+        RagnarokValheim.RoConfig.InvasionsEnabled.Value = false;
+        var bm = P("ro_boss 1", "/night", "/tick 3", "/day", "/tick 5");
+        Assert.Contains("Conquista: Sobrevivente da Lua de Sangue! Título: Filho da Lua", bm);
+        Journal.CountNear(Play.Player.transform.position + UnityEngine.Vector3.right * 50f, 20f, "camp");
+        Journal.CountNear(Play.Player.transform.position, 20f, "treasure");
+        string page = P("/tick 1", "/inventory", "/click Ragnarok", "/click Coleções", "/click Missões", "/screen");
+        Assert.Contains("Acampamentos: 0   Tesouros: 1   Luas de Sangue: 1", page);
     }
 
     [Fact]

@@ -112,17 +112,13 @@ public class KafraTests
     public void CarriedCoinsBecomeZenyOnlyWhenTheSettingIsOn()
     {
         Play.NewCharacter();
-        try
-        {
-            Assert.Contains("+50 z", Play.Lines("/give Coins 50", "/tick 1.1"));
-            Assert.Equal(50, Zeny);
-            Assert.Equal(0, Count("Coins"));
-            RoConfig.ConvertCoins.Value = false;
-            Play.Lines("/give Coins 7", "/tick 1.1");
-            Assert.Equal(7, Count("Coins"));
-            Assert.Equal(50, Zeny);
-        }
-        finally { RoConfig.ConvertCoins.Value = true; }
+        Assert.Contains("+50 z", Play.Lines("/give Coins 50", "/tick 1.1"));
+        Assert.Equal(50, Zeny);
+        Assert.Equal(0, Count("Coins"));
+        RoConfig.ConvertCoins.Value = false;
+        Play.Lines("/give Coins 7", "/tick 1.1");
+        Assert.Equal(7, Count("Coins"));
+        Assert.Equal(50, Zeny);
     }
 
     [Fact]
@@ -190,19 +186,15 @@ public class KafraTests
     public void FreeTeleportLetsTheWingCarryOre()
     {
         Play.NewCharacter();
-        try
-        {
-            Play.Lines("/bed", "/goto 80 0", "/give Iron 5", "/give RO_ButterflyWing 2");
-            Assert.Contains("Você carrega itens que não podem ser teleportados.", Play.Lines("/use RO_ButterflyWing"));
-            Assert.Equal(2, Count("RO_ButterflyWing"));
-            CleanUp();
-            Play.Lines("/key K", "/click Servidor", "/click Ligar", "/inventory");
-            Assert.True(RoConfig.FreeTeleport.Value);
-            Play.Lines("/use RO_ButterflyWing", "/tick 1");
-            Assert.True(Play.Player.transform.position.x < 5f);
-            Assert.Equal(1, Count("RO_ButterflyWing"));
-        }
-        finally { RoConfig.FreeTeleport.Value = false; }
+        Play.Lines("/bed", "/goto 80 0", "/give Iron 5", "/give RO_ButterflyWing 2");
+        Assert.Contains("Você carrega itens que não podem ser teleportados.", Play.Lines("/use RO_ButterflyWing"));
+        Assert.Equal(2, Count("RO_ButterflyWing"));
+        CleanUp();
+        Play.Lines("/key K", "/click Servidor", "/click Ligar", "/inventory");
+        Assert.True(RoConfig.FreeTeleport.Value);
+        Play.Lines("/use RO_ButterflyWing", "/tick 1");
+        Assert.True(Play.Player.transform.position.x < 5f);
+        Assert.Equal(1, Count("RO_ButterflyWing"));
     }
 
     [Fact]

@@ -53,15 +53,10 @@ public class ProgressTests
         Assert.Matches(@"\+\d+ z</color>", s);
         Assert.Contains("Nível de base ", s);
         long exp = RoPlayer.Data.BaseExp, zeny = RoPlayer.Data.Zeny;
-        float range = RoConfig.ShareRange.Value;
-        try
-        {
-            RoConfig.ShareRange.Value = 5f;
-            s = Play.Lines("/spawn Greydwarf", "/goto 20 0", "/kill");
-            Assert.DoesNotContain("EXP", s);
-            Assert.Equal((exp, zeny), (RoPlayer.Data.BaseExp, RoPlayer.Data.Zeny));
-        }
-        finally { RoConfig.ShareRange.Value = range; Play.Lines("/goto 0 0"); }
+        RoConfig.ShareRange.Value = 5f;
+        s = Play.Lines("/spawn Greydwarf", "/goto 20 0", "/kill");
+        Assert.DoesNotContain("EXP", s);
+        Assert.Equal((exp, zeny), (RoPlayer.Data.BaseExp, RoPlayer.Data.Zeny));
     }
 
     [Fact]
@@ -86,14 +81,9 @@ public class ProgressTests
     public void A2_ExpRateInTheConfigScalesWhatAddexpGives()
     {
         Play.NewCharacter();
-        float rate = RoConfig.ExpRate.Value;
-        try
-        {
-            Assert.Contains("+10 EXP", Play.Lines("ro_addexp 10"));
-            RoConfig.ExpRate.Value = 3f;
-            Assert.Contains("+30 EXP", Play.Lines("ro_addexp 10"));
-        }
-        finally { RoConfig.ExpRate.Value = rate; }
+        Assert.Contains("+10 EXP", Play.Lines("ro_addexp 10"));
+        RoConfig.ExpRate.Value = 3f;
+        Assert.Contains("+30 EXP", Play.Lines("ro_addexp 10"));
     }
 
     [Fact]
@@ -137,19 +127,14 @@ public class ProgressTests
     public void A6_RegenWaitsForTheDelayAfterAHit()
     {
         var p = Play.NewCharacter();
-        float per = RoConfig.HpRegenPerSec.Value;
-        try
-        {
-            RoConfig.HpRegenPerSec.Value = 0.05f;
-            UnityEngine.Random.InitState(7);
-            Play.Lines("/spawn Greydwarf", "/hurt 10");
-            float h0 = p.GetHealth();
-            Play.Lines("/tick 3");
-            float h1 = p.GetHealth();
-            Play.Lines("/tick 5");
-            Assert.True(h1 - h0 < 0.5f && p.GetHealth() - h1 > 2f, $"{h0} {h1} {p.GetHealth()}");
-        }
-        finally { RoConfig.HpRegenPerSec.Value = per; Play.Lines("/kill"); }
+        RoConfig.HpRegenPerSec.Value = 0.05f;
+        UnityEngine.Random.InitState(7);
+        Play.Lines("/spawn Greydwarf", "/hurt 10");
+        float h0 = p.GetHealth();
+        Play.Lines("/tick 3");
+        float h1 = p.GetHealth();
+        Play.Lines("/tick 5");
+        Assert.True(h1 - h0 < 0.5f && p.GetHealth() - h1 > 2f, $"{h0} {h1} {p.GetHealth()}");
     }
 
     [Fact]

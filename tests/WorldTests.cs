@@ -5,15 +5,9 @@ using RagnarokValheim.Core;
 using UnityEngine;
 using Xunit;
 
-public class WorldTests : System.IDisposable
+public class WorldTests
 {
-    // No chance elites in the creatures these tests spawn, unless a test asks for them; a repeatable
-    // roll for the rare world variants.
-    readonly float _elite;
-    public WorldTests() { _ = Play.Player; _elite = RoConfig.EliteChance.Value; RoConfig.EliteChance.Value = 0f; Random.InitState(14); }
-    public void Dispose() => RoConfig.EliteChance.Value = _elite;
-
-    /// <summary>A fresh Novice at the centre, with no creature or workbench left in the world.</summary>
+    /// <summary>A fresh Novice at the centre, with no creature or workbench left in the world and no chance elites.</summary>
     static Player Fresh()
     {
         foreach (var b in GameObject.FindObjectsOfType<CraftingStation>()) ZNetScene.instance.Destroy(b.gameObject);
@@ -80,21 +74,17 @@ public class WorldTests : System.IDisposable
     public void SpawnRollMakesElitesButNeverOfAnimals()
     {
         Fresh();
-        try
+        RoConfig.EliteChance.Value = 0.5f;
+        int elites = 0, animals = 0;
+        for (int i = 0; i < 20; i++)
         {
-            RoConfig.EliteChance.Value = 0.5f;
-            int elites = 0, animals = 0;
-            for (int i = 0; i < 20; i++)
-            {
-                Play.Lines("/spawn Greydwarf");
-                if (MonsterMods.Affix(Last()) != RagnarokValheim.Data.EliteAffix.None) elites++;
-                Play.Lines("/spawn Boar");
-                if (MonsterMods.Affix(Last()) != RagnarokValheim.Data.EliteAffix.None) animals++;
-            }
-            Assert.InRange(elites, 1, 19);
-            Assert.Equal(0, animals);
+            Play.Lines("/spawn Greydwarf");
+            if (MonsterMods.Affix(Last()) != RagnarokValheim.Data.EliteAffix.None) elites++;
+            Play.Lines("/spawn Boar");
+            if (MonsterMods.Affix(Last()) != RagnarokValheim.Data.EliteAffix.None) animals++;
         }
-        finally { RoConfig.EliteChance.Value = 0f; }
+        Assert.InRange(elites, 1, 19);
+        Assert.Equal(0, animals);
     }
 
     [Fact]
@@ -135,66 +125,52 @@ public class WorldTests : System.IDisposable
     public void EnemiesScaleByBiomeAndDifficulty()
     {
         Fresh();
-        string old = RoConfig.BiomeScaling.Value, dif = RoConfig.Difficulty.Value;
-        try
-        {
-            RoConfig.BiomeScaling.Value = "Meadows=2/1.5,BlackForest=3/2,Swamp=x/2";
-            Play.Lines("/spawn Boar");
-            Assert.Contains("on player] 15", Again("/hurt 10", "Esquiva!"));
-            Assert.Equal(20f, Last().GetMaxHealth(), 1);
-            Play.Lines("/kill", "/goto 1500 0", "/spawn Boar");
-            Assert.Equal(30f, Last().GetMaxHealth(), 1);
-            Play.Lines("/kill", "/goto 2500 0", "/spawn Boar"); // the malformed pair is skipped
-            Assert.Equal(10f, Last().GetMaxHealth(), 1);
-            RoConfig.Difficulty.Value = "Valhalla";
-            Play.Lines("/kill", "/spawn Boar");
-            Assert.Equal(22f, Last().GetMaxHealth(), 1);
-        }
-        finally { RoConfig.BiomeScaling.Value = old; RoConfig.Difficulty.Value = dif; }
+        RoConfig.BiomeScaling.Value = "Meadows=2/1.5,BlackForest=3/2,Swamp=x/2";
+        Play.Lines("/spawn Boar");
+        Assert.Contains("on player] 15", Again("/hurt 10", "Esquiva!"));
+        Assert.Equal(20f, Last().GetMaxHealth(), 1);
+        Play.Lines("/kill", "/goto 1500 0", "/spawn Boar");
+        Assert.Equal(30f, Last().GetMaxHealth(), 1);
+        Play.Lines("/kill", "/goto 2500 0", "/spawn Boar"); // the malformed pair is skipped
+        Assert.Equal(10f, Last().GetMaxHealth(), 1);
+        RoConfig.Difficulty.Value = "Valhalla";
+        Play.Lines("/kill", "/spawn Boar");
+        Assert.Equal(22f, Last().GetMaxHealth(), 1);
     }
 
     [Fact]
     public void KillsDropCardsOresAndTheEliteTableOnlyForPlayers()
     {
         Fresh();
-        float card = RoConfig.CardDropChance.Value, ore = RoConfig.RefineMaterialDropChance.Value;
-        try
-        {
-            RoConfig.CardDropChance.Value = 0.2f;
-            RoConfig.RefineMaterialDropChance.Value = 1f;
-            string got = "";
-            for (int i = 0; i < 10 && !got.Contains("Carta Greydwarf"); i++)
-                got += Play.Lines("ro_elite 2", "/tick 1", "/kill", "/tick 4", "/pick");
-            Assert.Contains("Carta Greydwarf", got);
-            Assert.Contains("$item_coins x15", got); // the elite table
-            Assert.Matches("Oridecon|Elunium", got);
+        RoConfig.CardDropChance.Value = 0.2f;
+        RoConfig.RefineMaterialDropChance.Value = 1f;
+        string got = "";
+        for (int i = 0; i < 10 && !got.Contains("Carta Greydwarf"); i++)
+            got += Play.Lines("ro_elite 2", "/tick 1", "/kill", "/tick 4", "/pick");
+        Assert.Contains("Carta Greydwarf", got);
+        Assert.Contains("$item_coins x15", got); // the elite table
+        Assert.Matches("Oridecon|Elunium", got);
 
-            Play.Lines("/spawn Greydwarf");
-            var c = Last();
-            c.Damage(new HitData { m_damage = { m_damage = 1000f } }); // no killer
-            got = Play.Lines("/tick 4", "/pick");
-            Assert.DoesNotMatch("EXP|Oridecon|Elunium", got);
-            Assert.Contains("Resin", got);
-        }
-        finally { RoConfig.CardDropChance.Value = card; RoConfig.RefineMaterialDropChance.Value = ore; }
+        Play.Lines("/spawn Greydwarf");
+        var c = Last();
+        c.Damage(new HitData { m_damage = { m_damage = 1000f } }); // no killer
+        got = Play.Lines("/tick 4", "/pick");
+        Assert.DoesNotMatch("EXP|Oridecon|Elunium", got);
+        Assert.Contains("Resin", got);
     }
 
     [Fact]
     public void DirectLootGoesIntoTheKillersInventory()
     {
         var p = Fresh();
-        try
-        {
-            RoConfig.DirectLoot.Value = true;
-            Assert.Contains("Added Resin", Play.Lines("/spawn Greydwarf", "/kill"));
-            Assert.DoesNotContain("Added", Play.Lines("/tick 4", "/pick"));
-            p.GetInventory().GetAllItems().Clear();
-            Play.Lines(Enumerable.Repeat("/give Club", 32).ToArray());
-            Play.Lines("/spawn Greydwarf", "/kill", "/tick 1"); // full: it falls at the feet
-            Assert.Contains(GameObject.FindObjectsOfType<ItemDrop>(), d => d.name.StartsWith("Resin")
-                && Vector3.Distance(d.transform.position, p.transform.position) < 2f);
-        }
-        finally { RoConfig.DirectLoot.Value = false; }
+        RoConfig.DirectLoot.Value = true;
+        Assert.Contains("Added Resin", Play.Lines("/spawn Greydwarf", "/kill"));
+        Assert.DoesNotContain("Added", Play.Lines("/tick 4", "/pick"));
+        p.GetInventory().GetAllItems().Clear();
+        Play.Lines(Enumerable.Repeat("/give Club", 32).ToArray());
+        Play.Lines("/spawn Greydwarf", "/kill", "/tick 1"); // full: it falls at the feet
+        Assert.Contains(GameObject.FindObjectsOfType<ItemDrop>(), d => d.name.StartsWith("Resin")
+            && Vector3.Distance(d.transform.position, p.transform.position) < 2f);
     }
 
     [Fact]
@@ -215,33 +191,21 @@ public class WorldTests : System.IDisposable
         Fresh();
         Assert.DoesNotContain("MVP errante", Play.Lines("/spawn piece_workbench", "ro_wmvp")); // inside a base
         Assert.DoesNotContain("MVP errante", Play.Lines("/goto 0 8000", "ro_wmvp")); // Deep North
-        Fresh();
     }
 
     [Fact]
     public void BloodMoonRisesAtNightfallAfterEikthyr()
     {
         Fresh();
-        float chance = RoConfig.BloodMoonChance.Value;
-        bool inv = RoConfig.InvasionsEnabled.Value;
-        try
-        {
-            RoConfig.BloodMoonChance.Value = 1f;
-            RoConfig.InvasionsEnabled.Value = false;
-            Assert.DoesNotContain("Lua de Sangue", Play.Lines("/night", "/tick 3", "/day", "/tick 3"));
-            string s = Play.Lines("ro_boss 1", "/night", "/tick 3", "/screen");
-            Assert.Contains("A Lua de Sangue nasceu!", s);
-            Assert.Contains("0 z     Lua de Sangue", s);
-            Plain("/spawn Greydwarf");
-            Assert.Contains("+50 EXP", Play.Lines("/kill")); // 40 × 1.25
-            Assert.Contains("A Lua de Sangue se pôs.", Play.Lines("/day", "/tick 3"));
-        }
-        finally
-        {
-            RoConfig.BloodMoonChance.Value = chance; RoConfig.InvasionsEnabled.Value = inv;
-            Play.Lines("/day", "/tick 3");
-            ZoneSystem.instance.RemoveGlobalKey("defeated_eikthyr");
-        }
+        RoConfig.BloodMoonChance.Value = 1f;
+        RoConfig.InvasionsEnabled.Value = false;
+        Assert.DoesNotContain("Lua de Sangue", Play.Lines("/night", "/tick 3", "/day", "/tick 3"));
+        string s = Play.Lines("ro_boss 1", "/night", "/tick 3", "/screen");
+        Assert.Contains("A Lua de Sangue nasceu!", s);
+        Assert.Contains("0 z     Lua de Sangue", s);
+        Plain("/spawn Greydwarf");
+        Assert.Contains("+50 EXP", Play.Lines("/kill")); // 40 × 1.25
+        Assert.Contains("A Lua de Sangue se pôs.", Play.Lines("/day", "/tick 3"));
     }
 
     [Fact]
@@ -272,7 +236,6 @@ public class WorldTests : System.IDisposable
         Play.Lines("ro_invasion", "/tick 4");
         Assert.Contains("Os invasores recuaram", Play.Lines("/hurt 5000", "/tick 2"));
         Assert.False(WorldEvents.InvasionActive);
-        Fresh();
     }
 
     [Fact]
