@@ -70,8 +70,8 @@ namespace UnityEngine
         // A label (tags stripped) is clicked by its whole text, its first line or the first words of that line.
         internal static bool Labels(string label, string text)
         {
-            string first = Strip(label).Split('\n')[0].Trim();
-            return Strip(label).Trim() == text || first == text || first.StartsWith(text + " ");
+            string bare = Strip(label).Trim(), first = bare.Split('\n')[0].Trim();
+            return bare == text || first == text || first.StartsWith(text + " ");
         }
         internal static void Draw(string text) { if (!string.IsNullOrEmpty(text)) Lines.Add(text); }
         // A button (or toggle) drawn with the text the host clicked (or its first line) answers true once; a disabled one never does.
