@@ -60,6 +60,8 @@ public class HudTests : System.IDisposable
         bool Greydwarf(Minimap.PinData p) => p.m_type == Minimap.PinType.Icon3 && p.m_icon != null && p.m_icon.name == "TrophyGreydwarf"
             && Vector3.Distance(p.m_pos, Play.Player.transform.position) < 10f;
         Assert.Contains(Minimap.instance.GetPins(), Greydwarf);
+        Play.Lines("/relog", "/goto 120 -40", "/tick 1");
+        Assert.Single(Minimap.instance.GetPins(), Greydwarf);
         Play.Lines("/kill", "/tick 1");
         Assert.DoesNotContain(Minimap.instance.GetPins(), Greydwarf);
         Play.Lines("/goto 0 0");
@@ -139,5 +141,8 @@ public class HudTests : System.IDisposable
         Assert.Contains("SP insuficiente", Play.Lines("/key LeftAlt+Alpha1"));
         Assert.Contains("  3.0\n", Play.Lines("/tick 60", "/key LeftAlt+Alpha1", "/screen"));
         Assert.DoesNotContain("  3.0\n", Play.Lines("/tick 4", "/screen"));
+        // leaving the world and entering again destroys the canvas: the bar is built anew
+        Object.Destroy(Jotunn.Managers.GUIManager.CustomGUIFront);
+        Assert.Contains("  [Raspberry]\n", Play.Lines("/tick 1", "/screen"));
     }
 }

@@ -344,6 +344,12 @@ public class ProgressTests
         Assert.Equal(500, RoPlayer.Data.Zeny);
         Assert.Contains("(antes de restaurar)", File.ReadAllLines(Backup.List()[0])[0]);
         Assert.Contains("Backup não encontrado.", Play.Lines("ro_restore 99"));
+        // With 15 backups, the oldest is restored although the save before it prunes that file.
+        for (int i = 15 - Backup.List().Count - 1; i >= 0; i--) File.WriteAllText(Path.Combine(Backup.Folder, $"{Named()}_20200101_0000{i:00}.txt"), $"# velho\nro_data\tv=1;z={100 + i}\n");
+        System.Threading.Thread.Sleep(1100);
+        Assert.Contains("_20200101_000000.txt (1 dados).", Play.Lines("ro_restore 14"));
+        Assert.Equal(100, RoPlayer.Data.Zeny);
+        foreach (var f in Backup.List()) if (Path.GetFileName(f).StartsWith(Named() + "_2020")) File.Delete(f);
     }
 
     [Fact]

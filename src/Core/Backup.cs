@@ -49,7 +49,7 @@ namespace RagnarokValheim.Core
             File.WriteAllText(path, sb.ToString(), new UTF8Encoding(false));
 
             // mantém só os 15 mais recentes deste personagem
-            List<string> files = new List<string>(Directory.GetFiles(Folder, Safe(p.GetPlayerName()) + "_*.txt"));
+            List<string> files = new List<string>(Directory.GetFiles(Folder, Safe(p.GetPlayerName()) + "_????????_??????.txt"));
             // The yyyyMMdd_HHmmss stamp makes name order chronological, so the oldest files come
             // first; with 17 files, the first two are deleted.
             files.Sort();
@@ -62,7 +62,7 @@ namespace RagnarokValheim.Core
             Player p = Player.m_localPlayer;
             List<string> files = new List<string>();
             if (p == null || !Directory.Exists(Folder)) return files;
-            files.AddRange(Directory.GetFiles(Folder, Safe(p.GetPlayerName()) + "_*.txt"));
+            files.AddRange(Directory.GetFiles(Folder, Safe(p.GetPlayerName()) + "_????????_??????.txt"));
             files.Sort();
             files.Reverse();
             return files;
@@ -73,14 +73,15 @@ namespace RagnarokValheim.Core
             Player p = Player.m_localPlayer;
             List<string> files = List();
             if (p == null || index < 0 || index >= files.Count) return "Backup não encontrado.";
+            // The chosen file is read first, as the save below may prune it.
+            string path = files[index];
+            string[] lines = File.ReadAllLines(path, Encoding.UTF8);
             // garante um backup do estado atual antes de sobrescrever
             Save("antes de restaurar");
-            files = List();
-            // The save just made is now the newest file and shifts every entry down by one, so
-            // index + 1 picks the file the caller chose; e.g. index 0 becomes 1.
-            string path = files[Mathf.Min(index + 1, files.Count - 1)];
+            // The backup is the whole snapshot: progress keys it doesn't hold are dropped.
+            foreach (string key in new List<string>(p.m_customData.Keys)) if (key.StartsWith("ro_")) p.m_customData.Remove(key);
             int n = 0;
-            foreach (string line in File.ReadAllLines(path, Encoding.UTF8))
+            foreach (string line in lines)
             {
                 if (line.StartsWith("#")) continue;
                 int tab = line.IndexOf('\t');

@@ -89,6 +89,7 @@ namespace RagnarokValheim.Core
         {
             foreach (GameObject g in _visuals.Values) if (g != null) Destroy(g);
             _visuals.Clear();
+            if (Minimap.instance != null) foreach (Minimap.PinData pin in _pins.Values) if (pin != null) Minimap.instance.RemovePin(pin);
             _pins.Clear();
             _pinNames.Clear();
             Camps.Clear();
@@ -290,6 +291,8 @@ namespace RagnarokValheim.Core
                     MonsterMods.Tag(mvp, 1.5f * EnemyScaling.MvpExtra(place), 1.0f, 2.0f, "Chefe do Acampamento", "camp", 1.2f);
                 }
                 WorldEvents.Message(place, 80f, "<color=#ff4040>O Chefe do Acampamento apareceu!</color>");
+                // The waves may take most of the 600 s, so the camp is flagged again for the boss fight.
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, ActiveRpc, c.Id);
                 float t = 300f;
                 while (mvp != null && !mvp.IsDead() && t > 0f)
                 {

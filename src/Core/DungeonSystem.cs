@@ -83,6 +83,7 @@ namespace RagnarokValheim.Core
         {
             foreach (GameObject g in _gates.Values) if (g != null) Destroy(g);
             _gates.Clear();
+            if (Minimap.instance != null) foreach (Minimap.PinData pin in _pins.Values) if (pin != null) Minimap.instance.RemovePin(pin);
             _pins.Clear();
             _pinNames.Clear();
             _positions.Clear();
@@ -1224,7 +1225,7 @@ namespace RagnarokValheim.Core
             // 40 is used when the ground height at the world origin is unknown. The hall floats
             // 600 m above it, higher than the 150 m InSky limit.
             float gy = 40f;
-            if (ZoneSystem.instance != null) ZoneSystem.instance.GetGroundHeight(Vector3.zero, out gy);
+            if (ZoneSystem.instance != null && !ZoneSystem.instance.GetGroundHeight(Vector3.zero, out gy)) gy = 40f;
             return new Vector3(0f, gy + 600f, 0f);
         }
 
@@ -1428,7 +1429,7 @@ namespace RagnarokValheim.Core
                 if (!failed[0])
                 {
                     float elapsed = Time.time - started;
-                    GiveRewards(d, mvp.Position, level, 1, 0.3f + 0.05f * level, 0.2f, 0.1f + 0.02f * level);
+                    GiveRewards(d, mvp != null ? mvp.Position : gate, level, 1, 0.3f + 0.05f * level, 0.2f, 0.1f + 0.02f * level);
                     SendRecord(gate, "dg", d.Id, level, elapsed, GroupNames(gate), "");
                 }
             }

@@ -357,8 +357,12 @@ public class QualityOfLife : MonoBehaviour
     private void Update()
     {
         var player = Player.m_localPlayer;
-        // With no local player, harvest and pin state is dropped.
-        if (player == null) { Pending.Clear(); Picks.Clear(); _enemyPins.Clear(); return; }
+        // With no local player, harvest and pin state is dropped, and the pins leave the map.
+        if (player == null)
+        {
+            if (Minimap.instance != null) foreach (var pin in _enemyPins.Values) if (pin != null) Minimap.instance.RemovePin(pin);
+            Pending.Clear(); Picks.Clear(); _enemyPins.Clear(); return;
+        }
 
         ProcessPending(player);
         HandleLightKey(player);

@@ -1093,7 +1093,7 @@ namespace RagnarokValheim.Core
             int old = SkillSystem.Spheres;
             // Adds one sphere per cast, up to the skill level. When the count is already at or
             // above the level nothing changes and the cast is reported as failed.
-            SkillSystem.Spheres = Mathf.Min(lvl, SkillSystem.Spheres + 1);
+            SkillSystem.Spheres = Mathf.Max(old, Mathf.Min(lvl, SkillSystem.Spheres + 1));
             if (SkillSystem.Spheres == old)
             {
                 RoPlayer.Center($"Esferas no máximo ({old}).");

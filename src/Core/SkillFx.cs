@@ -119,7 +119,7 @@ public static class SkillFx
         // the staff's start effect at the cast point
         if (c <= 2)
         {
-            var atk = AttackOf(c <= 1 ? "StaffShield" : "StaffLightning", "StaffFireball");
+            var atk = AttackOf(c <= 1 ? "StaffShield" : "StaffLightning", c <= 1 ? "StaffGreenRoots" : "StaffFireball");
             // Only a staff with at least one start-effect prefab is used; otherwise the ring plays
             // alone.
             if (atk?.m_startEffect?.m_effectPrefabs is { Length: > 0 })

@@ -156,11 +156,12 @@ public class RoGui : MonoBehaviour
             GUILayout.Label($"{ItemName(item)}\n<color=#aaaaaa>{mats}× {(EquipData.IsWeapon(item) ? "Oridecon" : "Elunium")} + {back:N0}z</color>", _small, GUILayout.Width(300));
             if (GUILayout.Button("Desmontar", _button, GUILayout.Width(90)))
             {
-                // The inserted cards are read and returned before the item is removed, because
-                // GetCards reads them from the item itself.
-                foreach (var card in EquipData.GetCards(item)) inv.AddItem(card, 1, 1, 0, 0, "");
+                // The inserted cards are returned after the item is removed, so the piece's slot is
+                // free for them; GetCards still reads them from the item itself, and a card with no
+                // room left falls at the player's feet.
                 bool w = EquipData.IsWeapon(item);
                 inv.RemoveItem(item);
+                foreach (var card in EquipData.GetCards(item)) Core.WorldDrops.Give(p, card);
                 Core.WorldDrops.Give(p, w ? "RO_Oridecon" : "RO_Elunium", mats);
                 RoPlayer.AddZeny(back);
                 RoPlayer.Center($"Peça desmontada: +{mats} {(w ? "Oridecon" : "Elunium")} e {back:N0} zeny.");

@@ -45,7 +45,8 @@ namespace RagnarokValheim.UI
             }
             bool show = RoConfig.ShowHud.Value && RoPlayer.Ready && !Hud.IsUserHidden();
             if (_root.gameObject.activeSelf != show) _root.gameObject.SetActive(show);
-            if (!show) return;
+            // The tracker is not part of the hidden HUD, so it still refreshes.
+            if (!show) { UpdateTracker(); return; }
             // Scale is floored at 0.5.
             float sc = Mathf.Max(0.5f, RoConfig.UiScale.Value);
             _root.localScale = new Vector3(sc, sc, 1f);
@@ -177,6 +178,9 @@ namespace RagnarokValheim.UI
 
         private void Build()
         {
+            // New slots start blank, so the cached skill ids and key labels are dropped and rewritten.
+            System.Array.Clear(_shown, 0, _shown.Length);
+            _shownKeys = null;
             _root = UiKit.Box(GUIManager.CustomGUIFront.transform, "RO_Hud");
             _root.anchorMin = new Vector2(0.5f, 0f);
             _root.anchorMax = new Vector2(0.5f, 0f);
