@@ -45,8 +45,8 @@ namespace RagnarokValheim.UI
             }
             bool show = RoConfig.ShowHud.Value && RoPlayer.Ready && !Hud.IsUserHidden();
             if (_root.gameObject.activeSelf != show) _root.gameObject.SetActive(show);
-            // The tracker is not part of the hidden HUD, so it still refreshes.
-            if (!show) { UpdateTracker(); return; }
+            // The tracker is not part of the hidden HUD, so it still refreshes, on the same 0.25 s timer.
+            if (!show) { if ((_timer -= Time.deltaTime) <= 0f) { _timer = 0.25f; UpdateTracker(); } return; }
             // Scale is floored at 0.5.
             float sc = Mathf.Max(0.5f, RoConfig.UiScale.Value);
             _root.localScale = new Vector3(sc, sc, 1f);
@@ -67,8 +67,7 @@ namespace RagnarokValheim.UI
                                  "</color><color=#444444>" + new string('|', 20 - fill) + "</color>";
                 }
             }
-            // The timer only counts down while the HUD is shown. Texts refresh every 0.25 s, and
-            // cooldowns every frame.
+            // Texts refresh every 0.25 s, and cooldowns every frame.
             _timer -= Time.deltaTime;
             if (_timer > 0) return;
             _timer = 0.25f;
