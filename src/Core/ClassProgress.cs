@@ -132,10 +132,10 @@ namespace RagnarokValheim.Core
                 }
                 // A second class gives 6 essences and 2 emblems. Any higher tier gives 10 essences
                 // and 4 emblems.
-                int amulets = job.Tier == 2 ? 6 : 10, emblems = job.Tier == 2 ? 2 : 4;
-                WorldDrops.Give(p, ClassGear.Essence(fam), amulets);
+                int essences = job.Tier == 2 ? 6 : 10, emblems = job.Tier == 2 ? 2 : 4;
+                WorldDrops.Give(p, ClassGear.Essence(fam), essences);
                 WorldDrops.Give(p, "RO_ClassEmblem", emblems);
-                given.Add(amulets + "× " + ClassGear.EssenceNames[fam]);
+                given.Add(essences + "× " + ClassGear.EssenceNames[fam]);
                 given.Add(emblems + "× Emblema de Classe");
             }
             RoPlayer.Notify("<color=#ffd780>Presente de " + job.Name + ": " + string.Join(", ", given.ToArray()) + "</color>");

@@ -67,19 +67,19 @@ namespace RagnarokValheim.Core
                     continue;
                 }
                 GameObject prefab = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(name) : null;
-                ItemDrop id = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
-                if (id == null) continue;
+                ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
+                if (drop == null) continue;
 
                 Inventory inv = lp.GetInventory();
                 int left = amount;
-                int stack = Mathf.Max(1, id.m_itemData.m_shared.m_maxStackSize);
+                int stack = Mathf.Max(1, drop.m_itemData.m_shared.m_maxStackSize);
                 while (left > 0)
                 {
-                    int n2 = Mathf.Min(stack, left);
-                    if (!inv.AddItem(prefab, n2)) break;
-                    left -= n2;
+                    int take = Mathf.Min(stack, left);
+                    if (!inv.AddItem(prefab, take)) break;
+                    left -= take;
                 }
-                if (amount - left > 0) lp.ShowPickupMessage(id.m_itemData, amount - left);
+                if (amount - left > 0) lp.ShowPickupMessage(drop.m_itemData, amount - left);
                 if (left > 0) Rewards.SpawnRaw(name, left, lp.transform.position);
             }
         }

@@ -1612,8 +1612,8 @@ namespace RagnarokValheim.Core
             {
                 // Every 10 floors the monster tier steps up, capped at tier 7. Floor 21 uses tier
                 // 3.
-                int cycle = Mathf.Clamp(1 + (floor - 1) / 10, 1, 7);
-                DungeonDef tdef = RagnarokValheim.Data.Dungeons.ByTier(cycle);
+                int tier = Mathf.Clamp(1 + (floor - 1) / 10, 1, 7);
+                DungeonDef tdef = RagnarokValheim.Data.Dungeons.ByTier(tier);
                 Vector2 m = RagnarokValheim.Patches.EnemyScaling.ForBiome(tdef.Biome);
                 // Stats follow the tier biome's scaling divided by the meadows scaling, so the
                 // tower's own growth is added on top. HP rises 4% and damage 2% per floor: floor
@@ -1647,9 +1647,9 @@ namespace RagnarokValheim.Core
                 }
                 yield return Plugin.Instance.StartCoroutine(WaitClear(alive, gate, 180f, "Torre: andar " + floor, started, failed));
                 if (failed[0]) break;
-                Player loot = Player.m_localPlayer;
+                Player local = Player.m_localPlayer;
                 {
-                    Vector3 lp = loot != null ? loot.transform.position : gate;
+                    Vector3 lp = local != null ? local.transform.position : gate;
                     Rewards.Spawn("Coins", 8 * floor, lp);
                     if (floor % 5 == 0)
                     {
@@ -1698,10 +1698,10 @@ namespace RagnarokValheim.Core
         {
             float started = Time.time;
             bool[] failed = new bool[1];
-            // lv is the number of players near the gate, at least 1. It sets how many shield adds
+            // players is the number of players near the gate, at least 1. It sets how many shield adds
             // spawn.
-            int lv = PlayersNear(gate);
-            WorldEvents.Message(gate, 60f, "<color=#ff6040>O Lorde Fuling aceita o desafio!</color>" + ((3 > lv) ? " (feita para 3 jogadores)" : ""));
+            int players = PlayersNear(gate);
+            WorldEvents.Message(gate, 60f, "<color=#ff6040>O Lorde Fuling aceita o desafio!</color>" + ((3 > players) ? " (feita para 3 jogadores)" : ""));
             Character bossChar = Spawn(d.Mvp, gate, d.MvpStars + 1, 10f, 12f);
             if (bossChar == null) yield break;
             MonsterMods.Tag(bossChar, 6f * RagnarokValheim.Patches.EnemyScaling.MvpExtra(gate), 1.2f, 8f, d.MvpTitle, "raid", 1.5f);
@@ -1716,7 +1716,7 @@ namespace RagnarokValheim.Core
                 adds.RemoveAll(t => t == null || !t.Alive);
                 float hp = boss.C != null ? boss.C.GetHealthPercentage() : 1f;
                 // The phases run in order: a shield at 70% HP (damage taken ×0.25) held up by 2 +
-                // lv adds, phase 3 once they are all dead, and a frenzy at 40% with a meteor every
+                // players adds, phase 3 once they are all dead, and a frenzy at 40% with a meteor every
                 // 6 s and a goblin every 30 s.
                 if (phase == 1 && hp <= 0.7f)
                 {
@@ -1724,7 +1724,7 @@ namespace RagnarokValheim.Core
                     if (boss.C != null) MonsterMods.SetTaken(boss.C, 0.25f);
                     WorldEvents.Message(gate, 80f, "<color=#80c0ff>O Lorde Fuling ergueu um escudo! Derrote os xamãs para quebrá-lo!</color>");
                     WorldEvents.Fx(3, boss.Position);
-                    for (int i = 0; i < 2 + lv; i++)
+                    for (int i = 0; i < 2 + players; i++)
                     {
                         Character a = Spawn(i % 2 == 0 ? "GoblinShaman" : "Goblin", boss.Position, 2, 6f, 10f);
                         if (a != null) adds.Add(Track(a));
@@ -1823,11 +1823,11 @@ namespace RagnarokValheim.Core
             // The 3 s wait lets clients build the rooms and teleport in before players near the
             // instance are counted.
             yield return new WaitForSeconds(3f);
-            int lv = Mathf.Max(1, PlayersNearInstance());
+            int players = Mathf.Max(1, PlayersNearInstance());
             _currentRoom = 0;
             WorldEvents.Message(origin, 200f, "<color=#ff9060>" + d.Name + " — sala 1/3</color>");
             List<Tracked> alive = new List<Tracked>();
-            for (int i = 0; i < 5 + 2 * (lv - 1); i++)
+            for (int i = 0; i < 5 + 2 * (players - 1); i++)
             {
                 Character c = SpawnOnFloor(d.Waves[i % d.Waves.Length], RoomCenter(0) + _instFwd * 4f, 7f, UnityEngine.Random.Range(1, 3));
                 if (c != null)
@@ -1862,7 +1862,7 @@ namespace RagnarokValheim.Core
                 }
                 var miniAlive = new List<Tracked>();
                 if (mini != null) miniAlive.Add(mini);
-                for (int i = 0; i < 2 + lv; i++)
+                for (int i = 0; i < 2 + players; i++)
                 {
                     Character c = SpawnOnFloor(d.Waves[i % d.Waves.Length], RoomCenter(1), 7f, 2);
                     if (c != null) miniAlive.Add(Track(c));

@@ -435,8 +435,8 @@ namespace RagnarokValheim.Core
             var t = JobQuestTemplate(jobId);
             if (t == null) return steps;
             steps.Add(new QuestState { Type = t.Type, Target = t.Target, Need = t.Need });
-            var JobTierDef = Jobs.Get(jobId);
-            int tier = JobTierDef != null ? JobTierDef.Tier : 1;
+            var job = Jobs.Get(jobId);
+            int tier = job != null ? job.Tier : 1;
             if (tier >= 2)
             {
                 steps.Add(new QuestState { Type = "elite", Target = "", Need = tier >= 3 ? 3 : 1 });

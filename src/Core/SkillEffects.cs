@@ -543,7 +543,7 @@ namespace RagnarokValheim.Core
             var me = P;
             var chars = new List<Character>();
             Character.GetCharactersInRange(center, radius, chars);
-            int hit = 0;
+            int count = 0;
             foreach (var c in chars)
             {
                 if (c == null || c == me || c.IsPlayer() || c.IsDead() || c.IsTamed()) continue;
@@ -555,13 +555,13 @@ namespace RagnarokValheim.Core
                 // and stagger still have a direction.
                 if (dir.sqrMagnitude < 0.01f) dir = me.GetLookDir();
                 dir.Normalize();
-                var atk = NewHit(dmg, skill, dir, push);
-                atk.m_point = c.GetCenterPoint();
-                c.Damage(atk);
+                var hit = NewHit(dmg, skill, dir, push);
+                hit.m_point = c.GetCenterPoint();
+                c.Damage(hit);
                 if (stagger) c.Stagger(dir);
-                hit++;
+                count++;
             }
-            return hit;
+            return count;
         }
 
         private static void ShootOne(Attack attack, HitData.DamageTypes dmg, float push)

@@ -288,10 +288,10 @@ namespace RagnarokValheim.Core
         /// <summary>Tempo de conjuração: 1,2s reduzido pela DES (mínimo de 30%).</summary>
         public static float CastTime()
         {
-            float agi = RoPlayer.Stats != null ? RoPlayer.Stats.Dex : 0;
+            float dex = RoPlayer.Stats != null ? RoPlayer.Stats.Dex : 0;
             // Example: 75 DES gives 1.2 × 0.5 = 0.6 s. From 105 DES up, the 30% floor holds it at
             // 0.36 s.
-            return 1.2f * Mathf.Max(0.3f, 1f - (agi / 150f));
+            return 1.2f * Mathf.Max(0.3f, 1f - (dex / 150f));
         }
 
         public static SkillDef Casting;
@@ -502,11 +502,11 @@ namespace RagnarokValheim.Core
             bool allyLow = false;
             if (d.AutoHealAllies)
             {
-                float ally = ClassProgress.HealRange();
+                float range = ClassProgress.HealRange();
                 foreach (var p in Player.GetAllPlayers())
                 {
                     if (p == null || p == me || p.IsDead()) continue;
-                    if (Vector3.Distance(p.transform.position, me.transform.position) > ally) continue;
+                    if (Vector3.Distance(p.transform.position, me.transform.position) > range) continue;
                     if (p.GetHealthPercentage() < threshold) { allyLow = true; break; }
                 }
             }

@@ -46,7 +46,7 @@ namespace RagnarokValheim.Core
         // Distinct families of allies around me (not me).
         public static List<string> NearbyFamilies(Player me, out bool trio)
         {
-            var famil = new List<string>();
+            var allyFamilies = new List<string>();
             // The own family counts toward the trio but gives no family bonus.
             var unique = new HashSet<string>(); // incl. own
             string own = RoPlayer.Data != null ? FamilyOf(RoPlayer.Data.JobId) : null;
@@ -63,10 +63,10 @@ namespace RagnarokValheim.Core
                 if (fam == null) continue;
                 unique.Add(fam);
                 // Each family is listed once, so two Mage allies give the Mage bonus once.
-                if (!famil.Contains(fam)) famil.Add(fam);
+                if (!allyFamilies.Contains(fam)) allyFamilies.Add(fam);
             }
             trio = unique.Count >= 3; // three distinct families, own included
-            return famil;
+            return allyFamilies;
         }
 
         // Effects of the synergy around me.

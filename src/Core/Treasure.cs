@@ -89,8 +89,8 @@ namespace RagnarokValheim.Core
                 // Makes 2 or 3 spawn calls, since the int Random.Range excludes its upper bound.
                 for (int i = 0; i < 2 + Random.Range(0, 2); i++)
                 {
-                    var svc = DungeonSystem.Spawn(d.Waves[Random.Range(0, d.Waves.Length)], me, 2, 6f, 10f);
-                    if (svc != null) MonsterMods.Tag(svc, 1.3f, 1f, 1.5f, null, "treasure", 0f);
+                    var guardian = DungeonSystem.Spawn(d.Waves[Random.Range(0, d.Waves.Length)], me, 2, 6f, 10f);
+                    if (guardian != null) MonsterMods.Tag(guardian, 1.3f, 1f, 1.5f, null, "treasure", 0f);
                 }
             }
             else RoPlayer.Center("<color=#ffd780>Tesouro encontrado!</color>");

@@ -76,9 +76,9 @@ namespace RagnarokValheim.Core
                     break;
                 case "slam":
                     _next = Time.time + 10f;
-                    var near2 = new List<Player>();
-                    Player.GetPlayersInRange(pos, 5f, near2);
-                    if (near2.Count > 0)
+                    var nearPlayers = new List<Player>();
+                    Player.GetPlayersInRange(pos, 5f, nearPlayers);
+                    if (nearPlayers.Count > 0)
                     {
                         WorldEvents.Fx(3, pos);
                         var d = new HitData.DamageTypes();

@@ -355,8 +355,8 @@ namespace RagnarokValheim.Patches
                 {
                     // The damage multiplier uses the attacker's position when the hit arrives, for
                     // biome and nearby players. Tamed attackers skip scaling.
-                    float def = EnemyScaling.ForCharacter(attacker).y * SkillSystem.WeakenFactor(attacker);
-                    hit.ApplyModifier(def); // multiplies blunt and slash alike
+                    float dmgMult = EnemyScaling.ForCharacter(attacker).y * SkillSystem.WeakenFactor(attacker);
+                    hit.ApplyModifier(dmgMult); // multiplies blunt and slash alike
                 }
 
                 // Blind: the attack can whiff outright — half the hits do nothing

@@ -203,7 +203,7 @@ namespace RagnarokValheim.Patches
 
     /// <summary>Asa de borboleta: bloqueio sem consumo e teleporte para a cama; manual de combate; bônus de poções.</summary>
     [HarmonyPatch(typeof(Player), "ConsumeItem")]
-    internal static class PotionResearchPatch
+    internal static class ConsumeItemPatch
     {
         /// <summary>
         /// This only intervenes for the local player's butterfly wing. Returning false with

@@ -14,7 +14,7 @@ namespace RagnarokValheim.Patches
     [HarmonyPatch(typeof(CharacterAnimEvent), "CustomFixedUpdate")]
     internal static class AttackSpeedPatch
     {
-        private static readonly FieldInfo PauseTimer = AccessTools.Field(typeof(CharacterAnimEvent), "m_pauseTimer");
+        private static readonly FieldInfo PauseTimerField = AccessTools.Field(typeof(CharacterAnimEvent), "m_pauseTimer");
         private static readonly FieldInfo AnimatorField = AccessTools.Field(typeof(CharacterAnimEvent), "m_animator");
         private static readonly FieldInfo ZanimField = AccessTools.Field(typeof(Character), "m_zanim");
 
@@ -44,7 +44,7 @@ namespace RagnarokValheim.Patches
             if (animator == null || zanim == null) return;
 
             float mult = RoPlayer.Stats.AttackSpeedMult;
-            bool pausing = (float)PauseTimer.GetValue(__instance) > 0f;
+            bool pausing = (float)PauseTimerField.GetValue(__instance) > 0f;
             bool attacking = p.InAttack() && !p.IsDrawingBow(); // arco puxando → não mexe
             if (attacking && !pausing && mult > 1.001f)
             {

@@ -92,14 +92,14 @@ namespace RagnarokValheim.Patches
             private static bool Prefix(ref int __result)
             {
                 if (!RoPlayer.Ready) return true;
-                long mostCoins = RoPlayer.Data.Zeny;
+                long coins = RoPlayer.Data.Zeny;
                 float disc = Discount();
                 // Zeny is scaled up so vanilla's check against the listed price matches the
                 // discounted charge. For example, 75 zeny at 25% discount reports 100, enough for
                 // a 100-coin item that costs 75.
-                if (disc > 0f) mostCoins = (long)(mostCoins / (1f - disc)); // mesma fórmula do desconto
+                if (disc > 0f) coins = (long)(coins / (1f - disc)); // mesma fórmula do desconto
                 // Zeny is a long, so it is clamped to fit the int result.
-                __result = (int)System.Math.Min(int.MaxValue, mostCoins);
+                __result = (int)System.Math.Min(int.MaxValue, coins);
                 return false;
             }
         }

@@ -167,17 +167,17 @@ namespace RagnarokValheim.UI
             {
                 int secs = Mathf.CeilToInt(_until - Time.time);
                 GUILayout.Label("<b>" + _title + "</b> — escolha 1 peça do conjunto (a primeira da lista é escolhida sozinha em " + secs + " s):", _label);
-                foreach (string id2 in _options)
+                foreach (string pieceId in _options)
                 {
-                    if (!Equipment.ById.TryGetValue(id2, out var e)) { continue; }
-                    bool had = WorldDrops.Count(Player.m_localPlayer, id2) > 0;
+                    if (!Equipment.ById.TryGetValue(pieceId, out var e)) { continue; }
+                    bool had = WorldDrops.Count(Player.m_localPlayer, pieceId) > 0;
                     string text = "<b>" + e.Name + "</b>"
                         + (had ? " <color=#aaaaaa>(você já tem)</color>" : " <color=#90ff90>(nova)</color>")
                         + "\n<size=11>" + Equipment.DescribeEffects(e.Effects, ", ") + "</size>";
                     if (GUILayout.Button(text, _button, GUILayout.Height(46)))
                     {
                         // processado no Update()
-                        _pendingPick = id2;
+                        _pendingPick = pieceId;
                     }
                 }
                 GUILayout.Space(6);

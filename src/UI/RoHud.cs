@@ -215,12 +215,12 @@ namespace RagnarokValheim.UI
             var vl = UiKit.VLayout(info.gameObject, 4f, 8);
             vl.padding = new RectOffset(12, 12, 6, 8);
             _line = UiKit.Label(info, "", 19, Color.white, -1f, 28f, TextAnchor.MiddleCenter);
-            var brow = UiKit.Row(info, 22f, 8f);
-            UiKit.Label(brow, "Base", 14, UiKit.Muted, 52f, 22f, TextAnchor.MiddleLeft);
-            _baseBar = UiKit.MakeBar(brow, -1f, 20f, UiKit.ExpBase, 13);
-            var jrow = UiKit.Row(info, 22f, 8f);
-            UiKit.Label(jrow, "Classe", 14, UiKit.Muted, 52f, 22f, TextAnchor.MiddleLeft);
-            _jobBar = UiKit.MakeBar(jrow, -1f, 20f, UiKit.ExpJob, 13);
+            var baseRow = UiKit.Row(info, 22f, 8f);
+            UiKit.Label(baseRow, "Base", 14, UiKit.Muted, 52f, 22f, TextAnchor.MiddleLeft);
+            _baseBar = UiKit.MakeBar(baseRow, -1f, 20f, UiKit.ExpBase, 13);
+            var jobRow = UiKit.Row(info, 22f, 8f);
+            UiKit.Label(jobRow, "Classe", 14, UiKit.Muted, 52f, 22f, TextAnchor.MiddleLeft);
+            _jobBar = UiKit.MakeBar(jobRow, -1f, 20f, UiKit.ExpJob, 13);
 
             _cast = UiKit.Label(_root, "", 17, Color.white, 480f, 26f, TextAnchor.MiddleCenter);
             _cast.rectTransform.anchorMin = new Vector2(0.5f, 1f);
@@ -255,11 +255,11 @@ namespace RagnarokValheim.UI
             foreach (var q in Journal.Daily())
             {
                 if (q.Done) continue;
-                int fp = Journal.Progress(q);
+                int progress = Journal.Progress(q);
                 // Gold marks a daily quest whose progress has reached its need but is not yet
                 // marked done.
-                sb.Append(fp >= q.Need ? "<color=#ffd700>" : "<color=#e8dcc0>")
-                    .Append(Journal.Describe(q)).Append(" ").Append(fp).Append("/").Append(q.Need).Append("</color>\n");
+                sb.Append(progress >= q.Need ? "<color=#ffd700>" : "<color=#e8dcc0>")
+                    .Append(Journal.Describe(q)).Append(" ").Append(progress).Append("/").Append(q.Need).Append("</color>\n");
             }
             foreach (var j in Jobs.NextJobs(RoPlayer.Data.JobId))
             {

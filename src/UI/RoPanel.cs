@@ -33,9 +33,9 @@ namespace RagnarokValheim.UI
         private string _signature;
         private float _refresh;
         /// <summary>
-        /// _tabFood holds the "Servidor" button, which is visible only for the host.
+        /// _tabServer holds the "Servidor" button, which is visible only for the host.
         /// </summary>
-        private Button _tabStatus, _tabSkills, _tabEquip, _tabFood, _tabJournal, _tabWiki;
+        private Button _tabStatus, _tabSkills, _tabEquip, _tabServer, _tabJournal, _tabWiki;
         private int _journalSection;
         private int _wikiSection;
         private RoStation _kafra;
@@ -145,24 +145,24 @@ namespace RagnarokValheim.UI
                 ((RectTransform)go.transform).anchoredPosition = last.anchoredPosition + (b.anchoredPosition - a.anchoredPosition);
             }
 
-            Button original = null;
+            Button reference = null;
             // Another tab that is not the template serves as the reference for which of the
             // template's images belong to the Skills button itself.
-            foreach (var t in tabs) if (t != template) { original = t; break; }
+            foreach (var t in tabs) if (t != template) { reference = t; break; }
             var images = go.GetComponentsInChildren<Image>(true);
-            var origImages = template.GetComponentsInChildren<Image>(true);
-            var origClosed = original != null ? original.GetComponentsInChildren<Image>(true) : null;
+            var templateImages = template.GetComponentsInChildren<Image>(true);
+            var referenceImages = reference != null ? reference.GetComponentsInChildren<Image>(true) : null;
             RectTransform textSlot = null;
             // Images are compared index by index, so this relies on the template and the reference
             // tab having the same child order. Only indexes present in both the clone and the
             // template are visited.
-            for (var i = 0; i < images.Length && i < origImages.Length; i++)
+            for (var i = 0; i < images.Length && i < templateImages.Length; i++)
             {
                 // An image whose sprite differs from the reference tab's image at the same index
                 // counts as the Skills icon. With no reference image at that index, every image
                 // except the button's target graphic counts as an icon.
-                var iconDiffers = origClosed != null && i < origClosed.Length
-                    ? origImages[i].sprite != origClosed[i].sprite
+                var iconDiffers = referenceImages != null && i < referenceImages.Length
+                    ? templateImages[i].sprite != referenceImages[i].sprite
                     : images[i] != button.targetGraphic;
                 if (!iconDiffers) continue;
                 // The first hidden icon gives the rect where the "RO" text is placed, so the label
@@ -256,9 +256,9 @@ namespace RagnarokValheim.UI
             _tabSkills = UiKit.Btn(tabs, "Habilidades", 130f, 36f, () => Open(Page.Skills));
             _tabEquip = UiKit.Btn(tabs, "Equipamentos", 140f, 36f, () => Open(Page.Equip));
             _tabJournal = UiKit.Btn(tabs, "Coleções", 115f, 36f, () => Open(Page.Journal));
-            _tabFood = UiKit.Btn(tabs, "Servidor", 105f, 36f, () => Open(Page.Server));
+            _tabServer = UiKit.Btn(tabs, "Servidor", 105f, 36f, () => Open(Page.Server));
             // The visibility is re-applied in Rebuild too.
-            _tabFood.gameObject.SetActive(IsHost);
+            _tabServer.gameObject.SetActive(IsHost);
             _tabWiki = UiKit.Btn(tabs, "Wiki e Guia", 125f, 36f, () => Open(Page.Wiki));
             var spacer = UiKit.Box(tabs, "spacer");
             // The flexible spacer pushes the close button to the right edge.
@@ -390,13 +390,13 @@ namespace RagnarokValheim.UI
             HighlightTab(_tabSkills, _page == Page.Skills);
             HighlightTab(_tabWiki, _page == Page.Wiki);
             HighlightTab(_tabEquip, _page == Page.Equip);
-            HighlightTab(_tabFood, _page == Page.Server);
+            HighlightTab(_tabServer, _page == Page.Server);
             // Page.Food has no tab of its own. It is the Alimentos section of Coleções, so the
             // Coleções tab stays lit for it.
             HighlightTab(_tabJournal, _page == Page.Journal || _page == Page.Food);
             // Host status is re-applied on every rebuild because it can change after the window
             // was built once.
-            _tabFood.gameObject.SetActive(IsHost);
+            _tabServer.gameObject.SetActive(IsHost);
             // A builder that throws leaves any rows it already added, followed by the error line.
             // The inventory itself keeps working.
             try
@@ -603,14 +603,14 @@ namespace RagnarokValheim.UI
                 UiKit.Label(row, (slot + 1) + ": <b>" + (capturing ? "<color=#ffd700>aperte...</color>" : RoConfig.ShortName(RoConfig.SkillKeys[slot].Value)) + "</b>", 14, Color.white, 110f, 34f);
                 UiKit.Btn(row, "Mudar", 70f, 28f, () => { RoHud.BeginCapture(slot); Rebuild(); }, 13);
             }
-            var mouseRow = UiKit.Row(head, 32f, 8f);
-            UiKit.Btn(mouseRow, "Teclas padrão (Alt+1…8)", 220f, 28f, () =>
+            var defaultKeysRow = UiKit.Row(head, 32f, 8f);
+            UiKit.Btn(defaultKeysRow, "Teclas padrão (Alt+1…8)", 220f, 28f, () =>
             {
                 // KeyCode.Alpha1 to Alpha8 are consecutive, so this binds Alt+1 through Alt+8.
                 for (var i = 0; i < 8; i++) RoConfig.SkillKeys[i].Value = new KeyboardShortcut(KeyCode.Alpha1 + i, KeyCode.LeftAlt);
                 Rebuild();
             }, 13);
-            UiKit.Label(mouseRow, "<color=#a0a0a0>Números sem Alt também usam a barra de itens do Valheim.</color>", 12, Color.white, -1f, 32f);
+            UiKit.Label(defaultKeysRow, "<color=#a0a0a0>Números sem Alt também usam a barra de itens do Valheim.</color>", 12, Color.white, -1f, 32f);
             var pageRow = UiKit.Row(head, 32f, 8f);
             // The page is stored zero-based and shown one-based out of 2.
             UiKit.Label(pageRow, "Editando a página <b>" + (SkillSystem.Page + 1) + "/2</b> da barra (" + RoConfig.HotbarPageKey.Value + " troca no jogo)", 14, Color.white, 420f, 32f);
@@ -751,7 +751,7 @@ namespace RagnarokValheim.UI
             var head = _content;
             var player = Player.m_localPlayer;
             var items = player.GetInventory().GetEquippedItems();
-            var totalCardEffects = new List<CardEffect>();
+            var totalEquipEffects = new List<CardEffect>();
 
             UiKit.Label(head, "<b>Equipados</b>   <color=#a0a0a0>passe o mouse para ver a dica completa do item</color>", 16, UiKit.Gold, -1f, 28f);
             foreach (var kind in SlotOrder)
@@ -795,7 +795,7 @@ namespace RagnarokValheim.UI
                             if (!Cards.ByItem.TryGetValue(cards[i], out card)) continue;
                             if (i > 0) text.Append(", ");
                             text.Append("<color=#e0a0ff>").Append(card.Display).Append("</color>");
-                            totalCardEffects.AddRange(card.Effects);
+                            totalEquipEffects.AddRange(card.Effects);
                         }
                     }
                     EquipDef special;
@@ -805,7 +805,7 @@ namespace RagnarokValheim.UI
                     {
                         text.Append("   <color=#ffcc66>especial</color>");
                         if (special.SetId != null) text.Append(" — " + Equipment.Sets[special.SetId].Name);
-                        totalCardEffects.AddRange(special.Effects);
+                        totalEquipEffects.AddRange(special.Effects);
                     }
                     text.Append("</size>");
                     var info = UiKit.Label(row, text.ToString(), 14, Color.white, -1f, 46f);
@@ -836,8 +836,8 @@ namespace RagnarokValheim.UI
                 sb.Append(pair.Value >= 2 ? "<color=#90ff90>" : "<color=#777777>").Append("2 peças: ").Append(Equipment.DescribeEffects(set.Bonus2, ", ")).Append("</color>\n");
                 sb.Append(pair.Value >= 4 ? "<color=#90ff90>" : "<color=#777777>").Append("4 peças: ").Append(Equipment.DescribeEffects(set.Bonus4, ", ")).Append("</color>");
                 UiKit.Label(head, sb.ToString(), 14, Color.white, -1f, -1f);
-                if (pair.Value >= 2) totalCardEffects.AddRange(set.Bonus2);
-                if (pair.Value >= 4) totalCardEffects.AddRange(set.Bonus4);
+                if (pair.Value >= 2) totalEquipEffects.AddRange(set.Bonus2);
+                if (pair.Value >= 4) totalEquipEffects.AddRange(set.Bonus4);
             }
 
             UiKit.Label(head, "<b>Combinações de cartas</b>", 16, UiKit.Gold, -1f, 28f);
@@ -849,12 +849,12 @@ namespace RagnarokValheim.UI
                 combosBuilder.Append(active ? "<color=#90ff90>[ativa] " : "<color=#888888>").Append(Cards.Describe(combo)).Append("</color>");
                 // Only active combos add to the totals, but every combo is listed, with inactive
                 // ones greyed out.
-                if (active) totalCardEffects.AddRange(combo.Effects);
+                if (active) totalEquipEffects.AddRange(combo.Effects);
             }
             UiKit.Label(head, combosBuilder.ToString(), 13, Color.white, -1f, -1f);
 
             UiKit.Label(head, "<b>Total de bônus vindos dos equipamentos</b> <color=#a0a0a0>(cartas + itens especiais + conjuntos)</color>", 16, UiKit.Gold, -1f, 28f);
-            var summed = Sum(totalCardEffects);
+            var summed = Sum(totalEquipEffects);
             UiKit.Label(head, summed.Count == 0 ? "<color=#a0a0a0>Nenhum bônus de equipamento.</color>" : Equipment.DescribeEffects(summed.ToArray(), "\n"), 14, Color.white, -1f, -1f);
         }
 
@@ -1546,8 +1546,8 @@ namespace RagnarokValheim.UI
                 var dng = Dungeons.ByTier(s.Tier);
                 var beaten = Progression.HasKey(s.BossKey);
                 var current = cur != null && cur.Tier == s.Tier;
-                var icon = beaten ? "#80c080" : current ? "#ffd700" : "#c0c0c0";
-                Body(head, "<color=" + icon + "><b>" + s.Tier + ". " + s.Biome + "</b> (nível " + s.Levels + ")" + (beaten ? " (concluído)" : current ? " — você está aqui" : "") + "</color>" +
+                var color = beaten ? "#80c080" : current ? "#ffd700" : "#c0c0c0";
+                Body(head, "<color=" + color + "><b>" + s.Tier + ". " + s.Biome + "</b> (nível " + s.Levels + ")" + (beaten ? " (concluído)" : current ? " — você está aqui" : "") + "</color>" +
                     "\n   Masmorra: " + dng.Name + " → " + Equipment.Sets[dng.SetId].Name +
                     "\n   Classe: " + s.Classes +
                     "\n   Chefe: " + s.Boss + " (libera nível " + NextCap(s.BossKey) + ")");
