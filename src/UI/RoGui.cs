@@ -94,7 +94,7 @@ public class RoGui : MonoBehaviour
         }
     }
 
-    // 3) Refinador ------------------------------------------------------------
+    // Refinador ------------------------------------------------------------
     static string OrideconName() => "Oridecon";
     static string EluniumName() => "Elunium";
 
@@ -299,7 +299,7 @@ public class RoGui : MonoBehaviour
         RoPlayer.Recalculate();
     }
 
-    // 4) Mesa Rúnica ----------------------------------------------------------
+    // Mesa Rúnica ----------------------------------------------------------
     static int ItemTier(ItemDrop.ItemData item) =>
         Equipment.ById.TryGetValue(item.m_dropPrefab != null ? item.m_dropPrefab.name : "", out var d)
             ? Mathf.Max(1, d.Tier) : WorldContent.WorldTier();
@@ -407,7 +407,7 @@ public class RoGui : MonoBehaviour
         RoPlayer.Recalculate();
     }
 
-    // 5) Mercador Kafra (teleporte + loja + missões diárias) -------------------
+    // Mercador Kafra (teleporte + loja + missões diárias) -------------------
     void DrawKafra(int id)
     {
         RoData d = RoPlayer.Data;
@@ -474,7 +474,7 @@ public class RoGui : MonoBehaviour
         GUI.DragWindow(new Rect(0, 0, 10000, 22));
     }
 
-    // 1) Altar de Cartas ------------------------------------------------------
+    // Altar de Cartas ------------------------------------------------------
     void DrawCards(int id)
     {
         var inv = Player.m_localPlayer.GetInventory();
