@@ -33,8 +33,7 @@ namespace RagnarokValheim.Core
         {
             if (c == null || LastHitField == null || !RoConfig.DirectLoot.Value) return null;
             var hit = LastHitField.GetValue(c) as HitData;
-            Character a = hit != null ? hit.GetAttacker() : null;
-            return a as Player;
+            return hit != null ? hit.GetAttacker() as Player : null;
         }
 
         public static void Send(Player to, Vector3 pos, List<KeyValuePair<string, int>> items)

@@ -205,9 +205,7 @@ namespace RagnarokValheim.Core
 
         private static int FoodBiomesComplete()
         {
-            int n = 0;
-            n = FoodSystem.CompleteBiomes();
-            return n;
+            return FoodSystem.CompleteBiomes();
         }
 
         // ------------------------------------------------------------------

@@ -64,10 +64,9 @@ namespace RagnarokValheim.Core {
                     if (cur.Value != null) Object.Destroy(cur.Value);
                     _auras.Remove(p);
                     if (aura > 0) {
-                        // "ro_aura" becomes "ro_job", so the family comes from the job stored on
-                        // the same ZDO. An unknown or empty job falls through to the red default
-                        // colour.
-                        string fam = Synergy.FamilyOf(zdo.GetString(ZdoKey.Replace("aura", "job"), ""));
+                        // The family comes from the job stored on the same ZDO. An unknown or empty
+                        // job falls through to the red default colour.
+                        string fam = Synergy.FamilyOf(zdo.GetString("ro_job", ""));
                         var go = new GameObject("RO_TowerAura");
                         // As a child of the player, the light follows them and is destroyed with
                         // them. With false, the local position below is relative to the player.

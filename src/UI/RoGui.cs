@@ -57,7 +57,6 @@ public class RoGui : MonoBehaviour
         GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(s, s, 1f));
         float gw = Screen.width / s;
 
-        _ = Screen.height / s;
         // The window is placed only once, 30 units from the right edge and 140 down. After that
         // the player's drag position is kept.
         if (!_placed) { _stationRect.x = gw - _stationRect.width - 30f; _stationRect.y = 140f; _placed = true; }
