@@ -22,7 +22,7 @@ namespace RagnarokValheim
         public static ConfigEntry<bool> ShowHud, ShowQuestTracker, ShowPartyHud, MapCoords;
         public static ConfigEntry<float> UiScale, HudOffsetY;
         // 3 - Teclas
-        public static readonly ConfigEntry<KeyboardShortcut>[] SkillKeys = new ConfigEntry<KeyboardShortcut>[8];
+        public static readonly ConfigEntry<KeyboardShortcut>[] SkillKeys = new ConfigEntry<KeyboardShortcut>[Core.SkillSystem.HotbarSize];
         public static ConfigEntry<KeyboardShortcut> HotbarPageKey, StatusKey, MarkerKey, LightKey;
         // 4 - Experiência e zeny
         public static ConfigEntry<float> ExpRate, ExpPerHp, BossExpMultiplier, JobExpRatio, ExpCurveMultiplier,
@@ -80,7 +80,7 @@ namespace RagnarokValheim
             HudOffsetY = E(s, "AlturaHud", 0f, "Distância da barra de habilidades até a borda de baixo (px).");
 
             s = "3 - Teclas";
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < Core.SkillSystem.HotbarSize; i++)
                 SkillKeys[i] = E(s, "AtalhoEspaco" + (i + 1), new KeyboardShortcut(KeyCode.Alpha1 + i, KeyCode.LeftAlt),
                     "Tecla do espaço " + (i + 1) + " da barra de habilidades.");
             HotbarPageKey = E(s, "TeclaTrocarPagina", new KeyboardShortcut(KeyCode.Alpha0, KeyCode.LeftAlt), "Troca a página da barra de habilidades.");

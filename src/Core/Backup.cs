@@ -104,7 +104,7 @@ namespace RagnarokValheim.Core
             _savedFor = p;
             // aviso único por versão
             string seen;
-            if (!p.m_customData.TryGetValue("ro_seenver", out seen) || seen != "0.14.0")
+            if (!p.m_customData.TryGetValue("ro_seenver", out seen) || seen != Plugin.Version)
                 RoPlayer.Center("<color=#ffd780>RagnarokValheim 0.14.0: veja as novidades no painel Ragnarok (K).</color>");
             try { Save("automático ao entrar"); }
             catch (Exception e) { Plugin.Log.LogWarning("Backup: " + e.Message); }

@@ -366,7 +366,7 @@ namespace RagnarokValheim.Core
             if (lv == 70 || lv == 120) WorldDrops.Give(p, "RO_YggLeaf", 1);
             if (lv == 150) WorldDrops.Give(p, "RO_YggSeed", 3);
             WorldEvents.Message(p.transform.position, 60f, "<color=#ffd780>" + p.GetPlayerName() + " alcançou o marco do nível " + lv + "!</color>");
-            WorldEvents.Fx(4, p.transform.position + Vector3.up);
+            WorldEvents.Fx(WorldEvents.FxHoly, p.transform.position + Vector3.up);
             RoPlayer.Notify("<color=#ffd780>Marco do nível " + lv + ": " + MilestoneReward(lv) + "</color>");
         }
 
@@ -404,7 +404,7 @@ namespace RagnarokValheim.Core
             RoPlayer.Center("<color=#ffd700>Jornada: capítulo \"" + ch.Name + "\" concluído!</color>  Título: " + ch.Title);
             RoPlayer.Notify("<color=#ffd780>Recompensa da Jornada: " + ch.RewardText() + "</color>");
             WorldEvents.Message(p.transform.position, 60f, "<color=#ffd780>" + p.GetPlayerName() + " concluiu o capítulo \"" + ch.Name + "\" da Jornada!</color>");
-            WorldEvents.Fx(4, p.transform.position + Vector3.up);
+            WorldEvents.Fx(WorldEvents.FxHoly, p.transform.position + Vector3.up);
         }
 
         // ---- recommended level ----
@@ -419,7 +419,7 @@ namespace RagnarokValheim.Core
             int rec = tier <= 1 ? 10 : Progression.Milestones[tier - 1].BaseCap - 15;
             if (d.Kind == DungeonKind.Raid) rec += 5;
             rec += 2 * Mathf.Max(0, level);
-            return Mathf.Clamp(rec, 1, 150);
+            return Mathf.Clamp(rec, 1, Progression.MaxBaseLevel);
         }
 
         public static string RecommendedText(DungeonDef d, int level)
@@ -573,7 +573,7 @@ namespace RagnarokValheim.Core
                 {
                     // Intermediate pieces cost 4 emblems and need O Ancião defeated. Final pieces
                     // cost 10 and need Moder defeated.
-                    var o = new Offer { Item = piece, Name = Equipment.ById[piece].Name, Cost = mid ? 4 : 10, Note = set.Name };
+                    var o = new Offer { Item = piece, Name = Equipment.ById[piece].Name, Cost = mid ? ClassGear.EmblemCostMid : ClassGear.EmblemCostLate, Note = set.Name };
                     if (!Progression.HasKey(boss)) o.Blocked = "derrote " + (mid ? "O Ancião" : "Moder");
                     else if (WorldDrops.Count(p, piece) > 0) o.Blocked = "você já tem";
                     list.Add(o);
@@ -582,7 +582,7 @@ namespace RagnarokValheim.Core
             foreach (RelicDef r in Relics.All)
             {
                 if (r.Family != fam) continue;
-                var o = new Offer { Item = r.Id, Name = r.Name, Cost = 6, Note = "relíquia de " + Jobs.Get(r.JobId).Name };
+                var o = new Offer { Item = r.Id, Name = r.Name, Cost = ClassGear.EmblemCostRelic, Note = "relíquia de " + Jobs.Get(r.JobId).Name };
                 // The relic needs a job tier at least the relic's tier, and the relic's job must
                 // be in the current job's lineage.
                 if (data.Job.Tier < r.JobTier || !InLineage(data.JobId, r.JobId)) o.Blocked = "precisa ser " + Jobs.Get(r.JobId).Name;

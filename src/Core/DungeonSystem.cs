@@ -821,16 +821,16 @@ namespace RagnarokValheim.Core
         /// </summary>
         private static System.Collections.IEnumerator MarkedSlam(DungeonDef d, Vector3 pos)
         {
-            WorldEvents.Fx(1, pos);
+            WorldEvents.Fx(WorldEvents.FxWarn, pos);
             yield return new WaitForSeconds(2f);
             HitData.DamageTypes dmg = new HitData.DamageTypes();
-            int fx = 3;
+            int fx = WorldEvents.FxSlam;
             switch (d.Biome)
             {
                 case Heightmap.Biome.Swamp: dmg.m_poison = 0.2f; break;
-                case Heightmap.Biome.Mountain: dmg.m_frost = 0.25f; fx = 2; break;
-                case Heightmap.Biome.Plains: dmg.m_fire = 0.25f; fx = 0; break;
-                case Heightmap.Biome.AshLands: dmg.m_fire = 0.25f; fx = 0; break;
+                case Heightmap.Biome.Mountain: dmg.m_frost = 0.25f; fx = WorldEvents.FxFrost; break;
+                case Heightmap.Biome.Plains: dmg.m_fire = 0.25f; fx = WorldEvents.FxFire; break;
+                case Heightmap.Biome.AshLands: dmg.m_fire = 0.25f; fx = WorldEvents.FxFire; break;
                 case Heightmap.Biome.Mistlands: dmg.m_lightning = 0.25f; break;
                 default: dmg.m_blunt = 0.25f; break;
             }
@@ -942,9 +942,9 @@ namespace RagnarokValheim.Core
         /// </summary>
         private static System.Collections.IEnumerator Meteor(Vector3 pos)
         {
-            WorldEvents.Fx(1, pos);
+            WorldEvents.Fx(WorldEvents.FxWarn, pos);
             yield return new WaitForSeconds(2f);
-            WorldEvents.Fx(0, pos);
+            WorldEvents.Fx(WorldEvents.FxFire, pos);
             HitData.DamageTypes dmg = new HitData.DamageTypes(); dmg.m_fire = 0.3f;
             WorldEvents.DamagePlayers(pos, 5f, dmg, true);
         }
@@ -1333,7 +1333,7 @@ namespace RagnarokValheim.Core
                         // A zero position means the monster has never been located, so it is not
                         // marked.
                         if (tp == Vector3.zero) continue;
-                        WorldEvents.Fx(1, tp);
+                        WorldEvents.Fx(WorldEvents.FxWarn, tp);
                         if (Minimap.instance != null)
                         {
                             Minimap.PinData pin = Minimap.instance.AddPin(tp, Minimap.PinType.Ping, "Inimigo restante", false, false, 0L, default(Splatform.PlatformUserID));
@@ -1459,7 +1459,7 @@ namespace RagnarokValheim.Core
                     phase2 = true;
                     MonsterMods.MultiplyDamage(mvp.C, 1.3f);
                     mvp.C.m_runSpeed *= 1.2f; mvp.C.m_speed *= 1.2f;
-                    WorldEvents.Fx(3, mvp.Position);
+                    WorldEvents.Fx(WorldEvents.FxSlam, mvp.Position);
                     WorldEvents.Message(gate, 80f, "<color=#ff4040>O MVP está furioso!</color>");
                 }
                 if (Time.time >= nextSlam)
@@ -1488,14 +1488,14 @@ namespace RagnarokValheim.Core
             yield return new WaitForSeconds(1f);
             WorldEvents.Message(gate, 60f, "<color=#b0ff90>O labirinto se ergueu. Derrote as sentinelas! O chão é venenoso.</color>");
             Plugin.Instance.StartCoroutine(Hazard(d, gate, maze));
-            // The grid is 6×6, and the loops assume it. The cell farthest from the entrance holds
+            // The grid is 6×6. The cell farthest from the entrance holds
             // the MVP. Sentinels stand only on cells at least 2 steps in, so none waits at the
             // entrance.
             int[,] dist = maze.Distances();
             var spots = new List<int[]>();
             int fr = 0, fc = 0, far = -1;
-            for (int r = 0; r < 6; r++)
-                for (int c = 0; c < 6; c++)
+            for (int r = 0; r < Maze.N; r++)
+                for (int c = 0; c < Maze.N; c++)
                 {
                     if (dist[r, c] > far) { far = dist[r, c]; fr = r; fc = c; }
                     if (dist[r, c] >= 2) spots.Add(new int[] { r, c });
@@ -1723,7 +1723,7 @@ namespace RagnarokValheim.Core
                     phase = 2;
                     if (boss.C != null) MonsterMods.SetTaken(boss.C, 0.25f);
                     WorldEvents.Message(gate, 80f, "<color=#80c0ff>O Lorde Fuling ergueu um escudo! Derrote os xamãs para quebrá-lo!</color>");
-                    WorldEvents.Fx(3, boss.Position);
+                    WorldEvents.Fx(WorldEvents.FxSlam, boss.Position);
                     for (int i = 0; i < 2 + players; i++)
                     {
                         Character a = Spawn(i % 2 == 0 ? "GoblinShaman" : "Goblin", boss.Position, 2, 6f, 10f);

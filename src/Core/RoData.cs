@@ -19,13 +19,13 @@ namespace RagnarokValheim.Core
         public string JobId = "Novice";
         public int JobLevel = 1;
         public long JobExp = 0;
-        public int StatPoints = 48;
+        public int StatPoints = Progression.StartingStatPoints;
         public int SkillPoints = 0;
         public long Zeny = 0;
         public int[] Stats = { 1, 1, 1, 1, 1, 1 };
         public int[] TierPoints = null;            // null = not stored
         public Dictionary<string, int> Skills = new Dictionary<string, int>();
-        public string[] Hotbar = new string[16];
+        public string[] Hotbar = new string[SkillSystem.HotbarSize * SkillSystem.HotbarPages];
         public HashSet<string> AutoBuffs = new HashSet<string>();
         public HashSet<string> AutoHeals = new HashSet<string>();
         public int AutoHealThreshold = 50;

@@ -303,7 +303,7 @@ namespace RagnarokValheim.Core
                 // The sequence stops if the player disappears between bursts.
                 if (p == null) break;
                 // Bursts rise 0.6 apart, at 1, 1.6 and 2.2 above the feet, 0.35 s apart.
-                WorldEvents.Fx(4, p.transform.position + Vector3.up * (1f + i * 0.6f));
+                WorldEvents.Fx(WorldEvents.FxHoly, p.transform.position + Vector3.up * (1f + i * 0.6f));
                 yield return new WaitForSeconds(0.35f);
             }
         }

@@ -572,7 +572,7 @@ namespace RagnarokValheim.Core
             {
                 var sDef = SkillDefs.Get(id);
                 // músicas dos OUTROS jogadores: duração curta aqui — quem toca as renova
-                if (sender != ZDOMan.GetSessionID() && SongAura.IsSong(sDef)) { ApplyBuff(id, level, 6f); return; }
+                if (sender != ZDOMan.GetSessionID() && SongAura.IsSong(sDef)) { ApplyBuff(id, level, SongAura.AllySeconds); return; }
                 ApplyBuff(id, level);
             });
             ZRoutedRpc.instance.Register<ZDOID, string, float>(MarkKindRpc, OnMarkKind);

@@ -66,7 +66,7 @@ namespace RagnarokValheim.Core
             p.m_customData.Remove(Key);
             RefreshPin();
             var at = me + p.transform.forward * 1.5f;
-            WorldEvents.Fx(3, at);
+            WorldEvents.Fx(WorldEvents.FxSlam, at);
             // 120 coins per tier, so tier 3 gives 360.
             Rewards.Spawn("Coins", 120 * tier, at);
             // Two ores, each Oridecon or Elunium at even odds.

@@ -46,7 +46,7 @@ namespace RagnarokValheim.Core
                         any = true;
                     }
                     // The effect plays only if at least one ally was actually healed.
-                    if (any) WorldEvents.Fx(4, pos);
+                    if (any) WorldEvents.Fx(WorldEvents.FxHoly, pos);
                     break;
                 case "howl":
                     _next = Time.time + 12f;
@@ -63,7 +63,7 @@ namespace RagnarokValheim.Core
                         z.Set("ro_howled", true);
                         MonsterMods.MultiplyDamage(ch, 1.15f);
                     }
-                    WorldEvents.Fx(3, pos);
+                    WorldEvents.Fx(WorldEvents.FxSlam, pos);
                     break;
                 case "fireball":
                     _next = Time.time + 9f;
@@ -80,7 +80,7 @@ namespace RagnarokValheim.Core
                     Player.GetPlayersInRange(pos, 5f, nearPlayers);
                     if (nearPlayers.Count > 0)
                     {
-                        WorldEvents.Fx(3, pos);
+                        WorldEvents.Fx(WorldEvents.FxSlam, pos);
                         var d = new HitData.DamageTypes();
                         d.m_blunt = 0.15f;
                         WorldEvents.DamagePlayers(pos, 5f, d, true);
@@ -99,9 +99,9 @@ namespace RagnarokValheim.Core
         /// </summary>
         private static IEnumerator Fireball(Vector3 pos)
         {
-            WorldEvents.Fx(1, pos);
+            WorldEvents.Fx(WorldEvents.FxWarn, pos);
             yield return new WaitForSeconds(2f);
-            WorldEvents.Fx(0, pos);
+            WorldEvents.Fx(WorldEvents.FxFire, pos);
             var d = new HitData.DamageTypes();
             d.m_fire = 0.2f;
             WorldEvents.DamagePlayers(pos, 4f, d, true);

@@ -64,7 +64,7 @@ th,td{border:1px solid var(--line);padding:6px 8px;text-align:left;vertical-alig
             b.Append("<a href=\"#guia\">Guia</a><a href=\"#masmorras\">Masmorras</a><a href=\"#conjuntos\">Conjuntos</a><a href=\"#unicos\">Peças únicas</a>");
             b.Append("<a href=\"#mundo\">Mundo</a><a href=\"#cartas\">Cartas</a><a href=\"#classes\">Classes e habilidades</a><a href=\"#atributos\">Atributos</a></nav>");
             b.Append("<input id=\"q\" placeholder=\"Buscar (ex.: Troll, crítico, Cavaleiro)...\" oninput=\"filt(this.value)\"></header><main>");
-            b.Append("<p class=\"muted\">Gerada pelo mod versão ").Append("0.14.0").Append(" a partir dos dados do jogo.</p>");
+            b.Append("<p class=\"muted\">Gerada pelo mod versão ").Append(Plugin.Version).Append(" a partir dos dados do jogo.</p>");
 
             // --- Guide ---
             b.Append("<section id=\"guia\"><h2>Guia de progressão</h2><p>Cada chefe derrotado libera mais níveis e a masmorra do bioma seguinte. ");

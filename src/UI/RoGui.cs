@@ -118,7 +118,7 @@ public class RoGui : MonoBehaviour
             GUILayout.Label(ItemName(item) + (item.m_equipped ? " <color=#80ff80>(E)</color>" : ""), _label, GUILayout.Width(220));
             // Refine levels run from 0 to 10, and rates is indexed by the current level, so it
             // needs at least 10 entries.
-            if (refine >= 10)
+            if (refine >= EquipData.MaxRefine)
                 GUILayout.Label("<color=#ffd700>Máximo</color>", _label);
             else
             {
@@ -221,7 +221,7 @@ public class RoGui : MonoBehaviour
             GUILayout.BeginHorizontal(_box);
             string cur = owned > 0 ? Equipment.ById[line.ItemId(owned)].Name : "<color=#888888>nenhum</color>";
             // The row is closed before continue so the layout groups stay balanced.
-            if (next > 6) { GUILayout.Label($"{line.Name}: {cur}  <color=#ffd700>(estágio máximo)</color>", _small, GUILayout.Width(400)); GUILayout.EndHorizontal(); continue; }
+            if (next > Equipment.MaxStage) { GUILayout.Label($"{line.Name}: {cur}  <color=#ffd700>(estágio máximo)</color>", _small, GUILayout.Width(400)); GUILayout.EndHorizontal(); continue; }
             var to = Equipment.ById[line.ItemId(next)];
             string miss = ForgeMissing(p, d, line, next);
             var mat = ClassGear.StageMaterial(next);
@@ -264,7 +264,7 @@ public class RoGui : MonoBehaviour
         int owned = Equipment.OwnedStage(p, line), next = owned + 1;
         // Requirements are checked again here because state can change between the click in OnGUI
         // and this Update.
-        if (next > 6 || ForgeMissing(p, d, line, next) != null) return;
+        if (next > Equipment.MaxStage || ForgeMissing(p, d, line, next) != null) return;
         // Remove a peça antiga mantendo refino, cartas, elemento e outros dados
         ItemDrop.ItemData prev = null;
         if (owned > 0)

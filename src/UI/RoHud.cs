@@ -14,11 +14,11 @@ namespace RagnarokValheim.UI
     /// EXP de base e de classe, cast e rastreador de missões.
     public class RoHud : MonoBehaviour
     {
-        private readonly Text[] _cdText = new Text[8];
-        private readonly Image[] _icons = new Image[8];
-        private readonly RectTransform[] _cool = new RectTransform[8];
-        private readonly Text[] _keys = new Text[8];
-        private readonly string[] _shown = new string[8];
+        private readonly Text[] _cdText = new Text[SkillSystem.HotbarSize];
+        private readonly Image[] _icons = new Image[SkillSystem.HotbarSize];
+        private readonly RectTransform[] _cool = new RectTransform[SkillSystem.HotbarSize];
+        private readonly Text[] _keys = new Text[SkillSystem.HotbarSize];
+        private readonly string[] _shown = new string[SkillSystem.HotbarSize];
         private RectTransform _root;
         private Text _line;
         private Text _tracker;
@@ -115,7 +115,7 @@ namespace RagnarokValheim.UI
                 if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)) mods.Add(KeyCode.LeftShift);
                 var combo = new KeyboardShortcut(key, mods.ToArray());
                 // remove a mesma tecla dos outros espaços
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < SkillSystem.HotbarSize; i++)
                     if (i != CaptureSlot && RoConfig.SkillKeys[i].Value.Equals(combo))
                         RoConfig.SkillKeys[i].Value = new KeyboardShortcut(KeyCode.None);
                 RoConfig.SkillKeys[CaptureSlot].Value = combo;
@@ -136,8 +136,8 @@ namespace RagnarokValheim.UI
 
         private void UpdateKeyLabels()
         {
-            if (_shownKeys == null) _shownKeys = new string[8];
-            for (int i = 0; i < 8; i++)
+            if (_shownKeys == null) _shownKeys = new string[SkillSystem.HotbarSize];
+            for (int i = 0; i < SkillSystem.HotbarSize; i++)
             {
                 if (_keys[i] == null) continue;
                 string t = RoConfig.ShortName(RoConfig.SkillKeys[i].Value);
@@ -165,7 +165,7 @@ namespace RagnarokValheim.UI
                 return;
 
             if (RoConfig.KeyDown(RoConfig.HotbarPageKey.Value)) SkillSystem.NextPage();
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < SkillSystem.HotbarSize; i++)
                 if (RoConfig.KeyDown(RoConfig.SkillKeys[i].Value)) SkillSystem.UseSlot(i);
         }
 
@@ -200,7 +200,7 @@ namespace RagnarokValheim.UI
             row.childForceExpandWidth = false;
             row.childForceExpandHeight = false;
             row.childAlignment = TextAnchor.MiddleCenter;
-            for (int i = 0; i < 8; i++) BuildSlot(skills, i);
+            for (int i = 0; i < SkillSystem.HotbarSize; i++) BuildSlot(skills, i);
 
             var info = UiKit.Box(_root, "info");
             info.anchorMin = new Vector2(0f, 0f);
@@ -323,7 +323,7 @@ namespace RagnarokValheim.UI
                 "</b>     <color=#ffd700><b>" + d.Zeny.ToString("N0") + " z</b></color>" +
                 (DungeonSystem.RunStatus != "" ? "     <color=#ff9060>" + DungeonSystem.RunStatus + "</color>" : "") +
                 (WorldEvents.BloodMoon ? "     <color=#ff3030>Lua de Sangue</color>" : "") +
-                "     <size=14><color=#a0a0a0>barra " + (SkillSystem.Page + 1) + "/" + 2 + "</color></size>";
+                "     <size=14><color=#a0a0a0>barra " + (SkillSystem.Page + 1) + "/" + SkillSystem.HotbarPages + "</color></size>";
             UpdateTracker();
             UpdateKeyLabels();
 
@@ -332,7 +332,7 @@ namespace RagnarokValheim.UI
             float jp = RoPlayer.JobExpPercent();
             _jobBar.Set(jp, (jp * 100f).ToString("0.0") + "%");
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < SkillSystem.HotbarSize; i++)
             {
                 // The hotbar must hold at least PageOffset + 8 entries. The slot index is offset
                 // by the current page.
@@ -351,7 +351,7 @@ namespace RagnarokValheim.UI
         private void UpdateCooldowns()
         {
             var d = RoPlayer.Data;
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < SkillSystem.HotbarSize; i++)
             {
                 var def = SkillDefs.Get(d.Hotbar[SkillSystem.PageOffset + i]);
                 float frac = 0f;

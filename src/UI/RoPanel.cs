@@ -592,7 +592,7 @@ namespace RagnarokValheim.UI
             UiKit.Btn(pointsRow, "Redefinir habilidades (grátis)", 260f, 32f, () => { SkillSystem.ResetSkills(); Rebuild(); }, 14);
             UiKit.Label(head, "<b>Teclas da barra</b>  <color=#a0a0a0>clique em Mudar e aperte a tecla ou o botão do mouse (pode segurar Alt, Ctrl ou Shift junto). Esc cancela.</color>", 14, UiKit.Gold, -1f, 34f);
             RectTransform row = null;
-            for (var i = 0; i < 8; i++)
+            for (var i = 0; i < SkillSystem.HotbarSize; i++)
             {
                 // Eight slots in two rows of four.
                 if (i % 4 == 0) row = UiKit.Row(head, 34f, 6f);
@@ -698,7 +698,7 @@ namespace RagnarokValheim.UI
                     var auto = UiKit.Btn(row, on ? "<color=#90ff90>Auto</color>" : "<color=#888888>Auto</color>", 52f, 28f, () => { SkillSystem.ToggleAutoHeal(def.Id); Rebuild(); }, 13);
                     UiKit.Tooltip(auto.gameObject, "Cura automática", (on ? "<color=#90ff90>Ligado</color>" : "Desligado") + ": " + def.Name + " é usada sozinha quando " + (def.SelfOnly ? "o seu HP" : "o seu HP ou o de um aliado próximo") + " ficar abaixo de " + d.AutoHealThreshold + "% (ajuste no topo desta página).");
                 }
-                for (var slot = 0; slot < 8; slot++)
+                for (var slot = 0; slot < SkillSystem.HotbarSize; slot++)
                 {
                     var s = slot;
                     // Slots are stored in d.Hotbar at PageOffset + slot, so the highlight and Bind
@@ -902,7 +902,7 @@ namespace RagnarokValheim.UI
             if (catalog.Count == 0) { UiKit.Label(head, "Carregando alimentos...", 14, Color.white, -1f, -1f); return; }
             // Tiers 1 to 8 are read, so FoodSystem.TierNames must have an entry for each of these
             // indexes. Tiers with no foods are skipped.
-            for (var tier = 1; tier <= 8; tier++)
+            for (var tier = 1; tier <= FoodSystem.MaxTier; tier++)
             {
                 var group = catalog.FindAll(f => f.Tier == tier);
                 if (group.Count == 0) continue;
@@ -1242,13 +1242,13 @@ namespace RagnarokValheim.UI
             {
                 // The 100 zeny is re-checked and spent at click time. TrySpendZeny returning false
                 // cancels the trip.
-                if (!RoPlayer.TrySpendZeny(100L)) return;
+                if (!RoPlayer.TrySpendZeny(KafraServices.HallCost)) return;
                 _window.SetActive(false);
                 InventoryGui.instance.Hide();
                 DungeonSystem.EnterHall();
             }, 14);
             // Enabling is based on zeny at build time only. The click handler checks again.
-            halBtn.interactable = d.Zeny >= 100L;
+            halBtn.interactable = d.Zeny >= KafraServices.HallCost;
 
             // viagem até portais já conhecidos (desbloqueiam sem chegar lá a pé)
             Header(head, "Viajar para um portal de masmorra");
@@ -1407,7 +1407,7 @@ namespace RagnarokValheim.UI
                 string seen;
                 // News shows when the local player has no "ro_seenver" value or a different one.
                 // It never shows while there is no local player.
-                return p != null && (!p.m_customData.TryGetValue("ro_seenver", out seen) || seen != "0.14.0");
+                return p != null && (!p.m_customData.TryGetValue("ro_seenver", out seen) || seen != Plugin.Version);
             }
         }
 
@@ -1423,7 +1423,7 @@ namespace RagnarokValheim.UI
             {
                 // The current version string is stored in the player's custom data, so the news
                 // block disappears on the rebuild.
-                Player.m_localPlayer.m_customData["ro_seenver"] = "0.14.0";
+                Player.m_localPlayer.m_customData["ro_seenver"] = Plugin.Version;
                 Rebuild();
             }, 14);
         }
