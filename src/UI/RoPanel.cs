@@ -506,8 +506,7 @@ namespace RagnarokValheim.UI
                     // Null means the change is allowed. Otherwise it is the message shown.
                     var reason = RoPlayer.CanChangeTo(target);
                     var row = UiKit.Row(head, 34f, 10f);
-                    var t = target;
-                    var btn = UiKit.Btn(row, target.Name, 190f, 32f, () => { if (RoPlayer.ChangeJob(t, false)) Rebuild(); });
+                    var btn = UiKit.Btn(row, target.Name, 190f, 32f, () => { if (RoPlayer.ChangeJob(target, false)) Rebuild(); });
                     btn.interactable = reason == null;
                     var lbl = UiKit.Label(row, reason == null ? "<color=#90ff90>Disponível!</color>  " + target.Description : "<color=#ff9a80>" + reason + "</color>  <color=#a0a0a0>" + target.Description + "</color>", 13, Color.white, -1f, 34f);
                     UiKit.Flexible(lbl.gameObject);
@@ -1085,9 +1084,7 @@ namespace RagnarokValheim.UI
                     // Four title buttons per row. n counts the titles shown and, when it stays 0,
                     // triggers the hint below.
                     if (n % 4 == 0) trow = UiKit.Row(head, 34f, 8f);
-                    var tt = t;
-                    // tt is the per-iteration copy used by this button's lambda.
-                    UiKit.Btn(trow, tt == d.Title ? "<color=#ffd700>" + tt + "</color>" : tt, 190f, 30f, () => { RoPlayer.Data.Title = tt; RoPlayer.Save(); Rebuild(); }, 13);
+                    UiKit.Btn(trow, t == d.Title ? "<color=#ffd700>" + t + "</color>" : t, 190f, 30f, () => { RoPlayer.Data.Title = t; RoPlayer.Save(); Rebuild(); }, 13);
                     n++;
                 }
                 if (n == 0) Body(head, "<color=#a0a0a0>Conquistas com título liberam nomes que aparecem para o grupo.</color>");
@@ -1226,11 +1223,11 @@ namespace RagnarokValheim.UI
             Header(head, "Missões do dia");
             foreach (var q in Journal.Daily())
             {
-                var quest = q; var progress = Journal.Progress(q);
+                var progress = Journal.Progress(q);
                 var row = UiKit.Row(head, 36f, 10f);
                 var lbl = UiKit.Label(row, (q.Done ? "<color=#80ff80>[feita]</color> " : "") + Journal.Describe(q) + "\n<size=12><color=#a0a0a0>" + progress + "/" + q.Need + " — " + Journal.DailyZeny() + "z + Oridecon/Elunium</color></size>", 14, Color.white, -1f, 36f);
                 UiKit.Flexible(lbl.gameObject);
-                var btn = UiKit.Btn(row, q.Type == "deliver" ? "Entregar" : "Concluir", 110f, 30f, () => { Journal.Complete(quest); Rebuild(); }, 14);
+                var btn = UiKit.Btn(row, q.Type == "deliver" ? "Entregar" : "Concluir", 110f, 30f, () => { Journal.Complete(q); Rebuild(); }, 14);
                 btn.interactable = !q.Done && progress >= q.Need;
             }
             Body(head, "<color=#a0a0a0>Concluindo as 3: bônus de zeny, 2 Gemas Azuis e chance de Mapa do Tesouro. As missões renovam todo dia e são iguais para o grupo.</color>");
@@ -1262,7 +1259,6 @@ namespace RagnarokValheim.UI
                 // Portals closer than 40 m are not offered.
                 if (dist < 40f) continue;
                 portalRows++;
-                var target = dng;
                 var cost = KafraServices.Cost(dist);
                 var row = UiKit.Row(head, 32f, 10f);
                 var block = DungeonSystem.CanStart(dng);
@@ -1272,10 +1268,10 @@ namespace RagnarokValheim.UI
                 {
                     // The cost is recomputed from the current position at click, since the player
                     // may have moved after the row was built.
-                    if (!RoPlayer.TrySpendZeny(KafraServices.Cost(Vector3.Distance(Player.m_localPlayer.transform.position, DungeonSystem.GateTravelPoint(target))))) return;
+                    if (!RoPlayer.TrySpendZeny(KafraServices.Cost(Vector3.Distance(Player.m_localPlayer.transform.position, DungeonSystem.GateTravelPoint(dng))))) return;
                     _window.SetActive(false);
                     InventoryGui.instance.Hide();
-                    DungeonSystem.TravelTo(DungeonSystem.GateTravelPoint(target));
+                    DungeonSystem.TravelTo(DungeonSystem.GateTravelPoint(dng));
                 }, 13);
                 btn.interactable = d.Zeny >= cost;
             }
@@ -1292,7 +1288,6 @@ namespace RagnarokValheim.UI
                 // Kafras within 30 m, including the one being used, are left out.
                 if (dist < 30f) continue;
                 rows++;
-                var target = p;
                 var cost = KafraServices.Cost(dist);
                 var row = UiKit.Row(head, 34f, 10f);
                 var label = UiKit.Label(row, KafraServices.Label(player.transform.position, p), 14, Color.white, -1f, 34f);
@@ -1301,7 +1296,7 @@ namespace RagnarokValheim.UI
                 {
                     _window.SetActive(false);
                     InventoryGui.instance.Hide();
-                    KafraServices.Teleport(target);
+                    KafraServices.Teleport(p);
                 }, 14);
                 btn.interactable = d.Zeny >= cost;
             }
@@ -1315,13 +1310,12 @@ namespace RagnarokValheim.UI
             if (offers.Count == 0) Body(head, "<color=#888888>Mude para uma classe de 1ª para ver as peças e relíquias da sua família.</color>");
             foreach (var offer in offers)
             {
-                var o = offer;
                 var row = UiKit.Row(head, 32f, 10f);
                 var l = UiKit.Label(row, offer.Name + "  <size=12><color=#a0a0a0>" + offer.Note + "</color>" + (offer.Blocked != null ? "  <color=#ff9a80>" + offer.Blocked + "</color>" : "") + "</size>", 14, Color.white, -1f, 32f);
                 UiKit.Flexible(l.gameObject);
                 var btn = UiKit.Btn(row, offer.Cost + " emblemas", 130f, 28f, () =>
                 {
-                    if (ClassProgress.Exchange(o)) Rebuild();
+                    if (ClassProgress.Exchange(offer)) Rebuild();
                 }, 13);
                 // Enabled only when the offer has no block reason and the emblem count, taken when
                 // the page was built, covers its cost.
