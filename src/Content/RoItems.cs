@@ -132,10 +132,10 @@ namespace RagnarokValheim.Content
 
             ItemDrop.ItemData.SharedData sd = item.ItemDrop.m_itemData.m_shared;
             GameObject pref = PrefabManager.Cache.GetPrefab<GameObject>(iconPrefab);
-            ItemDrop id = pref != null ? pref.GetComponent<ItemDrop>() : null;
+            ItemDrop iconDrop = pref != null ? pref.GetComponent<ItemDrop>() : null;
             // If iconPrefab is missing or has no icons, the base prefab's icon is kept.
-            if (id != null && id.m_itemData.m_shared.m_icons != null && id.m_itemData.m_shared.m_icons.Length > 0)
-                sd.m_icons = new[] { id.m_itemData.m_shared.m_icons[0] };
+            if (iconDrop != null && iconDrop.m_itemData.m_shared.m_icons != null && iconDrop.m_itemData.m_shared.m_icons.Length > 0)
+                sd.m_icons = new[] { iconDrop.m_itemData.m_shared.m_icons[0] };
             // This must run after the icon swap, so that the status effect shows the icon the item
             // ends up with.
             if (sd.m_icons != null && sd.m_icons.Length > 0) se.m_icon = sd.m_icons[0];
@@ -178,9 +178,9 @@ namespace RagnarokValheim.Content
             // Every feast uses the MeatPlatter icon. If that prefab is missing, the MeadTasty icon
             // is kept.
             GameObject pref = PrefabManager.Cache.GetPrefab<GameObject>("MeatPlatter");
-            ItemDrop id = pref != null ? pref.GetComponent<ItemDrop>() : null;
-            if (id != null && id.m_itemData.m_shared.m_icons != null && id.m_itemData.m_shared.m_icons.Length > 0)
-                sd.m_icons = new[] { id.m_itemData.m_shared.m_icons[0] };
+            ItemDrop iconDrop = pref != null ? pref.GetComponent<ItemDrop>() : null;
+            if (iconDrop != null && iconDrop.m_itemData.m_shared.m_icons != null && iconDrop.m_itemData.m_shared.m_icons.Length > 0)
+                sd.m_icons = new[] { iconDrop.m_itemData.m_shared.m_icons[0] };
             if (sd.m_icons != null && sd.m_icons.Length > 0) se.m_icon = sd.m_icons[0];
 
             sd.m_consumeStatusEffect = se;
@@ -212,9 +212,9 @@ namespace RagnarokValheim.Content
             // The icon comes from iconPrefab; if that prefab is missing or has no icons, the Ruby
             // icon is kept.
             GameObject pref = PrefabManager.Cache.GetPrefab<GameObject>(iconPrefab);
-            ItemDrop id = pref != null ? pref.GetComponent<ItemDrop>() : null;
-            if (id != null && id.m_itemData.m_shared.m_icons != null && id.m_itemData.m_shared.m_icons.Length > 0)
-                sd.m_icons = new[] { id.m_itemData.m_shared.m_icons[0] };
+            ItemDrop iconDrop = pref != null ? pref.GetComponent<ItemDrop>() : null;
+            if (iconDrop != null && iconDrop.m_itemData.m_shared.m_icons != null && iconDrop.m_itemData.m_shared.m_icons.Length > 0)
+                sd.m_icons = new[] { iconDrop.m_itemData.m_shared.m_icons[0] };
             ItemManager.Instance.AddItem(item);
         }
 

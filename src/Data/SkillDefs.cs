@@ -24,7 +24,7 @@ namespace RagnarokValheim.Data
 
         /// <summary>
         /// Order matters. FirstClassFx runs last because it looks up ids registered earlier in this
-        /// constructor and in AddBalancePass ("Angelus", "LoudExclamation"). It also looks up ids
+        /// constructor and in AddExtraFirstClassSkills ("Angelus", "LoudExclamation"). It also looks up ids
         /// not added in this file ("AidPotion", "Epiclesis"). Get returns null for an id not yet
         /// added, and assigning through that null throws during type initialization.
         /// </summary>
@@ -336,7 +336,7 @@ namespace RagnarokValheim.Data
 
         // Skills added here and by the two Register calls must exist before FirstClassFx looks
         // them up.
-        AddBalancePass();
+        AddExtraFirstClassSkills();
         SecondClassSkills.Register();
         ThirdClassSkills.Register();
         FirstClassFx();
@@ -404,7 +404,7 @@ namespace RagnarokValheim.Data
             Buff("ImproveConcentration", new[] { E(Fx.Agi, 1), E(Fx.Dex, 1),
                                                  E(Fx.DrawSpeedPct, 2) });
             Buff("Endure", new[] { E(Fx.DamageReductionPct, 3) });
-            // Angelus and LoudExclamation are added in AddBalancePass. This call only works
+            // Angelus and LoudExclamation are added in AddExtraFirstClassSkills. This call only works
             // because that method ran first.
             Buff("Angelus", new[] { E(Fx.DamageReductionPct, 2) });
             // Only flat effects, matching the fixed "STR +4 e +5%" text of a MaxLevel 1 buff.
@@ -468,7 +468,7 @@ namespace RagnarokValheim.Data
         /// These definitions run before the Register calls and FirstClassFx, so later code can
         /// reference them by id.
         /// </summary>
-        static void AddBalancePass()
+        static void AddExtraFirstClassSkills()
         {
             // ===================== Habilidades adicionais =====================
             Add(new SkillDef
