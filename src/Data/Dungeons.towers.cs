@@ -18,12 +18,11 @@ namespace RagnarokValheim.Data
                 Kind = DungeonKind.Tower, CardId = "meadows",
                 Description = "Andares sem fim, cada um mais difícil: os monstros avançam pelos biomas a cada 10 andares. Checkpoint a cada 5 andares (vale para o grupo) e um chefe a cada 10. Sem recarga."
             });
-            // SearchAngle 020f is simply 20, since C# has no octal literals.
             Add(new DungeonDef
             {
                 Id = "sewer", Name = "Esgotos Afogados", Tier = 3, Biome = Heightmap.Biome.Swamp, UnlockKey = "defeated_gdking", UnlockBoss = "O Ancião", NextBoss = "Massa Óssea", Levels = "40–50",
                 Waves = new[] { "Draugr", "Blob", "Leech", "Skeleton_Poison" },
-                Mvp = "Draugr_Elite", MvpStars = 2, MvpTitle = "Rei Afogado", SetId = "Exorcist", Accessory = "RO_Eq_ExoRing", SearchAngle = 020f,
+                Mvp = "Draugr_Elite", MvpStars = 2, MvpTitle = "Rei Afogado", SetId = "Exorcist", Accessory = "RO_Eq_ExoRing", SearchAngle = 20f,
                 Kind = DungeonKind.Sewer, CardId = "swamp",
                 Description = "Um labirinto de pedra surge ao iniciar. O chão envenena (resistência a veneno ajuda). Derrote todas as sentinelas espalhadas para o Rei Afogado aparecer no fundo do labirinto."
             });

@@ -6,9 +6,8 @@ namespace RagnarokValheim.Data
     public static class Equipment
     {
         /// <summary>
-        /// Line and OwnedStage count stages 1 to 6 directly. StageTier, the bases arrays and the
-        /// names arrays are also sized for six stages, so changing this constant alone does not
-        /// change how many stages exist.
+        /// StageTier, the bases arrays and the names arrays are sized for six stages, so changing
+        /// this constant alone does not change how many stages exist.
         /// </summary>
         public const int MaxStage = 6;
         // ==================== CATÁLOGO ====================
@@ -238,7 +237,7 @@ namespace RagnarokValheim.Data
             Lines.Add(line);
             // names must have six entries, and bases must too when weapon is true, or indexing
             // throws.
-            for (int k = 1; k <= 6; k++)
+            for (int k = 1; k <= MaxStage; k++)
             {
                 var d = new EquipDef
                 {
@@ -267,9 +266,9 @@ namespace RagnarokValheim.Data
         {
             // A missing player counts as owning nothing, the same as owning no stage at all.
             if (p == null) return 0;
-            // Counting down from 6 means the first stage found is the highest one owned, so lower
+            // Counting down from the last stage means the first stage found is the highest one owned, so lower
             // duplicates are never checked.
-            for (int k = 6; k >= 1; k--)
+            for (int k = MaxStage; k >= 1; k--)
                 if (RagnarokValheim.Core.WorldDrops.Count(p, line.ItemId(k)) > 0) return k;
             return 0;
         }

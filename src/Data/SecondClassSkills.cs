@@ -15,11 +15,6 @@ namespace RagnarokValheim.Data
     public static class SecondClassSkills
     {
         /// <summary>
-        /// Shorthand for Swords, used by AxeMastery.
-        /// </summary>
-        private static SkillType Sw => SkillType.Swords;
-
-        /// <summary>
         /// Central registration. A null sp becomes a zero SP cost and a null cd a fixed 1 s
         /// cooldown, so passives need neither. Prerequisites are stored as text and not resolved
         /// here, so a skill may name one defined later in Register (MagnusExorcismus names
@@ -512,7 +507,7 @@ namespace RagnarokValheim.Data
             // ===================== ALCHEMIST =====================
             PassiveDef("AxeMastery", "Perícia com Machado", "Alchemist", 10, "AxeIron", "Treino com machados e espadas.",
                 l => "+" + 3 * l + "% com machados e +" + 2 * l + "% com espadas",
-                new[] { W(SkillType.Axes, 3), W(Sw, 2) });
+                new[] { W(SkillType.Axes, 3), W(SkillType.Swords, 2) });
 
             // PotionPct feeds the PotionMult that AidPotion reads.
             PassiveDef("PotionResearch", "Pesquisa de Poções", "Alchemist", 10, "Vineberry", "Poções RO e Arremessar Poção curam mais.",

@@ -185,7 +185,7 @@ namespace RagnarokValheim.Data
                 "Banding:3");
 
             // ----- WARLOCK ----------------------------------------------
-            Def("SoulExpansion", "Expansão Espiritual", "Warlock", 5, icon: A_("Wisp"),
+            Def("SoulExpansion", "Expansão Espiritual", "Warlock", 5, icon: "Wisp",
                 summary: "Explosão de almas no alvo (4 m).",
                 perLevel: l => "Dano espiritual: (25 + nível × 1,1) × " + P(0.6f + 0.15f * l),
                 sp: l => 30 + 5 * l, cd: l => 1f,
@@ -690,11 +690,6 @@ namespace RagnarokValheim.Data
                 SkillEffects.WeakenTarget(l => 0.10f + 0.06f * l, 30f, "Desarmado!"),
                 "Masquerade:2");
         }
-
-        /// <summary>
-        /// Returns the icon name unchanged.
-        /// </summary>
-        private static string A_(string icon) { return icon; }
 
         /// <summary>
         /// Shared cast path for the bow area skills. It refuses without a bow, then fires a weapon
