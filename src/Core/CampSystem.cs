@@ -226,10 +226,10 @@ namespace RagnarokValheim.Core
             }
 
             // ATAQUE: ao chegar a 25 m, inicia o desafio
-            bool notify = ActiveUntil.TryGetValue(c.Id, out float until) && Time.time < until;
+            bool active = ActiveUntil.TryGetValue(c.Id, out float until) && Time.time < until;
             // No assault starts while the player is dead, during a dungeon run or an invasion, or
             // while the camp is flagged as active.
-            if (!conquered && !notify && dist < 25f && !p.IsDead() && DungeonSystem.ActiveRun == null && !WorldEvents.InvasionActive)
+            if (!conquered && !active && dist < 25f && !p.IsDead() && DungeonSystem.ActiveRun == null && !WorldEvents.InvasionActive)
             {
                 // Broadcast before starting, so peers that receive it treat the camp as under
                 // attack for 600 s and won't start a second assault.

@@ -396,10 +396,10 @@ namespace RagnarokValheim.Core
                 ItemDrop.ItemData.SharedData s = item.m_shared;
                 // parte do efeito restaurada na hora (o bônus permanente fica pela coleção)
                 float inst = RoConfig.FoodInstantRestore.Value;
-                if (s.m_food > 0f) ((Character)__instance).Heal(s.m_food * inst);
-                if (s.m_foodStamina > 0f) ((Character)__instance).AddStamina(s.m_foodStamina * inst);
+                if (s.m_food > 0f) __instance.Heal(s.m_food * inst);
+                if (s.m_foodStamina > 0f) __instance.AddStamina(s.m_foodStamina * inst);
                 // Eitr is restored at half the instant rate.
-                if (s.m_foodEitr > 0f) ((Character)__instance).AddEitr(s.m_foodEitr * inst * 0.5f);
+                if (s.m_foodEitr > 0f) __instance.AddEitr(s.m_foodEitr * inst * 0.5f);
                 // With no drop prefab, the empty name finds no definition and the item is treated
                 // as outside the collection.
                 string prefab = item.m_dropPrefab != null ? item.m_dropPrefab.name : "";
@@ -422,13 +422,13 @@ namespace RagnarokValheim.Core
                 RoPlayer.Recalculate();
                 int total;
                 int have = FoodSystem.Count(0, out total);
-                int t;
-                int tt = FoodSystem.Count(def.Tier, out t);
+                int tierTotal;
+                int tierHave = FoodSystem.Count(def.Tier, out tierTotal);
                 RoPlayer.Center("<color=#90ff90>Novo sabor: " + def.Name + "!</color> " + FoodSystem.Describe(gain) + " permanente");
-                RoPlayer.Notify("Alimentos: " + FoodSystem.TierNames[def.Tier] + " " + tt + "/" + t + " — total " + have + "/" + total);
+                RoPlayer.Notify("Alimentos: " + FoodSystem.TierNames[def.Tier] + " " + tierHave + "/" + tierTotal + " — total " + have + "/" + total);
                 // This fires only on the eat that completes the tier, because foods already eaten
                 // return earlier.
-                if (tt == t) RoPlayer.Center("<color=#ffd700>Você provou todos os alimentos de " + FoodSystem.TierNames[def.Tier] + "!</color>");
+                if (tierHave == tierTotal) RoPlayer.Center("<color=#ffd700>Você provou todos os alimentos de " + FoodSystem.TierNames[def.Tier] + "!</color>");
                 return false;
             }
         }

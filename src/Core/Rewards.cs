@@ -106,9 +106,9 @@ namespace RagnarokValheim.Core
             int n = Mathf.Max(1, near.Count);
             float share = (1f + RoConfig.PartyExpBonus.Value * (n - 1)) / n;
 
-            long share_exp = Math.Max(1, (long)(exp * share));
-            long job = (long)(share_exp * RoConfig.JobExpRatio.Value);
-            RoPlayer.GainExp(share_exp, job, false);
+            long shareExp = Math.Max(1, (long)(exp * share));
+            long jobExp = (long)(shareExp * RoConfig.JobExpRatio.Value);
+            RoPlayer.GainExp(shareExp, jobExp, false);
             Journal.OnKill(srcPrefab, aff, kind);
 
             // Zeny: according to XP, random 80–120%, rate + player multiplier.

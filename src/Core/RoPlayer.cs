@@ -200,7 +200,7 @@ namespace RagnarokValheim.Core
         public static int TotalStatPointsForLevel(int level)
         {
             // Level 1 alone gives 48, and each later level adds its own grant.
-            int total = 48;
+            int total = Progression.StartingStatPoints;
             for (int l = 2; l <= level; l++) total += Progression.StatPointsForLevelUp(l);
             return total;
         }

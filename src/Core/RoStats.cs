@@ -189,18 +189,18 @@ namespace RagnarokValheim.Core
                 }
                 // Card ids are pooled across all equipped items in a set, so a duplicate card
                 // counts once toward a combo.
-                var equippedItemIds = new HashSet<string>();
+                var equippedCardIds = new HashSet<string>();
                 foreach (var item in inv.GetEquippedItems())
                 {
                     foreach (var cid in EquipData.GetCards(item))
-                        equippedItemIds.Add(cid);
+                        equippedCardIds.Add(cid);
                 }
                 s.ActiveCombos.Clear();
                 foreach (var combo in Cards.Combos)
                 {
                     bool ok = true;
                     foreach (var m in combo.Monsters)
-                        if (!equippedItemIds.Contains("RO_Card_" + m)) { ok = false; break; }
+                        if (!equippedCardIds.Contains("RO_Card_" + m)) { ok = false; break; }
                     if (ok)
                     {
                         s.ActiveCombos.Add(combo);
@@ -252,7 +252,7 @@ namespace RagnarokValheim.Core
             a.melee += 3f * SkillSystem.Spheres;
             // This must come after every Apply call, since everything below reads Str through Luk.
             for (int i = 0; i < 6; i++) s.Total[i] = d.Stats[i] + s.JobBonus[i] + s.CardBonus[i] + s.SkillBonus[i];
-            float off = RoConfig.OffenseStatScale.Value, def2 = RoConfig.DefenseStatScale.Value;
+            float offenseScale = RoConfig.OffenseStatScale.Value, defenseScale = RoConfig.DefenseStatScale.Value;
             int lv = d.BaseLevel;
             // Percent HP applies before flat HP. Level 50, factor 1, 2 per level and Vit 30 give
             // 130. With +10% and +20 flat that becomes 163.
@@ -266,21 +266,21 @@ namespace RagnarokValheim.Core
             s.BonusCarry = s.Str * 2f + job.ExtraCarry + a.carry;
             // General damage percent is added to each type multiplier rather than multiplied into
             // it.
-            float pl = a.dmg / 100f;
+            float generalDamage = a.dmg / 100f;
             // With Str 50, Dex 20 and a scale of 1: (32.5 + 4) / 100 gives 1.365 before the other
             // bonuses.
-            s.MeleeMult = 1f + (StatDamage(s.Str) + s.Dex * 0.2f) / 100f * off + pl + a.melee / 100f;
-            s.RangedMult = 1f + (StatDamage(s.Dex) + s.Str * 0.1f) / 100f * off + pl + a.ranged / 100f;
-            s.MagicMult = 1f + (StatDamage(s.Int) + s.Dex * 0.1f) / 100f * off + pl + a.magic / 100f;
+            s.MeleeMult = 1f + (StatDamage(s.Str) + s.Dex * 0.2f) / 100f * offenseScale + generalDamage + a.melee / 100f;
+            s.RangedMult = 1f + (StatDamage(s.Dex) + s.Str * 0.1f) / 100f * offenseScale + generalDamage + a.ranged / 100f;
+            s.MagicMult = 1f + (StatDamage(s.Int) + s.Dex * 0.1f) / 100f * offenseScale + generalDamage + a.magic / 100f;
             // Base crit is 1%, plus 0.3% per Luk. Luk 30 gives 0.10. The result is clamped to the
             // range 0 to 1.
             s.CritChance = Mathf.Clamp01((1f + s.Luk * 0.3f + a.crit) / 100f);
             s.CritDamageBonus = s.Luk * 0.004f + a.critDmg / 100f;
-            s.Flee = Mathf.Min(RoConfig.MaxFlee.Value, (s.Agi * 0.2f + a.flee) / 100f * def2);
-            s.PerfectDodge = Mathf.Min(0.15f, s.Luk * 0.1f / 100f * def2);
+            s.Flee = Mathf.Min(RoConfig.MaxFlee.Value, (s.Agi * 0.2f + a.flee) / 100f * defenseScale);
+            s.PerfectDodge = Mathf.Min(0.15f, s.Luk * 0.1f / 100f * defenseScale);
             // The Vit share is capped on its own before flat reduction is added. The total is then
             // held between 0 and 0.6. Vit 40 at scale 1 gives 0.1.
-            s.DamageReduction = Mathf.Min(RoConfig.MaxVitReduction.Value, s.Vit * 0.25f / 100f * def2) + a.dred / 100f;
+            s.DamageReduction = Mathf.Min(RoConfig.MaxVitReduction.Value, s.Vit * 0.25f / 100f * defenseScale) + a.dred / 100f;
             s.DamageReduction = Mathf.Clamp(s.DamageReduction, 0f, 0.6f);
             s.BlockChance = Mathf.Clamp(a.block / 100f, 0f, 0.5f);
             s.HpRegenMult = 1f + (s.Vit * 0.25f + a.hpRegen) / 100f;

@@ -102,15 +102,15 @@ namespace RagnarokValheim.Core
                 Rewards.Spawn("RO_MvpCore", 1, pos);
                 Rewards.Spawn("RO_ClassEmblem", 2, pos);
                 if (Random.value < 0.3f) Rewards.Spawn(RandomRune(), 1, pos);
-                var cd = Dungeons.Get(dg);
-                if (cd != null && Random.value < 0.35f)
+                var dungeon = Dungeons.Get(dg);
+                if (dungeon != null && Random.value < 0.35f)
                 {
-                    var eq = Data.Equipment.Sets[cd.SetId].Pieces;
+                    var eq = Data.Equipment.Sets[dungeon.SetId].Pieces;
                     Rewards.Spawn(eq[Random.Range(0, eq.Count)], 1, pos);
                 }
                 // Without a matching dungeon the tier counts as 1, e.g. tier 4 gives 400 coins,
                 // none gives 100.
-                Rewards.Spawn("Coins", 100 * (cd != null ? cd.Tier : 1), pos);
+                Rewards.Spawn("Coins", 100 * (dungeon != null ? dungeon.Tier : 1), pos);
             }
         }
         // Equipped chest armor (holds wards)
@@ -232,8 +232,8 @@ namespace RagnarokValheim.Core
                 // Yggdrasil Seed: full HP and SP
                 else if (pf == "RO_YggSeed")
                 {
-                    __instance.Heal((float)__instance.GetMaxHealth(), true);
-                    __instance.AddEitr((float)__instance.GetMaxEitr());
+                    __instance.Heal(__instance.GetMaxHealth(), true);
+                    __instance.AddEitr(__instance.GetMaxEitr());
                     RoPlayer.Center("<color=#90ff90>Semente de Yggdrasil: HP e SP recuperados!</color>");
                 }
             }
