@@ -88,8 +88,7 @@ public class RefineGlow : MonoBehaviour
         foreach (var p in gone)
         {
             var g = _glows[p];
-            if (g.Value != null) Destroy(_glows[p].Value);
-
+            if (g.Value != null) Destroy(g.Value);
             _glows.Remove(p);
         }
     }
