@@ -39,8 +39,8 @@ namespace RagnarokValheim.Core {
                 var d = RoPlayer.Data;
                 // With no argument it prints usage instead of using the default of 1.
                 if (args.Length == 0) { Print("Uso: ro_setlevel <base> [classe]   ex.: ro_setlevel 60 30"); return; }
-                // Base level is clamped to 1..MaxBaseLevel. Job level changes only when given, and its cap
-                // comes from the current job tier.
+                // Base level is clamped to 1..MaxBaseLevel. Job level changes only when given, and its
+                // cap comes from the current job tier.
                 d.BaseLevel = Mathf.Clamp((int)Num(args, 0, 1), 1, Progression.MaxBaseLevel);
                 if (args.Length > 1) d.JobLevel = Mathf.Clamp((int)Num(args, 1, 1), 1, Progression.MaxJobLevelByTier[d.Job.Tier]);
                 d.BaseExp = 0;

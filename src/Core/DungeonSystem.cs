@@ -1698,8 +1698,7 @@ namespace RagnarokValheim.Core
         {
             float started = Time.time;
             bool[] failed = new bool[1];
-            // players is the number of players near the gate, at least 1. It sets how many shield adds
-            // spawn.
+            // The number of players near the gate, at least 1, sets how many shield adds spawn.
             int players = PlayersNear(gate);
             WorldEvents.Message(gate, 60f, "<color=#ff6040>O Lorde Fuling aceita o desafio!</color>" + ((3 > players) ? " (feita para 3 jogadores)" : ""));
             Character bossChar = Spawn(d.Mvp, gate, d.MvpStars + 1, 10f, 12f);
@@ -1716,8 +1715,8 @@ namespace RagnarokValheim.Core
                 adds.RemoveAll(t => t == null || !t.Alive);
                 float hp = boss.C != null ? boss.C.GetHealthPercentage() : 1f;
                 // The phases run in order: a shield at 70% HP (damage taken ×0.25) held up by 2 +
-                // players adds, phase 3 once they are all dead, and a frenzy at 40% with a meteor every
-                // 6 s and a goblin every 30 s.
+                // players adds, phase 3 once they are all dead, and a frenzy at 40% with a meteor
+                // every 6 s and a goblin every 30 s.
                 if (phase == 1 && hp <= 0.7f)
                 {
                     phase = 2;

@@ -266,8 +266,8 @@ namespace RagnarokValheim.Data
         {
             // A missing player counts as owning nothing, the same as owning no stage at all.
             if (p == null) return 0;
-            // Counting down from the last stage means the first stage found is the highest one owned, so lower
-            // duplicates are never checked.
+            // Counting down from the last stage means the first stage found is the highest one
+            // owned, so lower duplicates are never checked.
             for (int k = MaxStage; k >= 1; k--)
                 if (RagnarokValheim.Core.WorldDrops.Count(p, line.ItemId(k)) > 0) return k;
             return 0;

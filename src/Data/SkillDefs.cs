@@ -24,9 +24,9 @@ namespace RagnarokValheim.Data
 
         /// <summary>
         /// Order matters. FirstClassFx runs last because it looks up ids registered earlier in this
-        /// constructor and in AddExtraFirstClassSkills ("Angelus", "LoudExclamation"). It also looks up ids
-        /// not added in this file ("AidPotion", "Epiclesis"). Get returns null for an id not yet
-        /// added, and assigning through that null throws during type initialization.
+        /// constructor and in AddExtraFirstClassSkills ("Angelus", "LoudExclamation"). It also looks
+        /// up ids not added in this file ("AidPotion", "Epiclesis"). Get returns null for an id not
+        /// yet added, and assigning through that null throws during type initialization.
         /// </summary>
         static SkillDefs()
         {
@@ -404,8 +404,8 @@ namespace RagnarokValheim.Data
             Buff("ImproveConcentration", new[] { E(Fx.Agi, 1), E(Fx.Dex, 1),
                                                  E(Fx.DrawSpeedPct, 2) });
             Buff("Endure", new[] { E(Fx.DamageReductionPct, 3) });
-            // Angelus and LoudExclamation are added in AddExtraFirstClassSkills. This call only works
-            // because that method ran first.
+            // Angelus and LoudExclamation are added in AddExtraFirstClassSkills. This call only
+            // works because that method ran first.
             Buff("Angelus", new[] { E(Fx.DamageReductionPct, 2) });
             // Only flat effects, matching the fixed "STR +4 e +5%" text of a MaxLevel 1 buff.
             Buff("LoudExclamation", null, E(Fx.Str, 4), E(Fx.MeleePct, 5));
